@@ -4,8 +4,6 @@ using Welririx.UI.Web.Controls;
 using Welririx.UI.Web;
 using Welririx.CRM;
 using Welririx.CRM.CallCentre;
-using Welririx.CRM.Data;
-using Welririx.CRM.CallCentre.Data;
 
 namespace Welririx.CRM.CallCentre
 {

@@ -2,7 +2,6 @@ using System.Data.SqlClient;
 using System;
 using System.Collections;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Controls.Design;
 
 namespace Welririx.CRM.CallCentre
 {

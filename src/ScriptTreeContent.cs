@@ -386,8 +386,8 @@ namespace Welririx.CRM.CallCentre
 
                 // load the textvalue from linktext if the link text isn't blank else load it 
                 // from the DisplayText property.
-                if (m_CurrentNode.Children[i].LinkText != "")
-                    textValue = m_CurrentNode.Children[i].LinkText;
+                if (((ScriptTreeNode)m_CurrentNode.Children[i]).LinkText != "")
+                    textValue = ((ScriptTreeNode)m_CurrentNode.Children[i]).LinkText;
                 else
                     textValue = m_CurrentNode.Children[i].DisplayText;
 

@@ -79,7 +79,7 @@ namespace Welririx.CRM.CallCentre
 					m_Url = value;
 			
 					//Want to ensure we loop up to date HTML if it is html.
-					if(this.UrlType == ScriptURLType.HTML) m_Content.LoadHTML();
+					if(this.UrlType == ScriptURLType.File) m_Content.LoadHTML();
 				}
 		}
 

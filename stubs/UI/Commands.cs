@@ -1,0 +1,92 @@
+// Stand-in for the platform: the client commands an applet sends to the browser. The host prints them.
+using System;
+using System.Collections;
+using System.Linq;
+
+namespace Welririx.UI.Web.Controls
+{
+    public abstract class Command
+    {
+        private readonly object[] m_Arguments;
+
+        protected Command(params object[] arguments) { m_Arguments = arguments ?? new object[0]; }
+
+        public override string ToString()
+        {
+            return GetType().Name + "(" + string.Join(", ", m_Arguments.Select(Format)) + ")";
+        }
+
+        private static string Format(object value)
+        {
+            if (value == null) return "null";
+            if (value is string) return "\"" + value + "\"";
+            if (value is IEnumerable) return "[" + string.Join(", ", ((IEnumerable)value).Cast<object>().Select(Format)) + "]";
+            return value.ToString();
+        }
+    }
+
+    public class CmdAddTreeNode : Command
+    {
+        public CmdAddTreeNode(string treeId, string parentNodeId, TreeNodeWeb node, bool expand) : base(treeId, parentNodeId, node, expand) { }
+    }
+
+    public class CmdNoMoreTreeNodes : Command
+    {
+        public CmdNoMoreTreeNodes(string treeId, string nodeId) : base(treeId, nodeId) { }
+    }
+
+    public class CmdTreeSetNodeText : Command
+    {
+        public CmdTreeSetNodeText(string treeId, string nodeId, string text) : base(treeId, nodeId, text) { }
+    }
+
+    public class CmdSetTreeNodeIcon : Command
+    {
+        public CmdSetTreeNodeIcon(string treeId, string nodeId, string iconUrl) : base(treeId, nodeId, iconUrl) { }
+    }
+
+    public class CmdTreeDeleteNode : Command
+    {
+        public CmdTreeDeleteNode(string treeId, string nodeId) : base(treeId, nodeId) { }
+    }
+
+    public class CmdTreeSetFocusNode : Command
+    {
+        public CmdTreeSetFocusNode(string treeId, string nodeId) : base(treeId, nodeId) { }
+    }
+
+    public class CmdTreeExpandNode : Command
+    {
+        public CmdTreeExpandNode(string treeId, string nodeId) : base(treeId, nodeId) { }
+    }
+
+    public class CmdTreeCollapseNode : Command
+    {
+        public CmdTreeCollapseNode(string treeId, string nodeId) : base(treeId, nodeId) { }
+    }
+
+    public class CmdTreeSelectNode : Command
+    {
+        public CmdTreeSelectNode(string treeId, string nodeId) : base(treeId, nodeId) { }
+    }
+
+    public class CmdResetNode : Command
+    {
+        public CmdResetNode(string treeId, string nodeId) : base(treeId, nodeId) { }
+    }
+
+    public class CmdSetValidationMsg : Command
+    {
+        public CmdSetValidationMsg(string controlId, string message) : base(controlId, message) { }
+    }
+
+    public class CmdShowMessageBox : Command
+    {
+        public enum MessageBoxType { OK, Ok = OK, OkCancel, YesNo, YesNoCancel, Error, Warning, Information }
+
+        [Flags]
+        public enum MessageBoxButton { OK = 1, Ok = OK, Cancel = 2, Yes = 16, No = 32 }
+
+        public CmdShowMessageBox(string message, MessageBoxType type) : base(message, type) { }
+    }
+}
