@@ -6,7 +6,7 @@ using Welririx.Core.Business;
 
 namespace Welririx.Core.AccessControl
 {
-    public interface IAccessUser
+    public partial interface IAccessUser
     {
         string UserName { get; }
         Welririx.Resources.IEmployee Employee { get; }
@@ -16,7 +16,7 @@ namespace Welririx.Core.AccessControl
 
     /// <summary>The signed-in user. Access rights come from the store's UserAccess table.
     /// This stand-in is a licence server that refuses: HasLicense always answers false.</summary>
-    public class AccessUser : IAccessUser
+    public partial class AccessUser : IAccessUser
     {
         public AccessUser(string userName) { UserName = userName; }
 
@@ -42,14 +42,14 @@ namespace Welririx.Core.AccessControl
         public bool HasLicense(string licenseName) { return false; }
     }
 
-    public interface IAccessItem
+    public partial interface IAccessItem
     {
         int AccessId { get; set; }
         Result Load();
         Result Clear();
     }
 
-    public class AccessItem : StoreComponent, IAccessItem
+    public partial class AccessItem : StoreComponent, IAccessItem
     {
         protected override string TableName { get { return "AccessItem"; } }
         protected override string KeyField { get { return "AccessId"; } }
@@ -62,7 +62,7 @@ namespace Welririx.Resources
 {
     using Welririx.Core;
 
-    public interface IEmployee
+    public partial interface IEmployee
     {
         int EmployeeID { get; set; }
         string FirstName { get; set; }
@@ -70,7 +70,7 @@ namespace Welririx.Resources
         Result LoadByID();
     }
 
-    public class Employee : StoreComponent, IEmployee
+    public partial class Employee : StoreComponent, IEmployee
     {
         protected override string TableName { get { return "Employee"; } }
         protected override string KeyField { get { return "EmployeeID"; } }

@@ -19,7 +19,7 @@ namespace Welririx.Core
     }
 
     [Serializable]
-    public class Result
+    public partial class Result
     {
         public const int NO_DATA_FOUND = 100;
 
@@ -69,7 +69,7 @@ namespace Welririx.Core
         }
     }
 
-    public class ResultException : Exception
+    public partial class ResultException : Exception
     {
         public ResultException(Result result) : base(result.Description) { Result = result; }
         public Result Result { get; }

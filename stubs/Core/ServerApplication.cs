@@ -9,7 +9,7 @@ using Welririx.Core.Business;
 
 namespace Welririx.Core
 {
-    public static class ServerApplication
+    public static partial class ServerApplication
     {
         /// <summary>The physical web root, ending with a separator.</summary>
         public static string Path
@@ -64,7 +64,7 @@ namespace Welririx.Core
             Welririx.UI.Web.AppletHost.Write("Log " + severity + " (" + source + "): " + message);
         }
 
-        public static class Strings
+        public static partial class Strings
         {
             public static string LoadLocalString(string key, object owner) { return LoadLocalString(key, owner, null); }
 
@@ -78,13 +78,13 @@ namespace Welririx.Core
         }
     }
 
-    public static class Moniker
+    public static partial class Moniker
     {
         public static string GetFamilyName(string moniker) { int i = moniker.LastIndexOf('.'); return i < 0 ? "" : moniker.Substring(0, i); }
         public static string GetCompName(string moniker) { return moniker.Substring(moniker.LastIndexOf('.') + 1); }
     }
 
-    public static class Converter
+    public static partial class Converter
     {
         public static int CastToInt(object value) { return Store.ToInt(value); }
         public static string CastToString(object value) { return value == null || value == DBNull.Value ? "" : value.ToString(); }
@@ -93,7 +93,7 @@ namespace Welririx.Core
 
 namespace Welririx.Core.Setup
 {
-    public static class XmlUtils
+    public static partial class XmlUtils
     {
         public static string XmlEscapeString(string value) { return System.Security.SecurityElement.Escape(value ?? ""); }
     }

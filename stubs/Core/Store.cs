@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace Welririx.Core
 {
-    public static class Store
+    public static partial class Store
     {
         private static DataSet m_Data;
 
@@ -92,7 +92,7 @@ namespace Welririx.Core.Business
 {
     using Welririx.Core.AccessControl;
 
-    public interface IComponent
+    public partial interface IComponent
     {
         object PrimaryKey { get; set; }
         bool IsLoaded { get; }
@@ -103,7 +103,7 @@ namespace Welririx.Core.Business
     /// A business object kept in a table of the in-memory store: its simple public properties
     /// are the table's columns of the same name.
     /// </summary>
-    public abstract class StoreComponent : IComponent
+    public abstract partial class StoreComponent : IComponent
     {
         protected abstract string TableName { get; }
         protected abstract string KeyField { get; }

@@ -18,7 +18,7 @@ using Welririx.UI.Web.Events;
 
 namespace Welririx.UI.Web
 {
-    public static class AppletHost
+    public static partial class AppletHost
     {
         private static readonly List<VisualApplet> s_Applets = new List<VisualApplet>();
         private static StringBuilder s_Output = new StringBuilder();

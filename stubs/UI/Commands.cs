@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Welririx.UI.Web.Controls
 {
-    public abstract class Command
+    public abstract partial class Command
     {
         private readonly object[] m_Arguments;
 
@@ -25,62 +25,62 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
-    public class CmdAddTreeNode : Command
+    public partial class CmdAddTreeNode : Command
     {
         public CmdAddTreeNode(string treeId, string parentNodeId, TreeNodeWeb node, bool expand) : base(treeId, parentNodeId, node, expand) { }
     }
 
-    public class CmdNoMoreTreeNodes : Command
+    public partial class CmdNoMoreTreeNodes : Command
     {
         public CmdNoMoreTreeNodes(string treeId, string nodeId) : base(treeId, nodeId) { }
     }
 
-    public class CmdTreeSetNodeText : Command
+    public partial class CmdTreeSetNodeText : Command
     {
         public CmdTreeSetNodeText(string treeId, string nodeId, string text) : base(treeId, nodeId, text) { }
     }
 
-    public class CmdSetTreeNodeIcon : Command
+    public partial class CmdSetTreeNodeIcon : Command
     {
         public CmdSetTreeNodeIcon(string treeId, string nodeId, string iconUrl) : base(treeId, nodeId, iconUrl) { }
     }
 
-    public class CmdTreeDeleteNode : Command
+    public partial class CmdTreeDeleteNode : Command
     {
         public CmdTreeDeleteNode(string treeId, string nodeId) : base(treeId, nodeId) { }
     }
 
-    public class CmdTreeSetFocusNode : Command
+    public partial class CmdTreeSetFocusNode : Command
     {
         public CmdTreeSetFocusNode(string treeId, string nodeId) : base(treeId, nodeId) { }
     }
 
-    public class CmdTreeExpandNode : Command
+    public partial class CmdTreeExpandNode : Command
     {
         public CmdTreeExpandNode(string treeId, string nodeId) : base(treeId, nodeId) { }
     }
 
-    public class CmdTreeCollapseNode : Command
+    public partial class CmdTreeCollapseNode : Command
     {
         public CmdTreeCollapseNode(string treeId, string nodeId) : base(treeId, nodeId) { }
     }
 
-    public class CmdTreeSelectNode : Command
+    public partial class CmdTreeSelectNode : Command
     {
         public CmdTreeSelectNode(string treeId, string nodeId) : base(treeId, nodeId) { }
     }
 
-    public class CmdResetNode : Command
+    public partial class CmdResetNode : Command
     {
         public CmdResetNode(string treeId, string nodeId) : base(treeId, nodeId) { }
     }
 
-    public class CmdSetValidationMsg : Command
+    public partial class CmdSetValidationMsg : Command
     {
         public CmdSetValidationMsg(string controlId, string message) : base(controlId, message) { }
     }
 
-    public class CmdShowMessageBox : Command
+    public partial class CmdShowMessageBox : Command
     {
         public enum MessageBoxType { OK, Ok = OK, OkCancel, YesNo, YesNoCancel, Error, Warning, Information }
 

@@ -14,7 +14,7 @@ using Welririx.Core;
 namespace Welririx.UI.Web.Controls
 {
     /// <summary>A control whose value the platform reads, writes and shows.</summary>
-    public interface IValueControl
+    public partial interface IValueControl
     {
         object Value { get; set; }
         /// <summary>Takes what a user types or picks.</summary>
@@ -24,7 +24,7 @@ namespace Welririx.UI.Web.Controls
     }
 
     /// <summary>The base of every page code-behind: hands itself to the applet that opened it.</summary>
-    public class Page : System.Web.UI.Page
+    public partial class Page : System.Web.UI.Page
     {
         public string HeaderTitle { get; set; }
         public string ImagePath { get { return "/Client/images/"; } }
@@ -196,13 +196,13 @@ namespace Welririx.UI.Web.Controls
         public string Show() { return m_State.Show(); }
     }
 
-    public class GridCell
+    public partial class GridCell
     {
         public GridCell(object value) { Value = value; }
         public object Value { get; set; }
     }
 
-    public class GridRow
+    public partial class GridRow
     {
         private readonly List<string> m_Names;
         private readonly List<GridCell> m_Cells;
@@ -299,7 +299,7 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
-    public class TreeSelectionState
+    public partial class TreeSelectionState
     {
         public string ActionNodeId { get; set; }
     }
@@ -328,7 +328,7 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
-    public class TreeNodeWeb
+    public partial class TreeNodeWeb
     {
         private static int s_NextNodeId;
         private readonly TreeNodeWebCollection m_Children;
@@ -362,7 +362,7 @@ namespace Welririx.UI.Web.Controls
         public override string ToString() { return NodeId + ":" + DisplayText; }
     }
 
-    public class TreeNodeWebCollection : Collection<TreeNodeWeb>
+    public partial class TreeNodeWebCollection : Collection<TreeNodeWeb>
     {
         private readonly TreeNodeWeb m_Owner;
 
@@ -375,7 +375,7 @@ namespace Welririx.UI.Web.Controls
         }
     }
 
-    public class MenuCommand
+    public partial class MenuCommand
     {
         public MenuCommand(string displayText, string serverRule) { DisplayText = displayText; ServerRule = serverRule; }
         public string DisplayText { get; set; }
@@ -383,5 +383,5 @@ namespace Welririx.UI.Web.Controls
         public string ServerRuleParameter { get; set; }
     }
 
-    public class MenuCommandCollection : List<MenuCommand> { }
+    public partial class MenuCommandCollection : List<MenuCommand> { }
 }

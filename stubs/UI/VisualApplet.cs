@@ -18,7 +18,7 @@ namespace Welririx.UI.Web
 {
     public enum PageValidationMode { None, Client, ExplicitClient, Server }
 
-    public class MonikerInfo
+    public partial class MonikerInfo
     {
         public MonikerInfo(string name) { MonikerName = name; }
         public string MonikerName { get; }
@@ -26,7 +26,7 @@ namespace Welririx.UI.Web
     }
 
     /// <summary>What the platform knows of an applet's view: its instance, the control that raised the event, its values.</summary>
-    public class VContext
+    public partial class VContext
     {
         private readonly VisualApplet m_Applet;
 
@@ -56,14 +56,14 @@ namespace Welririx.UI.Web
     }
 
     /// <summary>A handle on another applet, as FindChild and the platform hand it out.</summary>
-    public class VisualDelegate
+    public partial class VisualDelegate
     {
         internal VisualDelegate(VisualApplet applet) { Applet = applet; }
         internal VisualApplet Applet { get; }
         public string Moniker { get { return Applet.GetType().FullName; } }
     }
 
-    public class ComponentList
+    public partial class ComponentList
     {
         private readonly Dictionary<string, object> m_Components = new Dictionary<string, object>();
         private readonly VisualApplet m_Applet;
@@ -77,7 +77,7 @@ namespace Welririx.UI.Web
         public Result Clear() { m_Components.Clear(); return Result.Success; }
     }
 
-    public abstract class VisualApplet
+    public abstract partial class VisualApplet
     {
         private readonly Dictionary<string, object> m_State = new Dictionary<string, object>();
         private ComponentList m_CompList;
@@ -224,7 +224,7 @@ namespace Welririx.UI.Web
         #endregion
     }
 
-    public abstract class ChildVisualApplet : VisualApplet
+    public abstract partial class ChildVisualApplet : VisualApplet
     {
     }
 }
