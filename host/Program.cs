@@ -18,7 +18,7 @@ namespace Welririx.Host
         /// <summary>Creates the application host on a web root whose bin/ holds this assembly.</summary>
         public static HostRunner Create(string webRoot)
         {
-            return (HostRunner)ApplicationHost.CreateApplicationHost(typeof(HostRunner), "/", Path.GetFullPath(webRoot));
+            return (HostRunner)ApplicationHost.CreateApplicationHost(typeof(HostRunner), "/Welririx", Path.GetFullPath(webRoot));
         }
     }
 

@@ -153,7 +153,7 @@ namespace Welririx.UI.Web
 
         internal static Result MessageBox(string message, CmdShowMessageBox.MessageBoxType type, EventDelegate callback, CmdShowMessageBox.MessageBoxButton[] buttons)
         {
-            Write("MessageBox " + type + ": " + message);
+            Write("MessageBox " + (type == CmdShowMessageBox.MessageBoxType.OK ? "OK" : type.ToString()) + ": " + message);
             s_MessageBoxCallback = callback;
             return Result.Success;
         }
@@ -315,12 +315,12 @@ namespace Welririx.UI.Web
         {
             private readonly string m_Path;
 
-            public PlatformRequest(string page, TextWriter output) : base(page, "", output) { m_Path = "/" + page; }
+            public PlatformRequest(string page, TextWriter output) : base(page, "", output) { m_Path = HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/') + "/" + page; }
 
             public override string GetUriPath() { return m_Path; }
             public override string GetFilePath() { return m_Path; }
             public override string GetPathInfo() { return ""; }
-            public override string GetFilePathTranslated() { return System.IO.Path.Combine(HttpRuntime.AppDomainAppPath, m_Path.TrimStart('/')); }
+            public override string GetFilePathTranslated() { return System.IO.Path.Combine(HttpRuntime.AppDomainAppPath, m_Path.Substring(HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/').Length + 1)); }
         }
     }
 }

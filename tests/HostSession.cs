@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Linq;
+using Welririx.Host;
+
+namespace Welririx.CRM.CallCentre.Tests
+{
+    /// <summary>
+    /// Runs the module as the start command does: an ASP.NET application host on a copy of the web root
+    /// (so a test may write its files), driven by the host's commands.
+    /// </summary>
+    public sealed class HostSession
+    {
+        private readonly HostRunner m_Runner;
+
+        public HostSession()
+        {
+            string source = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(source, "src", "Welririx", "web.config"))) source = Path.GetDirectoryName(source.TrimEnd('/', '\\'));
+            WebRoot = Path.Combine(Path.GetTempPath(), "callcentre-tests", Guid.NewGuid().ToString("N"), "Welririx");
+            Copy(Path.Combine(source, "src", "Welririx"), WebRoot);
+            m_Runner = HostRunner.Create(WebRoot);
+        }
+
+        public string WebRoot { get; }
+
+        /// <summary>Runs the commands in order and returns what the host printed for the last.</summary>
+        public string Run(params string[] commands)
+        {
+            return commands.Select(c => m_Runner.Execute(c)).Last();
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string folder in Directory.GetDirectories(from)) Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
+        }
+    }
+}
