@@ -11,6 +11,9 @@ namespace Welririx.Host
     /// <summary>Runs the commands inside the ASP.NET application domain.</summary>
     public class HostRunner : MarshalByRefObject
     {
+        /// <summary>Paths the module keeps relative (script pages) resolve from the web root.</summary>
+        public HostRunner() { Environment.CurrentDirectory = System.Web.HttpRuntime.AppDomainAppPath; }
+
         public string Execute(string line) { return AppletHost.Execute(line); }
 
         public override object InitializeLifetimeService() { return null; }
