@@ -29,10 +29,8 @@ namespace Welririx.CRM.CallCentre
     using Welririx.Core.Business;
     using Welririx.Core.ConfigurationNew;
     using Welririx.Core.Administration;
-    using Welririx.Core.Administration.Data;
     using Welririx.Core.ConfigurationNew.Derived.CallCentre;
     using Welririx.Core.Data;
-    using Welririx.Core.Foundation;
     using Welririx.CRM;
     using Welririx.UI.Web;
     using Welririx.UI.Web.Controls;
@@ -668,8 +666,8 @@ namespace Welririx.CRM.CallCentre
                 }
             }
             gridAlwaysDisabledControls.AddData(dtAlwaysDisabledControls);
-            CheckBox cb_promptIfSaved = (CheckBox)FindControl(CONTROL_CHECKBOX_DISABLEAFTERSAVE);
-            cb_promptIfSaved.Checked = callcenterConfig.DisableControlsAfterSave;
+            CheckBox cb_promptIfSaved = (CheckBox)FindControl(CONTROL_CHECKBOX_PROMPTIFSAVED);
+            cb_promptIfSaved.Checked = callcenterConfig.UIProperties.PromptIfAlreadySaved;
             
             EditBox eb_ScriptWindowHeight = (EditBox)FindControl(CONTROL_EDITBOX_SCRIPTWINDOWHEIGHT);
             // Shown here as text, but SetLastEditedValues reads it back by unboxing the control
@@ -3157,7 +3155,7 @@ namespace Welririx.CRM.CallCentre
                 ScriptTreeContent oContent = (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
 
                 // check the tree before saving for invalid end nodes
-                ValidateNodes(oContent);
+                ValidateEndNodes(oContent);
 
                 XmlDocument tmpDoc = new XmlDocument();
                 // The tree is serialized to XML, and AssignScriptNodes turns that XML into the new
@@ -3270,10 +3268,10 @@ namespace Welririx.CRM.CallCentre
         /// <returns></returns>
         public Result OnBrowseFileSystemReturn(params object[] args)
         {
-            if (args.Length > 0)
+            if (args.Length > 1)
             {
                 // The chosen URL becomes the current node's URL and fills the edit box.
-                string urlReturned = args[0].ToString();
+                string urlReturned = args[1].ToString();
                 ScriptTreeContent scriptTree = (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
                 scriptTree.CurrentNode.Url = urlReturned;
                 SetControlValue(CONTROL_EDITBOX_URL, urlReturned);
@@ -3305,10 +3303,10 @@ namespace Welririx.CRM.CallCentre
         public Result OnBrowseIconReturn(params object[] args)
         {
             Result r = Result.Success;
-            if (args.Length > 0)
+            if (args.Length > 1)
             {
                 // Set the field to the selected File name.
-                string urlReturned = args[0].ToString();
+                string urlReturned = args[1].ToString();
                 // The file name is everything after the last backslash, and the icon name is
                 // everything before its first dot: "...\CallCentre\phone.gif" gives "phone.gif"
                 // and "phone". The returned name must contain a dot; otherwise Substring gets a
@@ -3355,21 +3353,21 @@ namespace Welririx.CRM.CallCentre
         {
             Result r = Result.Success;
 
-            if (args.Length > 0)
+            if (args.Length > 1)
             {
                 // Set the field to the selected File name.
-                string urlReturned = args[0].ToString();
+                string urlReturned = args[1].ToString();
 
                 System.Web.UI.Page page = (System.Web.UI.Page)Page;
                 // The base is always http, followed by the request host and the application path;
                 // Url.Host carries no port.
                 string url = "http://" + page.Request.Url.Host + page.Request.ApplicationPath.ToString();
                 // The physical scripts folder prefix is swapped for the base plus
-                // "/CRM.CallCentreApplet/Scripts", and backslashes then become slashes. A file
+                // "/CRM/CallCentreApplet/Scripts", and backslashes then become slashes. A file
                 // home.htm in that folder comes out as the base followed by
-                // /CRM.CallCentreApplet/Scripts/home.htm. A path outside that folder keeps its
+                // /CRM/CallCentreApplet/Scripts/home.htm. A path outside that folder keeps its
                 // physical form apart from the slashes.
-                string newUrl = urlReturned.Replace(ServerApplication.Path + "CRM\\CallCentreApplet\\Scripts", url + "/CRM.CallCentreApplet/Scripts");
+                string newUrl = urlReturned.Replace(ServerApplication.Path + "CRM\\CallCentreApplet\\Scripts", url + "/CRM/CallCentreApplet/Scripts");
                 newUrl = newUrl.Replace("\\", "/");
                 SetControlValue(CONTROL_EDITBOX_HOMEPAGEURL, newUrl);
 
@@ -3765,6 +3763,42 @@ namespace Welririx.CRM.CallCentre
             r = OpenMessageBox(Welririx.Core.ServerApplication.Strings.LoadLocalString("ForcedSaveConfirmation", this),
                 CmdShowMessageBox.MessageBoxType.YesNo, CreateAccessIDandSave, new CmdShowMessageBox.MessageBoxButton[] { (CmdShowMessageBox.MessageBoxButton)19 });
             CheckResult(r);
+            return r;
+        }
+
+        /// <summary>
+        /// Answers the forced save confirmation: on Yes, gives the current node an access item and saves.
+        /// </summary>
+        /// <param name="args">The button pressed.</param>
+        /// <returns></returns>
+        public Result CreateAccessIDandSave(params object[] args)
+        {
+            Result r = Result.Success;
+            try
+            {
+                if (args.Length > 0 && (CmdShowMessageBox.MessageBoxButton)args[0] == CmdShowMessageBox.MessageBoxButton.Yes)
+                {
+                    ScriptTreeContent scriptTree = (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
+                    IAccessItem accessItem = (IAccessItem)NewComponent("Welririx.Core.AccessControl.AccessItem", CurrentUser);
+                    accessItem.AccessName = "Call Centre Script: " + ScriptTreeContent.GetFullNodePath(scriptTree.CurrentNode, " -> ");
+                    r = accessItem.Add();
+                    CheckResult(r, "creating the access item.");
+
+                    scriptTree.CurrentNode.AccessID = accessItem.AccessId;
+                    SaveStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT, scriptTree);
+                    SetControlValue(CONTROL_EDITBOX_ACCESSKEY, accessItem.AccessId.ToString());
+
+                    r = OnSave();
+                }
+            }
+            catch (WelririxException e)
+            {
+                return e.Res;
+            }
+            catch (Exception e)
+            {
+                return new Result(0, ResultSeverity.Error, e.Message, e);
+            }
             return r;
         }
 

@@ -6,19 +6,8 @@ using Welririx.CRM;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Events;
 using Welririx.UI.Web.Controls;
-using Welririx.Activator;
-using Welririx.Activator.BLL;
-using Welririx.Activator.UILogic;
-using Welririx.CommonUtils;
-using Welririx.Workflow;
-using Welririx.Workflow.Log;
-using Welririx.Content.IDMgt;
-using Welririx.Notifications;
-using Welririx.Accounting;
 using System.Web.UI.HtmlControls;
-using Welririx.UI.Web.Utility;
 using Welririx.Content.Editor;
-using Welririx.Reports;
 namespace Welririx.CRM.CallCentre
 {
 	/// <summary>

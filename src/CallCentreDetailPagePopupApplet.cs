@@ -6,13 +6,6 @@ using Welririx.CRM;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
-using Welririx.UI.Web.Utility;
-using Welririx.Workflow;
-using Welririx.Activator;
-using Welririx.Activator.BLL;
-using Welririx.Activator.UILogic;
-using Welririx.CommonUtils;
-using Welririx.Content.IDMgt;
 using Welririx.Content.Editor;
 
 namespace Welririx.CRM.CallCentre

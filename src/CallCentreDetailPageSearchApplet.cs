@@ -1,7 +1,6 @@
 using System;
 
 using Welririx.Core;
-using Welririx.Core.Utils;
 using Welririx.Search;
 using Welririx.Core.Data;
 using Welririx.UI.Web.Controls;

@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
-using Welririx.Core.Utils;
 
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
