@@ -3724,17 +3724,16 @@ namespace Welririx.CRM.CallCentre
             Result r = Result.Success;
             try
             {
-                // Each deleted grid key is unboxed to int, so the grid's key column must yield int
-                // values.
+                // Each deleted grid key is the text of the grid's (untyped) key column, parsed to int.
                 GridState exluded_RequestTypes_GcState = (GridState)GetControlValue(CONTROL_GRID_EXCLUDE_REQUEST_TYPES);
                 CallCentreConfig callcenterConfig = (CallCentreConfig)GetStateValue(STATE_VARIABLE_CONFIG);
                 // Exit if we don't have a config to use.
                 if (callcenterConfig == null)
                     return r;
                 //each removed request type should be removed from the config
-                foreach (int iKey in exluded_RequestTypes_GcState.DeletedKeys)
+                foreach (string iKey in exluded_RequestTypes_GcState.DeletedKeys)
                 {
-                    callcenterConfig.JobsListExcludedRequestTypes_Remove(iKey);
+                    callcenterConfig.JobsListExcludedRequestTypes_Remove(int.Parse(iKey));
                 }
                 SaveStateValue(STATE_VARIABLE_CONFIG, callcenterConfig);
             }
