@@ -104,7 +104,8 @@ namespace Welririx.Core
         public string EventName { get; set; }
         public string MethodName { get; set; }
         public string DllName { get; set; }
-        public string DllVersion { get; set; }
+        private string m_DllVersion = "";
+        public string DllVersion { get { return m_DllVersion ?? ""; } set { m_DllVersion = value; } }
         public string SourceCode { get; set; }
         public string ExtraDLLsToInclude { get; set; }
         public bool Active { get; set; }

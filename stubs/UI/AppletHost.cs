@@ -23,6 +23,8 @@ namespace Welririx.UI.Web
         private static readonly List<VisualApplet> s_Applets = new List<VisualApplet>();
         private static StringBuilder s_Output = new StringBuilder();
         private static VisualApplet s_Loading;
+        private static VisualApplet s_Starting;
+        private static string[] s_PendingView;
         private static Result s_LoadResult;
         private static EventDelegate s_MessageBoxCallback;
         private static int s_NextInstance;
@@ -62,6 +64,7 @@ namespace Welririx.UI.Web
         /// <summary>Builds the view from its page; the page hands itself to the applet and runs InitialLoad.</summary>
         internal static Result ShowView(VisualApplet applet, string url, string message)
         {
+            if (s_Starting == applet) { s_PendingView = new[] { url, message }; return Result.Success; }
             Write(message);
             if (string.IsNullOrEmpty(url)) return applet.RunInitialLoad();
             var output = new StringWriter();
@@ -123,7 +126,16 @@ namespace Welririx.UI.Web
             s_Applets.Add(applet);
             Result result = applet.RunSetDefaultValues();
             if (!result.IsSuccess) return result;
-            return (Result)InvokeByArguments(applet, "InitView", args);
+            // As on the platform, the view is built (and InitialLoad runs) once InitView has returned.
+            VisualApplet starting = s_Starting;
+            s_Starting = applet;
+            s_PendingView = null;
+            try { result = (Result)InvokeByArguments(applet, "InitView", args); }
+            finally { s_Starting = starting; }
+            string[] pending = s_PendingView;
+            s_PendingView = null;
+            if (pending != null && result != null && result.IsSuccess && s_Applets.Contains(applet)) result += ShowView(applet, pending[0], pending[1]);
+            return result;
         }
 
         public static Result Open(string moniker, object[] args)
