@@ -135,6 +135,7 @@ namespace Welririx.UI.Web
             string[] pending = s_PendingView;
             s_PendingView = null;
             if (pending != null && result != null && result.IsSuccess && s_Applets.Contains(applet)) result += ShowView(applet, pending[0], pending[1]);
+            if (s_Applets.Contains(applet)) applet.RunSaveStateSettings();
             return result;
         }
 
