@@ -242,6 +242,7 @@ namespace Welririx.UI.Web
                 while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
                 result = e is ResultException ? ((ResultException)e).Result : new Result(0, ResultSeverity.Error, e.GetType().Name + ": " + e.Message, e);
             }
+            FillBoundControls();
             HttpContext.Current = null;
             return "Result: " + (result == null ? "null" : result.ToString()) + Environment.NewLine + s_Output;
         }
@@ -273,6 +274,7 @@ namespace Welririx.UI.Web
                         active.VContext.SourceID = ((string)args[0]).Substring(1);
                         args.RemoveAt(0);
                     }
+                    PostBoundValues(active);
                     Result retrieved = active.RunRetrieveStateSettings();
                     if (retrieved != null && !retrieved.IsSuccess) return retrieved;
                     Result result = (Result)InvokeByArguments(active, words[1], args.ToArray());

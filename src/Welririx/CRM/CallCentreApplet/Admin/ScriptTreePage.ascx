@@ -14,8 +14,8 @@
   <wx:DropDownItem runat="server" Text="URL" Value="URL" />
 </wx:DropDownBox>
 <wx:CheckBox id="cbIsInitiallyExpanded" runat="server" Text="Initially expanded" />
-<wx:EditBox id="ebProblemCode" runat="server" />
-<wx:EditBox id="ebRequestTypeDescription" runat="server" />
+<wx:EditBox id="ebProblemCode" runat="server" Bind="ServiceRequest.RequestType.RequestType" />
+<wx:EditBox id="ebRequestTypeDescription" runat="server" Bind="ServiceRequest.RequestType.RequestDescription" />
 <wx:EditBox id="ebAccessControlID" runat="server" />
 <wx:Button id="btnCreateAccessID" runat="server" Text="Create access ID" />
 <wx:EditBox id="physicalPath" runat="server" />
