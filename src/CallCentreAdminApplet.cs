@@ -3307,11 +3307,11 @@ namespace Welririx.CRM.CallCentre
             {
                 // Set the field to the selected File name.
                 string urlReturned = args[1].ToString();
-                // The file name is everything after the last backslash, and the icon name is
+                // The file name is everything after the last separator, and the icon name is
                 // everything before its first dot: "...\CallCentre\phone.gif" gives "phone.gif"
                 // and "phone". The returned name must contain a dot; otherwise Substring gets a
                 // length of -1 and throws.
-                string fileName = urlReturned.Substring(urlReturned.LastIndexOf('\\') + 1);
+                string fileName = urlReturned.Substring(urlReturned.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                 string tmp = fileName.Substring(0, fileName.IndexOf('.'));
                 SetControlValue(CONTROL_EDITBOX_ICON, tmp);
 

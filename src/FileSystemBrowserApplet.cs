@@ -189,7 +189,7 @@ namespace Welririx.CRM.CallCentre
 
         private string GetFileNameFromFilePath(string filePath,bool extensionRequired)
         {
-            int i = filePath.LastIndexOf(@"\") + 1;
+            int i = filePath.LastIndexOfAny(new[] { '\\', '/' }) + 1;
             string fileNameFromPath = filePath.Substring(i, filePath.Length - (i));
             if (!extensionRequired)
             {

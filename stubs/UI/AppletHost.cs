@@ -242,7 +242,7 @@ namespace Welririx.UI.Web
                 while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
                 result = e is ResultException ? ((ResultException)e).Result : new Result(0, ResultSeverity.Error, e.GetType().Name + ": " + e.Message, e);
             }
-            FillBoundControls();
+            if (words.Length > 0 && words[0] != "set" && words[0] != "show") FillBoundControls();
             HttpContext.Current = null;
             return "Result: " + (result == null ? "null" : result.ToString()) + Environment.NewLine + s_Output;
         }
