@@ -16,7 +16,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public HostSession()
         {
             string source = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(source, "src", "Welririx", "web.config"))) source = Path.GetDirectoryName(source.TrimEnd('/', '\\'));
+            while (!System.IO.File.Exists(Path.Combine(source, "src", "Welririx", "web.config"))) source = Path.GetDirectoryName(source.TrimEnd('/', '\\'));
             WebRoot = Path.Combine(Path.GetTempPath(), "callcentre-tests", Guid.NewGuid().ToString("N"), "Welririx");
             Copy(Path.Combine(source, "src", "Welririx"), WebRoot);
             m_Runner = HostRunner.Create(WebRoot);
@@ -30,10 +30,21 @@ namespace Welririx.CRM.CallCentre.Tests
             return commands.Select(c => m_Runner.Execute(c)).Last();
         }
 
+        /// <summary>Runs a script of commands, one a line, and returns all that the host printed.</summary>
+        public string Script(string script)
+        {
+            return string.Concat(script.Split('\n').Where(l => l.Trim() != "").Select(l => m_Runner.Execute(l.Trim()))).Replace("\r", "");
+        }
+
+        public string File(params string[] path)
+        {
+            return System.IO.File.ReadAllText(Path.Combine(WebRoot, Path.Combine(path)));
+        }
+
         private static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string file in Directory.GetFiles(from)) System.IO.File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
             foreach (string folder in Directory.GetDirectories(from)) Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
         }
     }

@@ -1,0 +1,194 @@
+using System.IO;
+using Xunit;
+
+namespace Welririx.CRM.CallCentre.Tests
+{
+    public class AdminTests
+    {
+        private const string Open = "open Welririx.CRM.CallCentre.CallCentreAdminApplet\n";
+        private const string ScriptTreeTab = "call SelectScriptTree @tbAdmin ScriptTree\ncall SwapScriptTree @tbAdmin ScriptTree\n";
+
+        [Fact]
+        public void OpenShowsTheConfiguredTreeAndWarnsOfNodesTheUserMayNotSee()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "call SelectMap @tbAdmin Map\ncall SwapMap @tbAdmin Map\n" + ScriptTreeTab + "show");
+            Assert.Contains("The current user does not have access to every node in the script tree.", output);
+            Assert.Contains("ebMapDrawerDefaultZoom (EditBox) = 200", output);
+            Assert.Contains("N2: Water", output);
+            Assert.DoesNotContain("Supervisor escalation", output);
+        }
+
+        [Fact]
+        public void TabSettingsAreReadBackWhenTheTabIsLeftAndSaved()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open +
+                "call SelectMap @tbAdmin Map\ncall SwapMap @tbAdmin Map\nset ebMapDrawerDefaultZoom 350\n" +
+                "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\n" +
+                "set ddbScriptLookupMethod DropDownList\nset ebScriptWindowHeight 420\nset ebDropDownWidth 250\nset ebDropDownBlankSelection \"(none)\"\n" +
+                "set ddHomePageUrlType File\nset cbDisableAfterSave true\n" +
+                "set cbPromptIfSaved true\ncall OnPromptIfSavedChanged @cbPromptIfSaved\n" +
+                "set ebPromptIfSavedMessage \"Saved already\"\ncall OnPromptIfSavedMessageChanged @ebPromptIfSavedMessage\n" +
+                "set gdAlwaysEditableControls +ebCallerName\ncall OnAlwaysEditableControlAdd @gdAlwaysEditableControls\n" +
+                "set gdAlwaysDisabledControls +ebAddress\ncall OnAlwaysDisabledControlAdd @gdAlwaysDisabledControls\n" +
+                "set gdAlwaysDisabledControls +ebCity\ncall OnAlwaysDisabledControlAdd @gdAlwaysDisabledControls\n" +
+                "set gdAlwaysDisabledControls -ebCity\ncall OnAlwaysDisabledControlDeleted @gdAlwaysDisabledControls\n" +
+                "call SelectSearch @tbAdmin Search\ncall SwapSearch @tbAdmin Search\nset ebRadius 750.5\nset ebJobAge 30\n" +
+                ScriptTreeTab + "call OnSave @btnSave");
+            Assert.Contains("Attribute ebPromptIfSavedMessage.Enabled = true", output);
+            string config = session.File("CallCentre.config");
+            Assert.Contains("DefaultZoomLevel=\"350\"", config);
+            Assert.Contains("RadiusFromAddress=\"750.5\"", config);
+            Assert.Contains("SRExpireDays=\"30\"", config);
+            Assert.Contains("DropDownList", config);
+            Assert.Contains("420", config);
+            Assert.Contains("(none)", config);
+            Assert.Contains("Saved already", config);
+            Assert.Contains("ebCallerName", config);
+            Assert.Contains("ebAddress", config);
+            Assert.DoesNotContain("ebCity", config);
+        }
+
+        [Fact]
+        public void HomePageIsBrowsedAsAUrl()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\ncall OnBrowseHomePageUrl\nshow");
+            string file = System.Text.RegularExpressions.Regex.Match(output, @"\s(\S+Home\.htm): ").Groups[1].Value;
+            output = session.Script("set tree " + file + "\ncall OnSelect @tree\nshow");
+            Assert.Contains("ebHomePageUrl (EditBox) = http://127.0.0.1/Welririx/CRM/CallCentreApplet/Scripts/Home.htm", output);
+        }
+
+        [Fact]
+        public void ExcludedRequestTypesAreLookedUpCheckedAndRemoved()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "call SelectSearch @tbAdmin Search\ncall SwapSearch @tbAdmin Search\n" +
+                "call OnExcludedRequestTypeAdd\ncall Select NOSUCH\n" +
+                "call OnExcludedRequestTypeAdd\ncall Select WLEAK\n" +
+                "call OnExcludedRequestTypeAdd\ncall Select POTHOLE\n" +
+                "call OnExcludedRequestTypeAdd\ncall Select WLEAK\n" +
+                "set gdExcludedRequestTypes -4\ncall OnExcludedRequestTypeDeleted @gdExcludedRequestTypes\n" +
+                ScriptTreeTab + "call OnSave @btnSave");
+            Assert.Contains("The request type NOSUCH does not exist.", output);
+            Assert.Contains("The request type WLEAK is already in the list.", output);
+            Assert.Contains("JobsListExcludedRequestTypes=\"2\"", session.File("CallCentre.config"));
+        }
+
+        [Fact]
+        public void FormulaIsWrittenEditedPickedClearedAndDeleted()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\n" +
+                "call OnAddCallFormulaSelected\ncall OnNewCalculation\ncall Save \"Add call log\" \"return null;\"\n" +
+                "call OnEditCalculation 105\ncall Save \"Add call log v2\" \"return 2;\"\n" +
+                "set CalcGrid 105\ncall OnNavSelect\nshow\n");
+            Assert.Contains("Window opened: \"On Add Call Formula\"", output);
+            Assert.Contains("EBAddCallFormula (EditBox) = Add call log v2\n", output);
+            Assert.Contains("EBAddCallFormula (EditBox) = \n", session.Script("call OnClearAddCallFormula\nshow"));
+            output = session.Script("call OnAddCallFormulaSelected\nset CalcGrid -105\ncall OnDeleteCalculation\ncall RefreshGrid\nshow");
+            Assert.DoesNotContain("Add call log v2", output);
+        }
+
+        [Fact]
+        public void FormulaThatDoesNotCompileIsRefused()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\n" +
+                "call OnAddCallFormulaSelected\ncall OnNewCalculation\ncall Save \"Broken\" \"return ;;(\"");
+            Assert.Contains("The formula does not compile", output);
+        }
+
+        [Fact]
+        public void DefaultFormulasAreGenerated()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\ncall LoadDefaultFormulas\nshow");
+            Assert.Contains("ebFromAddressFormula (EditBox) = PopulateFromAddressFormulaDefault", output);
+            Assert.Contains("ebBeforeSaveFormula (EditBox) = BeforeSaveFormulaDefault", output);
+        }
+
+        [Fact]
+        public void ScriptNodeIsAddedRenamedAndEdited()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N5\n");
+            string added = System.Text.RegularExpressions.Regex.Match(output, "CmdAddTreeNode\\(\"theProblemTree\", \"N5\", (N\\d+):Blank").Groups[1].Value;
+            output = session.Script("set theProblemTree " + added + "\ncall OnNodeSelected @theProblemTree\n" +
+                "set ebName \"Pothole depth\"\ncall OnNameChanged @ebName\n" +
+                "set ebIcon road\ncall OnIconChanged @ebIcon\n" +
+                "set ddUrlType File\ncall OnUrlTypeChanged @ddUrlType\n" +
+                "set cbIsInitiallyExpanded true\ncall OnIsExpandedChanged @cbIsInitiallyExpanded\n" +
+                "set ebProblemCode POTHOLE\ncall OnServiceRequestTypeChanged @ebProblemCode\n" +
+                "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnRemoveRequestType\n" +
+                "set theProblemTree " + added + "\ncall OnNodeSelected @theProblemTree\n" +
+                "call OnServiceRequestTypePopup @ebProblemCode\ncall Select NOWATER\n" +
+                "call OnSave @btnSave");
+            Assert.Contains("CmdTreeSetNodeText(\"theProblemTree\", \"" + added + "\", \"Pothole depth\")", output);
+            Assert.EndsWith("Result: Success\n", output);
+            Assert.Contains("Pothole depth", session.File("CRM", "CallCentreApplet", "Scripts", "ScriptPage_" + added + ".htm"));
+            string config = session.File("CallCentre.config");
+            Assert.Contains("Name=\"Pothole depth\" IsInitiallyExpanded=\"True\"", config);
+            Assert.Contains("ProblemCode=\"NOWATER\"", config);
+        }
+
+        [Fact]
+        public void SaveReportsAnEndNodeWithoutARequestType()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnRemoveRequestType\ncall OnSave @btnSave");
+            Assert.Contains("Result: Warning 0: The node \"Call Centre -> Roads\" does not have a Request Type.", output);
+            Assert.Contains("ProblemCode=\"POTHOLE\"", session.File("CallCentre.config"));
+        }
+
+        [Fact]
+        public void RemovedNodeLeavesTheTreeAndItsPageIsDeletedOnSave()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N5\n");
+            string added = System.Text.RegularExpressions.Regex.Match(output, "CmdAddTreeNode\\(\"theProblemTree\", \"N5\", (N\\d+):").Groups[1].Value;
+            string page = Path.Combine(session.WebRoot, "CRM", "CallCentreApplet", "Scripts", "ScriptPage_" + added + ".htm");
+            session.Script("set theProblemTree " + added + "\ncall OnNodeSelected @theProblemTree\nset ebName Depth\ncall OnNameChanged @ebName");
+            Assert.True(System.IO.File.Exists(page));
+            output = session.Script("call OnRemoveScriptNode " + added + "\ncall OnSave @btnSave");
+            Assert.Contains("CmdTreeDeleteNode(\"theProblemTree\", \"" + added + "\")", output);
+            Assert.False(System.IO.File.Exists(page));
+            Assert.DoesNotContain("Depth", session.File("CallCentre.config"));
+        }
+
+        [Fact]
+        public void TreeIsFilteredByRequestTypeAndPriority()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N2\ncall OnScriptTreeNeedsChildren @theProblemTree\n" +
+                "set EBFilterProblemType NOWATER\ncall OnProblemCodeFilter @EBFilterProblemType");
+            Assert.Contains("CmdTreeDeleteNode(\"theProblemTree\", \"N5\")", output);
+            Assert.DoesNotContain("CmdTreeDeleteNode(\"theProblemTree\", \"N8\")", output);
+        }
+
+        [Fact]
+        public void AccessIdIsCreatedForTheNodeOnceTheUserAgrees()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnCreateAccessID @btnCreateAccessID\n");
+            Assert.Contains("MessageBox YesNo:", output);
+            Assert.DoesNotContain("AccessID=\"5003\"", session.File("CallCentre.config"));
+            session.Script("answer Yes");
+            Assert.Contains("TreeIcon=\"road\" AccessID=\"5003\"", session.File("CallCentre.config"));
+        }
+
+        [Fact]
+        public void DetailPageIsChosenCreatedAndSaved()
+        {
+            var session = new HostSession();
+            string output = session.Script("open Welririx.CRM.CallCentre.CallCentreCreateDetailPageApplet 100\n" +
+                "call GetPage\nset rbaDetail 3\ncall OnNext\nset SystemSearchGrid 101\ncall SelectRecord\n" +
+                "call GetPage\nset rbaDetail 1\ncall OnNext\ncall Create Welririx.CRM.CallCentre.DetailPages BurstMain\n" +
+                "call GetEventHandler\nset CalcGrid 103\ncall OnNavSelect\ncall OnFormulaChange\ncall SaveDetailPage");
+            Assert.Contains("Window closed: Welririx.CRM.CallCentre.DetailPages.RoadDamage, 3", output);
+            Assert.Contains("Window closed: Welririx.CRM.CallCentre.DetailPages.BurstMain, 1", output);
+            Assert.EndsWith("Window closed: 1\n", output);
+        }
+    }
+}
