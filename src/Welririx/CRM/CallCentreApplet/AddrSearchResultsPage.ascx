@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<wx:Grid id="AddrGrid" runat="server" />

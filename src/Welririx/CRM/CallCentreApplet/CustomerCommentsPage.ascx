@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<wx:HTMLComments id="CustomerComments" runat="server" />

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<wx:UserControlContainer id="UCCDetailPage" runat="server" />

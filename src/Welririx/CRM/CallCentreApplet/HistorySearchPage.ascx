@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<wx:Grid id="gdHistory" runat="server" />

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<wx:GroupBox id="gbHomePage" runat="server" />

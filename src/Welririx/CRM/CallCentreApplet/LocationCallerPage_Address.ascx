@@ -1,0 +1,5 @@
+<%@ Control Language="C#" %>
+<wx:UserControlContainer id="uccAddress" runat="server" AppletMoniker="Welririx.Property.AddressCompactApplet" />
+<wx:CheckBox id="CB_Water" runat="server" Text="Water" />
+<wx:CheckBox id="CB_Sewer" runat="server" Text="Sewer" />
+<wx:CheckBox id="cdLocationSet" runat="server" Visible="false" />

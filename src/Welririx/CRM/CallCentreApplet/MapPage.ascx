@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<wx:MapDrawer id="Map1" runat="server" />

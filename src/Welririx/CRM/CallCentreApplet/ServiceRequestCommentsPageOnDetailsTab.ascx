@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<wx:HTMLComments id="SRCommentsOnDetailsTab" runat="server" />
