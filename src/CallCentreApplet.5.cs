@@ -10,29 +10,20 @@ using Welririx.Core.Data.Paging;
 using Welririx.Core.AccessControl;
 using Welririx.Core.ConfigurationNew;
 using Welririx.Core.ConfigurationNew.Derived.CallCentre;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 
 using Welririx.UI.Web;
-using Welririx.UI.Web.MenuControl;
 using Welririx.UI.Web.Events;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Controls.CmdShowMessageBox;
+using static Welririx.UI.Web.Controls.CmdShowMessageBox;
 
 using Welririx.CRM;
-using Welririx.Contact;
-using Welririx.Meta.Data;
 using Welririx.Billing;
 using Welririx.Property;
-using Welririx.Macromedia;
 using Welririx.Resources;
-using Welririx.Specialised;
 using Welririx.WorkManagement;
-using Welririx.GeoSpatial.Impl.MapObjects2;
 using Welririx.Search;
 using Welririx.AssetManagement;
-using Welririx.Requests;
-using Welririx.Regulate;
-using Welririx.Core.Security;
 
 namespace Welririx.CRM.CallCentre
 {

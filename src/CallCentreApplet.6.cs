@@ -10,16 +10,11 @@ using Welririx.Core.ConfigurationNew.Derived.CallCentre;
 using Welririx.Core.Data;
 using Welririx.Core.Data.Paging;
 using Welririx.Property;
-using Welririx.Property.GIS;
-using Welririx.Property.GIS.Events;
 using Welririx.Resources;
 using Welririx.Search;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
-using Welririx.UI.Web.Events.Actions;
-using Welririx.CRM.CallCentre.GIS;
-using Welririx.UI.Web.Toolbox;
 
 namespace Welririx.CRM.CallCentre
 {

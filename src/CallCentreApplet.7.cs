@@ -7,7 +7,6 @@ using Welririx.Core;
 using Welririx.Core.ConfigurationNew.Derived.CallCentre;
 using Welririx.Core.Data.Paging;
 using Welririx.GIS;
-using Welririx.GISLib;
 using Welririx.Search;
 using Welririx.UI.Web.Controls;
 

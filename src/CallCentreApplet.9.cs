@@ -16,24 +16,12 @@ using Welririx.Core.ConfigurationNew.Derived;
 using Welririx.Core.ConfigurationNew.Derived.CallCentre;
 using Welririx.Core.Data;
 using Welririx.Core.Data.Paging;
-using Welririx.Core.Data.History;
-using Welririx.Core.Extensibility;
-using Welririx.Core.ExtensibilityCommon;
-using Welririx.Configuration;
-using Welririx.Core.Implements.Security;
-using Welririx.Core.Implements.Security.Serializable;
-using Welririx.Core.Security;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 
 using Welririx.Search;
-using Welririx.Data;
 
 using Welririx.CRM;
-using Welririx.CRM.Data;
-using Welririx.Address;
-using Welririx.Contact;
-using Welririx.Core.IServices;
 using System.Linq;
 
 namespace Welririx.CRM.CallCentre

@@ -7,30 +7,15 @@ using System.Web.UI;
 
 using Welririx.Core;
 using Welririx.Core.AccessControl;
-using Welririx.Core.Alert;
 using Welririx.Core.Business;
-using Welririx.Core.Data.Builder;
-using Welririx.Core.Data.Command;
-using Welririx.Core.Data.Criteria;
 using Welririx.Core.Data.Paging;
-using Welririx.Core.QueryLibrary.QQL;
-using Welririx.Core.Record.Structure;
 using Welririx.GIS;
-using Welririx.Map;
-using Welririx.Organization;
 using Welririx.Property;
-using Welririx.CRM.ServiceRequest;
-using Welririx.Resource.Asset;
-using Welririx.Workflow.Event;
-using Welririx.Core.QueryLibrary;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
-using Welririx.Core.Configuration;
 using Welririx.Search;
-using Welririx.Core.ICMCore;
 using Welririx.Core.ConfigurationNew.Derived.CallCentre;
 #if (!CoreV5)
-using Welririx.Core.ConfigurationOld;
 #else
 using Welririx.Core.ConfigurationMigration.Derived.CallCentre;
 #endif
@@ -39,7 +24,6 @@ using System.Web.UI.WebControls;
 using System.IO;
 using System.Xml.Serialization;
 using System.Text;
-using Welririx.Common;
 using System.Web;
 using System.Linq;
 using Welririx.Core.ConfigurationNew;

@@ -6,21 +6,10 @@ using System.Web.UI.WebControls;
 using Welririx.Core.Business;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
-using Welririx.LegacyPresentation;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web;
-using Welririx.UI.Web.HTML;
 using Welririx.CRM;
-using Welririx.CRM.Data;
-using Welririx.CRM.Resources;
-using Welririx.CRM.Addresses;
-using Welririx.CRM.Addresses.Data;
 using Welririx.CRM.CallCentre;
-using Welririx.CRM.CallCentre.Data;
-using Welririx.LandManagement.Parcels;
-using Welririx.LandManagement;
-using Welririx.LandManagement.Parcels.Data;
-using Welririx.D2D;
 using Welririx.Resources;
 
 namespace Welririx.CRM.CallCentre

@@ -7,8 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web;
-using Welririx.UI.Web.Utility;
-using Welririx.UI.Web.HTML;
 
 namespace Welririx.CRM.CallCentre
 {

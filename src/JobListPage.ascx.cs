@@ -7,11 +7,8 @@ using System.Web.UI.HtmlControls;
 // extra using
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web;
-using Welririx.UI.Web.HTML;
 using Welririx.Core;
 using Welririx.CRM;
-using Welririx.CRM.Data;
-using Welririx.CRM.Resources;
 
 namespace Welririx.CRM.CallCentre
 {

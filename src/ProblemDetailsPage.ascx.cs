@@ -7,10 +7,7 @@ using System.Web.UI.HtmlControls;
 // Extra using
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web;
-using Welririx.UI.Web.Utility;
-using Welririx.UI.Web.HTML;
 using Welririx.CRM;
-using Welririx.CRM.Data;
 using Welririx.Core;
 using Welririx.Core.Business;
 

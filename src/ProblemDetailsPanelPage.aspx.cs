@@ -3,9 +3,6 @@ using System;
 using Welririx.UI.Web.Controls;
 using Welririx.CRM;
 using Welririx.Core;
-using Welririx.User.Authentication;
-using Welririx.User.Authorisation;
-using Welririx.UI.Web.Controls.Design;
 namespace Welririx.CRM.CallCentre
 {
 	/// <summary>

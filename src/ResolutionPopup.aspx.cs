@@ -3,8 +3,6 @@ using System;
 using Welririx.UI.Web.Controls;
 using Welririx.CRM;
 using Welririx.Core;
-using Welririx.User.Authentication;
-using Welririx.User.Authorisation;
 
 namespace Welririx.CRM.CallCentre
 {

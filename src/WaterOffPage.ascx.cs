@@ -7,13 +7,9 @@ using System.Web.UI.HtmlControls;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.CRM;
-using Welririx.UI.Web.Controls.Input;
 using Welririx.Core;
 
-using Welririx.X.ContactManager;
-using Welririx.AddressManager;
 using Welririx.Core.Business;
-using Welririx.Core.Library;
 
 
 
