@@ -55,7 +55,7 @@ namespace Welririx.CRM.CallCentre
 			{
 				SchemaLoader schl = ServerApplication.GetSchemaLoader(CurrentUser.GetProvider());
 				CDBSchema schema = null;
-				ret = schl.GenerateSchemaByCommonID(VAR_CRM, VAR_SERVICE_REQUEST + ".Priority", ref schema);
+				ret = schl.GenerateSchemaByCommonID(VAR_CRM, VAR_SERVICE_REQUEST + ".Priority", out schema);
 				if(ret.IsSuccess)
 				{
 					ret = schl.AddToSchemaByCommonID(VAR_CRM, VAR_SERVICE_REQUEST + ".Responsibility", ref schema);
@@ -79,7 +79,7 @@ namespace Welririx.CRM.CallCentre
 				if(ret.IsSuccess)
 				{
 					ds.MaxRecords = ServerApplication.SysConfig.MaximumLookups;
-					ret = ds.Select_AsSingleTable(oSelects, oWhere, null, ref odsp);
+					ret = ds.Select_AsSingleTable(oSelects, oWhere, null, out odsp);
 				}
 			}
 

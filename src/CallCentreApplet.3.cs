@@ -464,7 +464,7 @@ namespace Welririx.CRM.CallCentre
             DateTime dtInitialCallTime;
             dtInitialCallTime = DateTime.MinValue;
             DateTime dtCallTime = (DateTime)GetStateValue(m_CallStartTime);
-            serv.RequestType.CalculateResolveDueDate(dtCallTime, out dtInitialCallTime);
+            serv.RequestType.CalculateResolveDueDate(dtCallTime, ref dtInitialCallTime);
 
             hr += base.SetControlValue(base.GetDecoratedName(CONTROL_EDITBOX_DUE_DATE), dtInitialCallTime);
 

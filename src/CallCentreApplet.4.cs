@@ -59,7 +59,7 @@ namespace Welririx.CRM.CallCentre
         private int GetSelectedControlNodeDepth()
         {
             Hashtable controlNodeLinks = (Hashtable)GetStateValue(STATE_VARIABLE_CONTROL_NODE_LINKS);
-            return ((int)controlNodeLinks[Context.SourceID]);
+            return ((int)controlNodeLinks[VContext.SourceID]);
         }
         public Result ProblemDDSelected()
         {

@@ -46,19 +46,19 @@ namespace Welririx.CRM.CallCentre
                 bool bIsParcel = false;
                 bool bOkToSave = true;                //'buffers' the CanCreateSRWithoutAddress check so that it runs, wherein the user is warned, before the save.
 
-                base.Log("before ValidateChildApplets()");
+                Log("before ValidateChildApplets()");
 
-                    base.Log("afterValidateChildApplets()");
+                    Log("afterValidateChildApplets()");
 
                     if (sr != null && cc != null)
                     {
-                        base.Log("before Get Address key");
+                        Log("before Get Address key");
                         int addrKey = 1;
 
                         res = GetAddressKey(out addrKey);
                         if (res.IsSuccess)
                         {
-                            base.Log("before  AssignAddressKey");
+                            Log("before  AssignAddressKey");
                             res = AssignAddressKey(addrKey);
                         }
 
@@ -224,12 +224,12 @@ namespace Welririx.CRM.CallCentre
 
                     if (Config.BeforeSaveEventKey != 0)
                     {
-                        base.Log("before invoke beforeSave formula");
+                        Log("before invoke beforeSave formula");
                         object o;
                         res = ServerApplication.InvokeSpecificEvent(Config.BeforeSaveEventKey, base.CurrentUser,
                             out o /* retval*/, sr /*args*/, cc /*args*/, problemCode /*args*/);
                         CheckResult(res);
-                        base.Log("after invoke beforeSave formula");
+                        Log("after invoke beforeSave formula");
                         if (cc.Contact.ContactKey > 1)
                         { // since we aren't posting or returning a parcel, only update contact if we found one
                             res = cc.Contact.Update();
@@ -253,7 +253,7 @@ namespace Welririx.CRM.CallCentre
                     rt.CalculateInspCompDueDate(start, ref inspCompDateDue);
                     rt.CalculateResolveDueDate(start, ref resolveDateDue);
 
-                    base.Log("before save service request");
+                    Log("before save service request");
 
                     AssociatedItemsHandler itemsHandler = new AssociatedItemsHandler(base.VContext);
                     List<AssociatedItems> associatedItems = new List<AssociatedItems>();
@@ -266,18 +266,18 @@ namespace Welririx.CRM.CallCentre
 
                     if (bAddingNewCaller)
                     {
-                        base.Log("before load saved service request");
+                        Log("before load saved service request");
                         res = LoadExistingRequestForAddingCallerFromDuplicateRequestCheck(sr.ServiceRequestNumber);
-                        base.Log("after load saved service request");
+                        Log("after load saved service request");
                     }
                     else
                     {
                         SaveStateValue(STATE_VARIABLE_CURRENT_SR_SAVED, true);
                         SaveStateValue("ServiceRequestNumber", sr.ServiceRequestNumber);
 
-                        base.Log("before toggling controls");
+                        Log("before toggling controls");
                         this.ToggleNonEditableControls();
-                        base.Log("after toggling controls");
+                        Log("after toggling controls");
                     }
 
                     if (res.IsSuccess)

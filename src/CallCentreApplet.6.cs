@@ -222,7 +222,7 @@ namespace Welririx.CRM.CallCentre
             {
                 result = (bool) GetControlValue(controlid);
             }
-            catch (Welririx.Core.WelririxException)
+            catch (WelririxException)
             {
             }
             catch (Exception)
@@ -451,7 +451,7 @@ namespace Welririx.CRM.CallCentre
                             {
                                 case DataLoadingType.WaterOff:
                                         if ((oPostFilter != null) && (oPostFilter.Count > 0))
-                                            oResult = dsMapSourceRows.Select_AsSingleTable(dp, oPostFilter, ref oDataSet);
+                                            oResult = dsMapSourceRows.Select_AsSingleTable(dp, oPostFilter, out oDataSet);
                                         else
                                             oResult = dsMapSourceRows.Select_AsSingleTable(dp, ref oDataSet);
                                         break;
@@ -459,7 +459,7 @@ namespace Welririx.CRM.CallCentre
                                         if (((DBOperativeCollection) oSources).Count > 0)
                                         {
                                             if ((oPostFilter != null) && (oPostFilter.Count > 0))
-                                                oResult = dsMapSourceRows.Select_AsSingleTable((DBOperativeCollection) oSources, (DBOperativeCollection) oEvent, oPostFilter, ref oDataSet);
+                                                oResult = dsMapSourceRows.Select_AsSingleTable((DBOperativeCollection) oSources, (DBOperativeCollection) oEvent, oPostFilter, out oDataSet);
                                             else
                                                 oResult = dsMapSourceRows.Select_AsSingleTable((DBOperativeCollection) oSources, (DBOperativeCollection) oEvent, ref oDataSet);
                                         }

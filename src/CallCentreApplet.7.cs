@@ -152,7 +152,7 @@ namespace Welririx.CRM.CallCentre
 
         private void LoadURL(string URL, ScriptURLType LastScriptURLType)
         {
-            Rule_swapPages(UCC_PAGE_SCRIPT, URL);
+            Rule_swapPages(UCC_PAGE_SCRIPT, URL, true);
 
         }
         private void ReSyncScript()
@@ -276,7 +276,7 @@ namespace Welririx.CRM.CallCentre
 
         private void RefreshOnRequestTypeChange(IServiceRequest oSR)
         {
-            Result theRes = ValidateAddressAndUpdateGIS();
+            Result theRes = ValidateAddressAndUpdateGIS(false);
 
             if (theRes.IsSuccess)
             {
@@ -1055,7 +1055,7 @@ namespace Welririx.CRM.CallCentre
                 }
                 else
                 {
-                    result = this.OpenMessageBox(Translator.Translate(CallCentrePhrases.SelectExistingRequest));
+                    result = this.OpenMessageBox(LoadLocalString("SelectExistingRequest"));
                 }
             }
             catch (WelririxException hExp)

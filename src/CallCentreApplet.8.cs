@@ -695,11 +695,11 @@ namespace Welririx.CRM.CallCentre
 				CDBSchema oSchema = null;
 				oResult = oSchemaLoader.GenerateSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".Contact", out oSchema );
 				if ( oResult.IsSuccess )
-					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".TakenBy", out oSchema );
+					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".TakenBy", ref oSchema );
 				if ( oResult.IsSuccess )
-					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".Contact.Identity", out oSchema );
+					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".Contact.Identity", ref oSchema );
 				if ( oResult.IsSuccess )
-					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".ServiceRequest", out oSchema );
+					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".ServiceRequest", ref oSchema );
 				if ( oResult.IsSuccess )
 					oResult = oDataSource.Init( oSchema, CurrentUser.GetProvider() );
 				if ( oResult.IsSuccess )

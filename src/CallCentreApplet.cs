@@ -471,7 +471,7 @@ namespace Welririx.CRM.CallCentre
 
 		private void PreloadTabPane(string TabPaneID)
 		{
-			Page page = VContext.Page;
+			var page = VContext.Page;
 			Result sRes = null;
 			TabPane tabPane = null;
 

@@ -469,7 +469,7 @@ namespace Welririx.CRM.CallCentre
         private Result AddCompToList(String p_sMoniker, object p_oKey, ref List<IComponent> p_oComps)
         {
             Result rs = Result.Success;
-            IComponent comp = NewComponent(p_sMoniker, CurrentUser);
+            IComponent comp = (IComponent)NewComponent(p_sMoniker, CurrentUser);
             if (comp != null)
             {
                 comp.PrimaryKey = p_oKey;

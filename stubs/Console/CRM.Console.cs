@@ -246,15 +246,15 @@ namespace Welririx.CRM
             base.FromRow(row);
             Contact = new Contact { ContactKey = Column(row, "ContactKey") };
             if (Contact.ContactKey > 0) Contact.LoadByKey();
-            TakenBy = new Employee { EmployeeID = Column(row, "TakenByEmployeeID") };
-            if (TakenBy.EmployeeID > 0) TakenBy.LoadByID();
+            TakenBy = new Employee { EmployeeID = Text(row, "TakenByEmployeeID") };
+            if (TakenBy.EmployeeID != "") TakenBy.LoadByID();
         }
 
         protected override void ToRow(DataRow row)
         {
             base.ToRow(row);
             SetColumn(row, "ContactKey", Contact == null ? 0 : Contact.ContactKey);
-            SetColumn(row, "TakenByEmployeeID", TakenBy == null ? 0 : TakenBy.EmployeeID);
+            SetColumn(row, "TakenByEmployeeID", TakenBy == null ? "" : TakenBy.EmployeeID);
         }
 
         public override Result Clear() { Result res = base.Clear(); Contact = new Contact(); TakenBy = new Employee(); return res; }
@@ -298,8 +298,8 @@ namespace Welririx.CRM
         IServiceRequestSeverity Severity { get; set; }
         CodedValue Priority { get; }
         CodedValue Resolution { get; }
-        CodedValue Responsibility { get; }
-        CodedValue Project { get; }
+        CodedValue Responsibility { get; set; }
+        CodedValue Project { get; set; }
         IAddress Address { get; set; }
         IParcel Parcel { get; set; }
         Welririx.AssetManagement.IAsset Asset { get; set; }
@@ -336,8 +336,8 @@ namespace Welririx.CRM
         private IServiceRequestSeverity m_Severity = new ServiceRequestSeverity();
         private readonly CodedValue m_Priority = new CodedValue("Priority");
         private readonly CodedValue m_Resolution = new CodedValue("Resolution");
-        private readonly CodedValue m_Responsibility = new CodedValue("Responsibility");
-        private readonly CodedValue m_Project = new CodedValue("Project");
+        private CodedValue m_Responsibility = new CodedValue("Responsibility");
+        private CodedValue m_Project = new CodedValue("Project");
         private IAddress m_Address = new Address();
 
         public int ServiceRequestNumber { get { return ServiceRequestKey; } set { ServiceRequestKey = value; } }
@@ -363,8 +363,8 @@ namespace Welririx.CRM
         public IServiceRequestSeverity Severity { get { return m_Severity; } set { m_Severity = value; } }
         public CodedValue Priority { get { return m_Priority; } }
         public CodedValue Resolution { get { return m_Resolution; } }
-        public CodedValue Responsibility { get { return m_Responsibility; } }
-        public CodedValue Project { get { return m_Project; } }
+        public CodedValue Responsibility { get { return m_Responsibility; } set { m_Responsibility = value; } }
+        public CodedValue Project { get { return m_Project; } set { m_Project = value; } }
         public IAddress Address { get { return m_Address; } set { m_Address = value; } }
         public IParcel Parcel { get; set; } = new Parcel();
         public Welririx.AssetManagement.IAsset Asset { get; set; } = new Welririx.AssetManagement.Asset();
@@ -388,10 +388,10 @@ namespace Welririx.CRM
             base.FromRow(row);
             RequestType = new ServiceRequestType { RequestTypeKey = Column(row, "RequestTypeKey") };
             if (RequestType.RequestTypeKey > 0) RequestType.LoadByKey();
-            m_TakenBy = new Employee { EmployeeID = Column(row, "TakenByEmployeeID") };
-            if (m_TakenBy.EmployeeID > 0) m_TakenBy.LoadByID();
-            m_Inspector = new Employee { EmployeeID = Column(row, "InspectorEmployeeID") };
-            if (m_Inspector.EmployeeID > 0) m_Inspector.LoadByID();
+            m_TakenBy = new Employee { EmployeeID = Text(row, "TakenByEmployeeID") };
+            if (m_TakenBy.EmployeeID != "") m_TakenBy.LoadByID();
+            m_Inspector = new Employee { EmployeeID = Text(row, "InspectorEmployeeID") };
+            if (m_Inspector.EmployeeID != "") m_Inspector.LoadByID();
             m_Impact = new ServiceRequestImpact { ServiceRequestImpactKey = Column(row, "ServiceRequestImpactKey") };
             if (m_Impact.ServiceRequestImpactKey > 1) m_Impact.LoadByKey();
             m_Severity = new ServiceRequestSeverity { ServiceRequestSeverityKey = Column(row, "ServiceRequestSeverityKey") };
@@ -408,8 +408,8 @@ namespace Welririx.CRM
         {
             base.ToRow(row);
             SetColumn(row, "RequestTypeKey", RequestType == null ? 0 : RequestType.RequestTypeKey);
-            SetColumn(row, "TakenByEmployeeID", m_TakenBy == null ? 0 : m_TakenBy.EmployeeID);
-            SetColumn(row, "InspectorEmployeeID", m_Inspector == null ? 0 : m_Inspector.EmployeeID);
+            SetColumn(row, "TakenByEmployeeID", m_TakenBy == null ? "" : m_TakenBy.EmployeeID);
+            SetColumn(row, "InspectorEmployeeID", m_Inspector == null ? "" : m_Inspector.EmployeeID);
             SetColumn(row, "ServiceRequestImpactKey", m_Impact.ServiceRequestImpactKey);
             SetColumn(row, "ServiceRequestSeverityKey", m_Severity.ServiceRequestSeverityKey);
             SetColumn(row, "AddressKey", m_Address == null ? 0 : m_Address.AddressKey);

@@ -16,6 +16,7 @@ namespace Welririx.Core.Data.Paging
     {
         public DataTablePager() { }
         public DataTablePager(DataTable table) : base(table == null ? "" : table.TableName) { if (table != null) Merge(table); }
+        public new DataTablePager Copy() { return new DataTablePager(this); }
     }
 
     public partial class DataSetPager

@@ -142,6 +142,7 @@ namespace Welririx.Resources
         string PagerPIN { get; set; }
         string MobileNumber { get; set; }
         string EMailAddress { get; set; }
+        Result Load();
         Result LoadByKey();
         Result Update();
         Result CopyFrom(IContact other);

@@ -28,7 +28,7 @@ namespace Welririx.Core.AccessControl
             {
                 DataRow user = Store.Find("User", "UserName", UserName);
                 var employee = new Welririx.Resources.Employee();
-                employee.EmployeeID = user == null ? 0 : Store.ToInt(user["EmployeeID"]);
+                employee.EmployeeID = user == null ? "" : user["EmployeeID"].ToString();
                 employee.LoadByID();
                 return employee;
             }
@@ -64,7 +64,7 @@ namespace Welririx.Resources
 
     public partial interface IEmployee
     {
-        int EmployeeID { get; set; }
+        string EmployeeID { get; set; }
         string FirstName { get; set; }
         string LastName { get; set; }
         Result LoadByID();
@@ -74,7 +74,7 @@ namespace Welririx.Resources
     {
         protected override string TableName { get { return "Employee"; } }
         protected override string KeyField { get { return "EmployeeID"; } }
-        public int EmployeeID { get; set; }
+        public string EmployeeID { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
         public Result LoadByID() { return LoadByKey(); }

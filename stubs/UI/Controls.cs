@@ -102,7 +102,7 @@ namespace Welririx.UI.Web.Controls
 
         public List<DropDownItem> Items { get { return m_Items; } }
         public string SelectedValue { get; set; }
-        public string NoneValue { get; set; }
+        public DropDownItem NoneValue { get; set; }
         public string OnSelectRule { get; set; }
         public bool UseExtendedValues { get; set; }
         public bool IsVisible { get { return Visible; } set { Visible = value; } }
@@ -162,7 +162,7 @@ namespace Welririx.UI.Web.Controls
     public partial class TabPane : Panel, IValueControl
     {
         public string SelectedTab { get; set; }
-        public IEnumerable<TabPage> Pages { get { return Controls.OfType<TabPage>(); } }
+        public TabPageCollection Pages { get { return new TabPageCollection(this); } }
         public object Value { get { return SelectedTab; } set { SelectedTab = Convert.ToString(value); } }
         public void SetUserInput(string input) { SelectedTab = input; }
         public string Show() { return SelectedTab; }
@@ -187,9 +187,9 @@ namespace Welririx.UI.Web.Controls
         public int DeleteAccessID { get; set; }
         public bool SendSelectedRow { get; set; }
         public bool UseBindForId { get; set; }
-        public IEnumerable<GridColumn> Columns { get { return Controls.OfType<GridColumn>(); } }
+        public GridColumnCollection Columns { get { return new GridColumnCollection(this); } }
 
-        public void AddData(DataTable data) { m_State.AddData(data); }
+        public Result AddData(DataTable data) { return m_State.AddData(data); }
 
         public object Value { get { return m_State; } set { } }
         public void SetUserInput(string input) { m_State.SetUserInput(input); }
@@ -232,7 +232,7 @@ namespace Welririx.UI.Web.Controls
         public string KeyColumn { get; set; }
         public object SelectedKey { get; set; }
         public DataView Data { get { return m_Data; } }
-        public DataColumnCollection Columns { get { return m_Data.Table.Columns; } }
+        public GridColumnCollection Columns { get { return new GridColumnCollection(m_Data.Table); } }
         public List<GridRow> AddedRows { get { return m_AddedRows; } }
         public ArrayList DeletedKeys { get { return m_DeletedKeys; } }
 
@@ -274,7 +274,7 @@ namespace Welririx.UI.Web.Controls
 
         public Result Refresh(bool clear) { return Result.Success; }
 
-        public void ClearData() { AddData(new DataTable()); }
+        public Result ClearData() { return AddData(new DataTable()); }
 
         public void SetUserInput(string input)
         {

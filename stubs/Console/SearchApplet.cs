@@ -1,0 +1,186 @@
+// Stand-in for the platform: the search applet base that the call centre console derives from, and the
+// applet members the console calls (children embedded in its view, popups, page extensions).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web.UI;
+using Welririx.Core;
+using Welririx.Core.Data;
+using Welririx.UI.Web;
+using Welririx.UI.Web.Controls;
+using Welririx.UI.Web.Events;
+
+namespace Welririx.Search
+{
+    public abstract partial class SearchApplet : Welririx.UI.Web.VisualApplet
+    {
+        public virtual bool SearchPerformFromWindow { get; set; }
+        public virtual bool SearchPerformToWindow { get; set; }
+    }
+}
+
+namespace Welririx.UI.Web.Controls
+{
+    public partial class CmdRenderScript : Command
+    {
+        public CmdRenderScript(string script) : base(script) { }
+    }
+
+    public partial class AgencyPageExtension
+    {
+        public string AppletMoniker { get; set; }
+        public string ChildMoniker { get; set; }
+    }
+
+    public partial class AgencyPageExtensionColl : IEnumerable<AgencyPageExtension>
+    {
+        public List<AgencyPageExtension> List { get; } = new List<AgencyPageExtension>();
+        public void Add(AgencyPageExtension extension) { List.Add(extension); }
+        public IEnumerator<AgencyPageExtension> GetEnumerator() { return List.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return List.GetEnumerator(); }
+    }
+}
+
+namespace Welririx.UI.Web.Controls
+{
+    /// <summary>The map control; its value is the map state the applet hands it.</summary>
+    public partial class MapDrawer : System.Web.UI.WebControls.WebControl, IValueControl
+    {
+        public object Value { get; set; }
+        public void SetUserInput(string input) { }
+        public string Show() { return Value == null ? "" : Value.GetType().Name; }
+    }
+}
+
+namespace Welririx.UI.Web.Controls
+{
+    public partial class Label { public string InfoViewer { get; set; } }
+
+    public partial class TabPage
+    {
+        /// <summary>Loads a user control into the tab.</summary>
+        public Result LoadContent(string url)
+        {
+            Control content = Page.LoadControl("~/" + url.TrimStart('~', '/'));
+            content.ID = ID + "_content";
+            Controls.Clear();
+            Controls.Add(content);
+            return Result.Success;
+        }
+    }
+
+    public partial class TabPageCollection : IEnumerable<TabPage>
+    {
+        private readonly TabPane m_Pane;
+        public TabPageCollection(TabPane pane) { m_Pane = pane; }
+        public void Add(TabPage page) { m_Pane.Controls.Add(page); }
+        public IEnumerator<TabPage> GetEnumerator() { return m_Pane.Controls.OfType<TabPage>().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    /// <summary>The columns of a grid (its column controls) or of a grid state (its data columns).</summary>
+    public partial class GridColumnCollection : IEnumerable<GridColumn>
+    {
+        private readonly Control m_Grid;
+        private readonly System.Data.DataTable m_Table;
+        public GridColumnCollection(Control grid) { m_Grid = grid; }
+        public GridColumnCollection(System.Data.DataTable table) { m_Table = table; }
+
+        public void Remove(GridColumn column)
+        {
+            if (m_Grid != null) m_Grid.Controls.Remove(column);
+            else if (m_Table.Columns.Contains(column.Bind)) m_Table.Columns.Remove(column.Bind);
+        }
+
+        public IEnumerator<GridColumn> GetEnumerator()
+        {
+            IEnumerable<GridColumn> columns = m_Grid != null ? m_Grid.Controls.OfType<GridColumn>().ToList()
+                : m_Table.Columns.Cast<System.Data.DataColumn>().Select(c => new GridColumn { ID = c.ColumnName, Bind = c.ColumnName }).ToList();
+            return columns.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public partial class Grid
+    {
+        public Result AddData(object data) { return AddData(data as System.Data.DataTable); }
+    }
+
+    public partial class CmdSetControlValue : Command { public CmdSetControlValue(string id, string value) : base(id, value) { } }
+    public partial class CmdSetControlAttribute : Command { public CmdSetControlAttribute(string id, string attribute, object value) : base(id, attribute, value) { } }
+    public partial class CmdSetFocus : Command { public CmdSetFocus(string id) : base(id) { } }
+    public partial class CmdSetTabHotKeys : Command { public CmdSetTabHotKeys(string paneId) : base(paneId) { } }
+    public partial class CmdSetCurrentTab : Command { public CmdSetCurrentTab(string paneId, string tabId) : base(paneId, tabId) { } }
+    public partial class CmdRemoveTab : Command { public CmdRemoveTab(string paneId, string tabId) : base(paneId, tabId) { } }
+    public partial class CmdCollapseGroupBox : Command { public CmdCollapseGroupBox(string clientId, bool collapse) : base(clientId, collapse) { } }
+
+    public partial class CmdAddTab : Command
+    {
+        public CmdAddTab(string paneId, string title, string tabId, string icon, int position, string appletId, string moniker, string selectRule)
+            : base(paneId, title, tabId, icon, position, appletId, moniker, selectRule) { SelectRule = selectRule; }
+        public string SelectRule { get; set; }
+    }
+
+    public partial class CmdSetDropDownBoxSelections : Command
+    {
+        private readonly List<string> m_Selections = new List<string>();
+        public CmdSetDropDownBoxSelections(string id) : base(id) { ControlId = id; }
+        public string ControlId { get; }
+        public void AddSelection(string text, string value) { m_Selections.Add(text + "=" + value); }
+        public override string ToString() { return base.ToString() + " [" + string.Join(", ", m_Selections) + "]"; }
+    }
+
+    /// <summary>A command that swaps content into a container: the content is built when the applet asks for its child controls.</summary>
+    public abstract partial class CmdSwapContentBase : Command
+    {
+        protected CmdSwapContentBase(params object[] arguments) : base(arguments) { }
+        public Control Content { get; protected set; }
+        public virtual Result PreloadChildControls() { return Result.Success; }
+    }
+
+    public partial class CmdFillTab : CmdSwapContentBase
+    {
+        private readonly string m_Url;
+        private readonly Welririx.UI.Web.Controls.Page m_Page;
+        public CmdFillTab(string paneId, string tabId, string url, bool reload, string title) : base(paneId, tabId, url, reload, title)
+        {
+            m_Url = url;
+            m_Page = Welririx.UI.Web.AppletHost.Active == null ? null : Welririx.UI.Web.AppletHost.Active.Page;
+        }
+
+        public override Result PreloadChildControls()
+        {
+            if (Content == null && m_Page != null) Content = m_Page.LoadControl("~/" + m_Url.TrimStart('~', '/'));
+            return Result.Success;
+        }
+    }
+
+    public partial class CmdSwapView : CmdSwapContentBase { public CmdSwapView(string id, string url) : base(id, url) { } }
+    public partial class CmdSwapAgencyView : CmdSwapContentBase { public CmdSwapAgencyView(string id) : base(id) { } }
+
+    /// <summary>The container of a page extension (a detail page) inside a page.</summary>
+    public partial class AgencyExtensionContainer : UserControlContainer
+    {
+        public AgencyExtensionContainer(string parentClientId, AgencyPageExtension extension) { AppletMoniker = extension.AppletMoniker; }
+        public bool FollowsBottomEdge { get; set; }
+        public bool FollowsRightEdge { get; set; }
+    }
+
+    public static partial class ServerControlUtils
+    {
+        public static Result SwapPageExtensionColl(List<AgencyPageExtension> extensions, VContext context, string clientId, ArrayList children, out CmdSwapAgencyView command)
+        {
+            command = new CmdSwapAgencyView(clientId);
+            return Result.Success;
+        }
+
+        public static Result AddPageExtensionCollection(AgencyPageExtensionColl extensions, string clientId, UserControlContainer container) { return Result.Success; }
+    }
+
+    public static partial class InfoViewerPage
+    {
+        public static Result InitControlForInfoViewer(CmdSwapAgencyView command) { return Result.Success; }
+    }
+}
