@@ -240,7 +240,11 @@ namespace Welririx.AssetManagement
     }
 }
 
-namespace Welririx.WorkManagement { public partial interface IWorkOrderCollection : IEnumerable { } }
+namespace Welririx.WorkManagement
+{
+    public partial interface IWorkOrderCollection : IEnumerable { }
+    public partial class WorkOrderCollection : List<object>, IWorkOrderCollection { }
+}
 namespace Welririx.CDR.CodeEnforcement { public partial interface ICaseCollection : IEnumerable { } }
 namespace Welririx.Incident { public partial interface IIncidentCollection : IEnumerable { } }
 

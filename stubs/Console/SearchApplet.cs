@@ -184,3 +184,17 @@ namespace Welririx.UI.Web.Controls
         public static Result InitControlForInfoViewer(CmdSwapAgencyView command) { return Result.Success; }
     }
 }
+
+namespace Welririx.UI.Web.Controls
+{
+    /// <summary>The labels of a text template: its label controls.</summary>
+    public partial class LabelCollection : IEnumerable<Label>
+    {
+        private readonly Control m_Owner;
+        public LabelCollection(Control owner) { m_Owner = owner; }
+        public void Add(Label label) { m_Owner.Controls.Add(label); }
+        public int Count { get { return m_Owner.Controls.OfType<Label>().Count(); } }
+        public IEnumerator<Label> GetEnumerator() { return m_Owner.Controls.OfType<Label>().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}

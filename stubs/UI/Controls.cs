@@ -134,9 +134,8 @@ namespace Welririx.UI.Web.Controls
 
     public partial class TextTemplate : Panel
     {
-        private readonly List<Label> m_Labels = new List<Label>();
         public string Template { get; set; }
-        public List<Label> Labels { get { return m_Labels; } }
+        public LabelCollection Labels { get { return new LabelCollection(this); } }
     }
 
     /// <summary>Holds a user control that the platform swaps in.</summary>
