@@ -140,7 +140,7 @@ namespace Welririx.CRM.CallCentre
             if (LastScriptURLType != ScriptURLType.File || CurrentHTMLPage != UCC_PAGE_SCRIPT)
             {
                 // swap it
-                Rule_swapPages(UCC_PAGE_SCRIPT);
+                Rule_swapPages(UCC_PAGE_SCRIPT, null, true);
             }
 
             // load the HTML Comments.

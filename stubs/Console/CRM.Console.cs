@@ -106,6 +106,9 @@ namespace Welririx.CRM
             return res;
         }
 
+        /// <summary>Loads by the code when one is set, else by the key.</summary>
+        public override Result Load() { return string.IsNullOrEmpty(RequestType) ? LoadByKey() : LoadByID(); }
+
         /// <summary>Resolved on save without asking ("Y"), or after the caller confirms ("C").</summary>
         public bool IsAutoResolve() { return AutoResolve == "Y"; }
         public bool IsAutoResolveAfterConfirmation() { return AutoResolve == "C"; }
