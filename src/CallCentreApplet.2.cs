@@ -7,45 +7,17 @@ using Welririx.Core.AccessControl;
 using Welririx.Core.Business;
 using Welririx.Core.ConfigurationNew.Derived.CallCentre;
 using Welririx.Core.Data;
-using Welririx.Core.BusinessSecurityTokens;
-using Welririx.Catalog;
-using Welririx.CommonObjects;
 using Welririx.Core.Data.Paging;
-using Welririx.Core.Indexing;
-using Welririx.Core.Index;
-using Welririx.Core.IndexingModel;
-using Welririx.Core.Metrics;
-using Welririx.Core.ObjectKeyIdentifier;
 using Welririx.Incident;
-using Welririx.Media;
-using Welririx.Addressing;
 using Welririx.Resources;
-using Welririx.Calendar;
-using Welririx.Diary;
-using Welririx.TaskList;
-using Welririx.CDR;
 using Welririx.CDR.CodeEnforcement;
-using Welririx.Financials;
-using Welririx.Services;
 using Welririx.Billing;
 
-using Welririx.CRM.Contacts;
-using Welririx.Service;
-using Welririx.CRMBase;
 using Welririx.Property;
-using Welririx.Rates;
 using Welririx.Search;
-using Welririx.UI.Support;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
-using Welririx.Search.GridIndexing;
-using Welririx.Security;
-using Welririx.CRM.ContactLink;
-using Welririx.Web.Console;
-using Welririx.Web.Services.Maps;
-using Welririx.FieldMobility;
-using Welririx.Licence;
 using Welririx.AssetManagement;
 using Welririx.WorkManagement;
 
@@ -83,7 +55,7 @@ namespace Welririx.CRM.CallCentre
 			{
 				SchemaLoader schl = ServerApplication.GetSchemaLoader(CurrentUser.GetProvider());
 				CDBSchema schema = null;
-				ret = schl.GenerateSchemaByCommonID(VAR_CRM, VAR_SERVICE_REQUEST + ".Priority", ref schema);
+				ret = schl.GenerateSchemaByCommonID(VAR_CRM, VAR_SERVICE_REQUEST + ".Priority", out schema);
 				if(ret.IsSuccess)
 				{
 					ret = schl.AddToSchemaByCommonID(VAR_CRM, VAR_SERVICE_REQUEST + ".Responsibility", ref schema);
@@ -107,7 +79,7 @@ namespace Welririx.CRM.CallCentre
 				if(ret.IsSuccess)
 				{
 					ds.MaxRecords = ServerApplication.SysConfig.MaximumLookups;
-					ret = ds.Select_AsSingleTable(oSelects, oWhere, null, ref odsp);
+					ret = ds.Select_AsSingleTable(oSelects, oWhere, null, out odsp);
 				}
 			}
 

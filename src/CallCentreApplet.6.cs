@@ -10,16 +10,11 @@ using Welririx.Core.ConfigurationNew.Derived.CallCentre;
 using Welririx.Core.Data;
 using Welririx.Core.Data.Paging;
 using Welririx.Property;
-using Welririx.Property.GIS;
-using Welririx.Property.GIS.Events;
 using Welririx.Resources;
 using Welririx.Search;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
-using Welririx.UI.Web.Events.Actions;
-using Welririx.CRM.CallCentre.GIS;
-using Welririx.UI.Web.Toolbox;
 
 namespace Welririx.CRM.CallCentre
 {
@@ -227,7 +222,7 @@ namespace Welririx.CRM.CallCentre
             {
                 result = (bool) GetControlValue(controlid);
             }
-            catch (Welririx.Core.WelririxException)
+            catch (WelririxException)
             {
             }
             catch (Exception)
@@ -456,7 +451,7 @@ namespace Welririx.CRM.CallCentre
                             {
                                 case DataLoadingType.WaterOff:
                                         if ((oPostFilter != null) && (oPostFilter.Count > 0))
-                                            oResult = dsMapSourceRows.Select_AsSingleTable(dp, oPostFilter, ref oDataSet);
+                                            oResult = dsMapSourceRows.Select_AsSingleTable(dp, oPostFilter, out oDataSet);
                                         else
                                             oResult = dsMapSourceRows.Select_AsSingleTable(dp, ref oDataSet);
                                         break;
@@ -464,7 +459,7 @@ namespace Welririx.CRM.CallCentre
                                         if (((DBOperativeCollection) oSources).Count > 0)
                                         {
                                             if ((oPostFilter != null) && (oPostFilter.Count > 0))
-                                                oResult = dsMapSourceRows.Select_AsSingleTable((DBOperativeCollection) oSources, (DBOperativeCollection) oEvent, oPostFilter, ref oDataSet);
+                                                oResult = dsMapSourceRows.Select_AsSingleTable((DBOperativeCollection) oSources, (DBOperativeCollection) oEvent, oPostFilter, out oDataSet);
                                             else
                                                 oResult = dsMapSourceRows.Select_AsSingleTable((DBOperativeCollection) oSources, (DBOperativeCollection) oEvent, ref oDataSet);
                                         }

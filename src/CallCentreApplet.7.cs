@@ -7,7 +7,6 @@ using Welririx.Core;
 using Welririx.Core.ConfigurationNew.Derived.CallCentre;
 using Welririx.Core.Data.Paging;
 using Welririx.GIS;
-using Welririx.GISLib;
 using Welririx.Search;
 using Welririx.UI.Web.Controls;
 
@@ -141,7 +140,7 @@ namespace Welririx.CRM.CallCentre
             if (LastScriptURLType != ScriptURLType.File || CurrentHTMLPage != UCC_PAGE_SCRIPT)
             {
                 // swap it
-                Rule_swapPages(UCC_PAGE_SCRIPT);
+                Rule_swapPages(UCC_PAGE_SCRIPT, null, true);
             }
 
             // load the HTML Comments.
@@ -153,7 +152,7 @@ namespace Welririx.CRM.CallCentre
 
         private void LoadURL(string URL, ScriptURLType LastScriptURLType)
         {
-            Rule_swapPages(UCC_PAGE_SCRIPT, URL);
+            Rule_swapPages(UCC_PAGE_SCRIPT, URL, true);
 
         }
         private void ReSyncScript()
@@ -277,7 +276,7 @@ namespace Welririx.CRM.CallCentre
 
         private void RefreshOnRequestTypeChange(IServiceRequest oSR)
         {
-            Result theRes = ValidateAddressAndUpdateGIS();
+            Result theRes = ValidateAddressAndUpdateGIS(false);
 
             if (theRes.IsSuccess)
             {
@@ -1056,7 +1055,7 @@ namespace Welririx.CRM.CallCentre
                 }
                 else
                 {
-                    result = this.OpenMessageBox(Translator.Translate(CallCentrePhrases.SelectExistingRequest));
+                    result = this.OpenMessageBox(LoadLocalString("SelectExistingRequest"));
                 }
             }
             catch (WelririxException hExp)

@@ -6,12 +6,9 @@ using Welririx.Core;
 using Welririx.Core.Data;
 using Welririx.Core.Data.Paging;
 using Welririx.Core.Business;
-using Welririx.Core.Reflection;
-using Welririx.Core.Security;
 using Welririx.Core.AccessControl;
 using Welririx.Resources;
 using Welririx.Search;
-using Welririx.Reports;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
@@ -19,10 +16,6 @@ using System.Collections;
 using System.Web;
 using Welririx.CRM;
 using Welririx.Property;
-using Welririx.Search.Development;
-using Welririx.Outlook;
-using Welririx.Core.Query;
-using Welririx.Outlook.UI;
 
 using System.Web.UI.WebControls;
 using Welririx.AssetManagement;
@@ -702,11 +695,11 @@ namespace Welririx.CRM.CallCentre
 				CDBSchema oSchema = null;
 				oResult = oSchemaLoader.GenerateSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".Contact", out oSchema );
 				if ( oResult.IsSuccess )
-					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".TakenBy", out oSchema );
+					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".TakenBy", ref oSchema );
 				if ( oResult.IsSuccess )
-					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".Contact.Identity", out oSchema );
+					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".Contact.Identity", ref oSchema );
 				if ( oResult.IsSuccess )
-					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".ServiceRequest", out oSchema );
+					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".ServiceRequest", ref oSchema );
 				if ( oResult.IsSuccess )
 					oResult = oDataSource.Init( oSchema, CurrentUser.GetProvider() );
 				if ( oResult.IsSuccess )

@@ -6,31 +6,17 @@ namespace Welririx.CRM.CallCentre
 	using System.Web;
 
 	using Welririx.Core;
-	using Welririx.Commons;
 	using Welririx.Core.Business;
 	using Welririx.Core.AccessControl;
 	using Welririx.Core.Data;
 	using Welririx.Core.Data.Paging;
 	using Welririx.CRM;
-	using Welririx.Facilities;
 	using Welririx.Resources;
-	using Welririx.UI;
 	using Welririx.UI.Web;
 	using Welririx.UI.Web.Controls;
-	using Welririx.Security;
-	using Welririx.Native;
 	using Welririx.Search;
-	using Welririx.Serialization;
-	using Welririx.Serialization.Xml;
-	using Welririx.CRM.Events;
-	using Welririx.Facilities.Events;
-	using Welririx.CommunityDevelopment.Events;
-	using Welririx.Asset;
 	using System.Web.UI;
 	using Welririx.Property;
-	using Welririx.WorkManagement.WorkOrders.Service;
-	using Welririx.CRM.ServiceRequests;
-	using Welririx.CRM.Service;
 	using Welririx.AssetManagement;
 	using Welririx.Billing;
 	using Welririx.CDR.CodeEnforcement;
@@ -485,7 +471,7 @@ namespace Welririx.CRM.CallCentre
 
 		private void PreloadTabPane(string TabPaneID)
 		{
-			Page page = VContext.Page;
+			var page = VContext.Page;
 			Result sRes = null;
 			TabPane tabPane = null;
 
