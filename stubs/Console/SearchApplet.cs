@@ -108,8 +108,24 @@ namespace Welririx.UI.Web.Controls
         public Result AddData(object data) { return AddData(data as System.Data.DataTable); }
     }
 
-    public partial class CmdSetControlValue : Command { public CmdSetControlValue(string id, string value) : base(id, value) { } }
-    public partial class CmdSetControlAttribute : Command { public CmdSetControlAttribute(string id, string attribute, object value) : base(id, attribute, value) { } }
+    public partial class CmdSetControlValue : Command
+    {
+        private readonly string m_Id, m_Value;
+        public CmdSetControlValue(string id, string value) : base(id, value) { m_Id = id; m_Value = value; }
+        internal override void Apply(System.Web.UI.Control view) { (AppletHost.FindById(view, m_Id) as IValueControl)?.SetUserInput(m_Value); }
+    }
+    public partial class CmdSetControlAttribute : Command
+    {
+        private readonly string m_Id, m_Attribute;
+        private readonly object m_Value;
+        public CmdSetControlAttribute(string id, string attribute, object value) : base(id, attribute, value) { m_Id = id; m_Attribute = attribute; m_Value = value; }
+        internal override void Apply(System.Web.UI.Control view)
+        {
+            System.Web.UI.Control control = AppletHost.FindById(view, m_Id);
+            var property = control == null ? null : control.GetType().GetProperty(m_Attribute);
+            if (property != null && property.CanWrite) property.SetValue(control, Store.ConvertTo(m_Value, property.PropertyType), null);
+        }
+    }
     public partial class CmdSetFocus : Command { public CmdSetFocus(string id) : base(id) { } }
     public partial class CmdSetTabHotKeys : Command { public CmdSetTabHotKeys(string paneId) : base(paneId) { } }
     public partial class CmdSetCurrentTab : Command { public CmdSetCurrentTab(string paneId, string tabId) : base(paneId, tabId) { } }
@@ -128,7 +144,15 @@ namespace Welririx.UI.Web.Controls
         private readonly List<string> m_Selections = new List<string>();
         public CmdSetDropDownBoxSelections(string id) : base(id) { ControlId = id; }
         public string ControlId { get; }
-        public void AddSelection(string text, string value) { m_Selections.Add(text + "=" + value); }
+        public void AddSelection(string text, string value) { m_Selections.Add(text + "=" + value); m_Items.Add(new DropDownItem(text, value, "")); }
+        private readonly List<DropDownItem> m_Items = new List<DropDownItem>();
+        internal override void Apply(System.Web.UI.Control view)
+        {
+            DropDownBox box = AppletHost.FindById(view, ControlId) as DropDownBox;
+            if (box == null) return;
+            box.Items.Clear();
+            box.Items.AddRange(m_Items);
+        }
         public override string ToString() { return base.ToString() + " [" + string.Join(", ", m_Selections) + "]"; }
     }
 

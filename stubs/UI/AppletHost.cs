@@ -277,14 +277,15 @@ namespace Welririx.UI.Web
                     PostBoundValues(active);
                     Result retrieved = active.RunRetrieveStateSettings();
                     if (retrieved != null && !retrieved.IsSuccess) return retrieved;
-                    Result result = (Result)InvokeByArguments(active, words[1], args.ToArray());
+                    Result result = (Result)InvokeByArguments(active, words[1], args.ToArray()) ?? Result.Success;
                     if (s_Applets.Contains(active)) active.RunSaveStateSettings();
                     return result;
                 }
                 case "answer":
                 {
-                    EventDelegate callback = s_MessageBoxCallback;
-                    s_MessageBoxCallback = null;
+                    // With a method: the answer to a confirm box the page itself shows, which goes to that handler.
+                    EventDelegate callback = words.Length > 2 ? (args => (Result)InvokeByArguments(RequireActive(), words[2], args)) : s_MessageBoxCallback;
+                    if (words.Length <= 2) s_MessageBoxCallback = null;
                     if (callback == null) return new Result(0, ResultSeverity.Error, "No message box is waiting for an answer.");
                     var button = (CmdShowMessageBox.MessageBoxButton)Enum.Parse(typeof(CmdShowMessageBox.MessageBoxButton), words[1], true);
                     return callback(button);

@@ -13,6 +13,7 @@ namespace Welririx.UI.Web.Controls
     public partial class CheckBox { public string Bind { get; set; } }
     public partial class DropDownBox { public string Bind { get; set; } }
     public partial class Label { public string Bind { get; set; } }
+    public partial class HTMLComments { public string Bind { get; set; } }
 }
 
 namespace Welririx.UI.Web

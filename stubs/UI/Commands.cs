@@ -11,6 +11,9 @@ namespace Welririx.UI.Web.Controls
 
         protected Command(params object[] arguments) { m_Arguments = arguments ?? new object[0]; }
 
+        /// <summary>What the browser does with the command to the view's controls, so that the next action posts it back.</summary>
+        internal virtual void Apply(System.Web.UI.Control view) { }
+
         public override string ToString()
         {
             return GetType().Name + "(" + string.Join(", ", m_Arguments.Select(Format)) + ")";

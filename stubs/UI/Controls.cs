@@ -32,6 +32,7 @@ namespace Welririx.UI.Web.Controls
         public Result AddCommand(Command command)
         {
             AppletHost.Write("Command " + command);
+            command.Apply(this);
             return Result.Success;
         }
 

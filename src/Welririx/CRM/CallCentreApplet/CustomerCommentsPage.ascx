@@ -1,2 +1,2 @@
 <%@ Control Language="C#" %>
-<wx:HTMLComments id="CustomerComments" runat="server" />
+<wx:HTMLComments id="CustomerComments" runat="server" Bind="CustomerCall.Comments" />

@@ -1,2 +1,2 @@
 <%@ Control Language="C#" %>
-<wx:HTMLComments id="SRComments" runat="server" />
+<wx:HTMLComments id="SRComments" runat="server" Bind="ServiceRequest.Comments" />
