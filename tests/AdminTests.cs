@@ -134,6 +134,23 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void IconAndUrlAreBrowsedAndTheBasePathsSaved()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnBrowseIcon\nshow");
+            string icon = System.Text.RegularExpressions.Regex.Match(output, @"\s(\S+water\.gif): ").Groups[1].Value;
+            output = session.Script("set tree " + icon + "\ncall OnSelect @tree\ncall OnBrowseFileSystem\n" +
+                "set tree http://127.0.0.1/Welririx/CRM/CallCentreApplet/Scripts/ScriptPage_Water.htm\ncall OnSelect @tree\n" +
+                "set urlPath http://callcentre.example/Scripts\ncall OnUrlPathBaseChanged @urlPath\ncall OnSave @btnSave\nshow");
+            Assert.Contains("CmdSetTreeNodeIcon(\"theProblemTree\", \"N5\", \"CRM/CallCentre/water.gif\")", output);
+            Assert.Contains("ebIcon (EditBox) = water\n", output);
+            string config = session.File("CallCentre.config");
+            Assert.Contains("MessageURL=\"http://127.0.0.1/Welririx/CRM/CallCentreApplet/Scripts/ScriptPage_Water.htm\"", config);
+            Assert.Contains("TreeIcon=\"water\"", config);
+            Assert.Contains("http://callcentre.example/Scripts", config);
+        }
+
+        [Fact]
         public void SaveReportsAnEndNodeWithoutARequestType()
         {
             var session = new HostSession();
