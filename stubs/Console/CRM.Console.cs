@@ -190,7 +190,7 @@ namespace Welririx.CRM
             {
                 var item = new T();
                 item.Fill(row);
-                Add(item);
+                if (DataSource.Meets(item, typeof(T).Name, wheres, Concatinator.AND)) Add(item);
             }
             return Count == 0 ? Result.NoDataFound : Result.Success;
         }

@@ -108,8 +108,8 @@ namespace Welririx.Core.Data
             List<IDOperativeByCommonID> columns = (selects ?? new DBOperativeCollection()).OfType<IDOperativeByCommonID>().ToList();
             foreach (IDOperativeByCommonID column in columns)
             {
-                string name = column.FieldName;
-                for (int i = 2; table.Columns.Contains(name); i++) name = column.FieldName + i;
+                string name = ColumnName(column);
+                for (int i = 2; table.Columns.Contains(name); i++) name = ColumnName(column) + i;
                 table.Columns.Add(name, typeof(object));
             }
             if (columns.Count == 0) return table;
@@ -127,7 +127,7 @@ namespace Welririx.Core.Data
             return table;
         }
 
-        private static bool Meets(object component, string root, DBOperativeCollection wheres, Concatinator join)
+        internal static bool Meets(object component, string root, DBOperativeCollection wheres, Concatinator join)
         {
             if (wheres == null) return true;
             bool? result = null;
@@ -144,7 +144,8 @@ namespace Welririx.Core.Data
                     matches = condition.Matches(single.Rows.Add(Resolve(component, root, condition.CommonID) ?? DBNull.Value));
                 }
                 else continue;
-                result = result == null ? matches : (join == Concatinator.OR ? result.Value || matches : result.Value && matches);
+                Concatinator how = op is IDOpNestCollection ? ((IDOpNestCollection)op).Outer : join;
+                result = result == null ? matches : (how == Concatinator.OR ? result.Value || matches : result.Value && matches);
             }
             return result ?? true;
         }
@@ -160,7 +161,7 @@ namespace Welririx.Core.Data
                 if (property == null) return null;
                 value = property.GetValue(value, null);
             }
-            return value;
+            return value is StoreComponent ? ((StoreComponent)value).PrimaryKey : value;
         }
     }
 }

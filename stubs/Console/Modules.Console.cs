@@ -111,7 +111,7 @@ namespace Welririx.Property
             return res;
         }
 
-        public Result PerformSearch(object criteria) { return Result.Success; }
+        public Result PerformSearch(object criteria) { return SearchAddresses(); }
     }
 }
 

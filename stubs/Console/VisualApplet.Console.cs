@@ -99,12 +99,12 @@ namespace Welririx.UI.Web
         /// <summary>Keeps the grids' states as the user left them (the host holds them in the controls already).</summary>
         protected void UpdateGridStates() { }
 
-        /// <summary>The search criteria the user typed into the search form; this applet's view has none.</summary>
+        /// <summary>The search form's result columns and the criteria the user typed into it.</summary>
         protected Result GetDerivedSelectsAndWheres(ref DBOperativeCollection selects, ref DBOperativeCollection wheres, bool excludeFormCriteria)
         {
             if (selects == null) selects = new DBOperativeCollection();
             if (wheres == null) wheres = new DBOperativeCollection();
-            return Result.Success;
+            return DeriveSearchForm(selects, wheres, excludeFormCriteria);
         }
 
         protected void RemoveExtensionChild(AgencyPageExtension extension) { RemoveExtensionChild(extension, true); }

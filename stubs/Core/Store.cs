@@ -53,6 +53,7 @@ namespace Welririx.Core
         {
             if (stored == null || stored == DBNull.Value) return value == null || (value as string) == "";
             if (value == null) return false;
+            if (stored is bool) return (bool)stored == new[] { "y", "1", "true" }.Contains(Convert.ToString(value, CultureInfo.InvariantCulture).ToLowerInvariant());
             return string.Equals(Convert.ToString(stored, CultureInfo.InvariantCulture), Convert.ToString(value, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase);
         }
 

@@ -197,7 +197,8 @@ namespace Welririx.UI.Web
             bool isParams = parameters.Length > 0 && parameters[parameters.Length - 1].IsDefined(typeof(ParamArrayAttribute), false);
             if (isParams && parameters.Length == 1 && parameters[0].ParameterType == typeof(object[]))
             {
-                converted = new object[] { args };
+                int number;
+                converted = new object[] { args.Select(a => a is string && int.TryParse((string)a, out number) ? number : a).ToArray() };
                 return true;
             }
             if (parameters.Length != args.Length) return false;

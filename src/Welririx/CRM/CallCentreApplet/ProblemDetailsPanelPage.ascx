@@ -13,6 +13,6 @@
   <wx:EditBox id="SearchEdit_ebTakenByFirstName" runat="server" />
   <wx:EditBox id="ebTakenByLastName" runat="server" />
   <wx:EditBox id="ebInspectedByLastName" runat="server" />
-  <wx:EditBox id="ebAccountNumber" runat="server" />
+  <wx:EditBox id="ebAccountNumber" runat="server" Bind="ServiceRequest.Account.AccountNumber" />
   <wx:CheckBox id="cbNotifyCustomer" runat="server" Text="Notify customer" />
 </wx:GroupBox>
