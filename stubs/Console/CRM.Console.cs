@@ -479,8 +479,7 @@ namespace Welririx.CRM
             ref Welririx.AssetManagement.IAssetInspectionServiceRequestCollection inspections, ref Welririx.CDR.CodeEnforcement.ICaseCollection cases,
             ref Welririx.Billing.IOOCServiceRequestCollection charges, ref Welririx.Incident.IIncidentCollection incidents, ref int count)
         {
-            count = 0;
-            return Result.Success;
+            return LoadAssociated(ref linkedRequests, ref workOrders, ref count);
         }
 
         /// <summary>The detail pages of the request's type (table RequestTypeDetailPage: RequestTypeKey, DetailPageKey).</summary>

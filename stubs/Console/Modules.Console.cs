@@ -192,7 +192,7 @@ namespace Welririx.Resources
     /// <summary>The caller's contact editor embedded in the primary caller tab: its key is the contact it has loaded.</summary>
     public partial class ContactControlApplet : ChildVisualApplet
     {
-        public object PrimaryKey { get { return GetStateValue("ContactKey") ?? -99; } }
+        public object PrimaryKey { get { return GetStateValue("ContactKey") ?? TypedContactKey(); } }
         public bool Required { get; private set; }
 
         public Result SetRequired(bool required) { Required = required; return Result.Success; }

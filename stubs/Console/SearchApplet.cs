@@ -105,7 +105,7 @@ namespace Welririx.UI.Web.Controls
 
     public partial class Grid
     {
-        public Result AddData(object data) { return AddData(data as System.Data.DataTable); }
+        public Result AddData(object data) { return AddData(data as System.Data.DataTable ?? ToTable(data)); }
     }
 
     public partial class CmdSetControlValue : Command { public CmdSetControlValue(string id, string value) : base(id, value) { } }

@@ -125,3 +125,67 @@ namespace Welririx.Billing
         public Result Cancel() { return CloseModalView(); }
     }
 }
+
+namespace Welririx.CRM
+{
+    public partial class ServiceRequest
+    {
+        /// <summary>The requests linked to this one (their LinkedServiceRequest) and its work orders.</summary>
+        private Result LoadAssociated(ref IServiceRequestCollection linkedRequests, ref Welririx.WorkManagement.IWorkOrderCollection workOrders, ref int count)
+        {
+            var requests = new ServiceRequestCollection();
+            foreach (DataRow row in Store.Rows("ServiceRequest").Where(r => Column(r, "LinkedServiceRequest") == ServiceRequestNumber && ServiceRequestNumber > 1))
+            {
+                var request = new ServiceRequest();
+                request.Fill(row);
+                requests.Add(request);
+            }
+            var orders = new Welririx.WorkManagement.WorkOrderCollection();
+            foreach (DataRow row in Store.Rows("WorkOrder").Where(r => Column(r, "ServiceRequest") == ServiceRequestNumber && ServiceRequestNumber > 1))
+            {
+                var order = new Welririx.WorkManagement.WorkOrder();
+                order.Fill(row);
+                orders.Add(order);
+            }
+            linkedRequests = requests;
+            workOrders = orders;
+            count = requests.Count + orders.Count;
+            return Result.Success;
+        }
+    }
+}
+
+namespace Welririx.UI.Web.Controls
+{
+    public partial class Grid
+    {
+        /// <summary>A list of business objects as a table: one row an object, its key first, then its simple fields.</summary>
+        private static DataTable ToTable(object list)
+        {
+            var table = new DataTable();
+            foreach (object item in (list as System.Collections.IEnumerable) ?? new object[0])
+            {
+                var fields = item.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0 && (p.PropertyType.IsPrimitive || p.PropertyType == typeof(string) || p.PropertyType == typeof(System.DateTime))).ToList();
+                foreach (var field in fields.Where(f => !table.Columns.Contains(f.Name))) table.Columns.Add(field.Name, typeof(object));
+                table.Rows.Add(table.Columns.Cast<DataColumn>().Select(c => fields.FirstOrDefault(f => f.Name == c.ColumnName)?.GetValue(item, null) ?? System.DBNull.Value).ToArray());
+            }
+            return table;
+        }
+    }
+}
+
+namespace Welririx.Resources
+{
+    public partial class ContactControlApplet
+    {
+        /// <summary>The contact whose last name the user typed in the child's search box, or -99 (none).</summary>
+        private object TypedContactKey()
+        {
+            string lastName = System.Convert.ToString(GetControlValue("ebContactLastName"));
+            DataRow row = string.IsNullOrEmpty(lastName) ? null : Store.Find("Contact", "LastName", lastName);
+            return row == null ? -99 : Store.ToInt(row["ContactKey"]);
+        }
+
+        public Result OnValidate(string caller) { return OnValidate(true, true, caller); }
+    }
+}

@@ -10,6 +10,7 @@
       <wx:EditBox id="ebCallDuration" runat="server" />
       <wx:CheckBox id="cbSetAsPrimaryCaller" runat="server" Text="Set as primary caller" />
     </wx:GroupBox>
+    <wx:EditBox id="ebContactLastName" runat="server" />
     <wx:UserControlContainer id="uccContact" runat="server" AppletMoniker="Welririx.Resources.ContactControlApplet" />
   </form>
 </body>
