@@ -147,12 +147,23 @@ namespace Welririx.UI.Web.Controls
         public CmdFillTab(string paneId, string tabId, string url, bool reload, string title) : base(paneId, tabId, url, reload, title)
         {
             m_Url = url;
+            m_PaneId = paneId;
+            m_TabId = tabId;
             m_Page = Welririx.UI.Web.AppletHost.Active == null ? null : Welririx.UI.Web.AppletHost.Active.Page;
         }
 
+        private readonly string m_PaneId, m_TabId;
+
+        /// <summary>Builds the content and puts it in the tab of that ID in the pane (the tab is added if the pane has none).</summary>
         public override Result PreloadChildControls()
         {
             if (Content == null && m_Page != null) Content = m_Page.LoadControl("~/" + m_Url.TrimStart('~', '/'));
+            TabPane pane = Welririx.UI.Web.AppletHost.FindById(m_Page, m_PaneId) as TabPane;
+            if (Content == null || pane == null || Content.Parent != null) return Result.Success;
+            TabPage tab = pane.Pages.FirstOrDefault(t => t.ID == m_TabId);
+            if (tab == null) pane.Pages.Add(tab = new TabPage(m_TabId));
+            tab.Controls.Clear();
+            tab.Controls.Add(Content);
             return Result.Success;
         }
     }

@@ -1,0 +1,186 @@
+using Xunit;
+
+namespace Welririx.CRM.CallCentre.Tests
+{
+    /// <summary>Issue 5: address, contact, job list, existing requests, other callers, history and save.</summary>
+    public class ConsoleIssue5Tests
+    {
+        private const string Open = "open Welririx.CRM.CallCentre.CallCentreApplet\n";
+
+        /// <summary>A session whose configuration points at the seeded formulas (300 contacts of an address,
+        /// 301 addresses of a contact, 302 case management, 303 water off, 304 history).</summary>
+        private static HostSession Session(string excludedTypes = "", string radius = "500")
+        {
+            var session = new HostSession();
+            string file = System.IO.Path.Combine(session.WebRoot, "CallCentre.config");
+            string config = System.IO.File.ReadAllText(file)
+                .Replace("CaseManagementEventHandlerKey=\"0\"", "CaseManagementEventHandlerKey=\"302\"")
+                .Replace("WaterOffEventHandlerKey=\"0\"", "WaterOffEventHandlerKey=\"303\"")
+                .Replace("HistorySearchEventHandlerKey=\"0\"", "HistorySearchEventHandlerKey=\"304\"")
+                .Replace("PopulateFromAddressFormulaKey=\"0\"", "PopulateFromAddressFormulaKey=\"300\"")
+                .Replace("PopulateFromContactFormulaKey=\"0\"", "PopulateFromContactFormulaKey=\"301\"")
+                .Replace("JobsListExcludedRequestTypes=\"\"", "JobsListExcludedRequestTypes=\"" + excludedTypes + "\"")
+                .Replace(" RadiusFromAddress=\"500\"", " RadiusFromAddress=\"" + radius + "\"");
+            System.IO.File.WriteAllText(file, config);
+            return session;
+        }
+
+        [Fact]
+        public void AccountLookupGivesTheRequestThePickedAccount()
+        {
+            string output = Session().Script(Open + "set ebAccountNumber ACC\ncall OnAccountNumberPopup\ncall Select 301\nshow");
+            Assert.Contains("301: ACC-301 Tom Tenant", output);
+            Assert.Contains("Window closed: GridState(selected 301)", output);
+            Assert.Contains("ebAccountNumber (EditBox) = ACC-301", output);
+        }
+
+        [Fact]
+        public void AddressFoundInTheAddressChildIsLocatedWithItsAssetsNearbyWorkAndJobs()
+        {
+            string output = Session().Script(Open + "set StreetebStName Mill\ncall OnAddressPopupClosed\nshow\n" +
+                "set AddrGrid 300\ncall DoubleClickOnAddress @AddrGrid\nshow");
+            Assert.Contains("Command CmdSetCurrentTab(\"TabPane2\", \"Address Search Results\")", output);
+            Assert.Contains("302 | 9 Mill Road, Riverton", output);
+            Assert.Contains("MessageBox Warning: Warning: [1] case managed requests and [2] water off jobs  in proximity of this address.", output);
+            Assert.Contains("CB_Water (CheckBox) = True", output);
+            Assert.Contains("CB_Sewer (CheckBox) = True", output);
+            Assert.Contains("300 | Sewer blockage |  | 2 |", output);
+            // work orders without a request are listed; old resolved requests are past the job age
+            Assert.Contains("|  |  |  |  | 301 | 1120 | 2060 | 301", output);
+            Assert.DoesNotContain("303 | Sewer blockage", output);
+        }
+
+        [Fact]
+        public void SingleAddressFoundIsLoadedAtOnce()
+        {
+            string output = Session().Script(Open + "set StreetebStNum 9\ncall OnAddressPopupClosed\nshow");
+            Assert.Contains("MessageBox Warning: Warning: [1] water off jobs  in proximity of this address.", output);
+            Assert.Contains("CB_Water (CheckBox) = False", output);
+        }
+
+        [Fact]
+        public void ProblemDetailsSearchWithOneHitLoadsThatRequest()
+        {
+            string output = Session().Script(Open + "set SearchEdit_ebRequestType GRAFF\ncall SearchUsingProblemDetails\nshow");
+            Assert.Contains("SRCommentsOnDetailsTab (HTMLComments) = Paint on the wall", output);
+            Assert.Contains("CB_Tenant (CheckBox) = True", output);
+            Assert.Contains("CB_Water (CheckBox) = True", output);
+        }
+
+        [Fact]
+        public void ExcludedRequestTypesAreLeftOutOfTheJobList()
+        {
+            string output = Session("201").Script(Open + "set AddrGrid 301\ncall DoubleClickOnAddress @AddrGrid\nshow");
+            Assert.Contains("300 | Sewer blockage", output);
+            Assert.DoesNotContain("Graffiti removal", output);
+        }
+
+        [Fact]
+        public void NoRadiusMeansNoJobSearch()
+        {
+            string output = Session("", "0").Script(Open + "set AddrGrid 301\ncall DoubleClickOnAddress @AddrGrid\nshow");
+            Assert.Contains("gdSRSearch (Grid) = []", output);
+        }
+
+        [Fact]
+        public void ContactFromAddressLoadsTheOneOrThePickOfSeveral()
+        {
+            var session = Session();
+            string output = session.Script(Open + "set AddrGrid 301\ncall DoubleClickOnAddress @AddrGrid\ncall PopulateContactFromAddressRule @btnFromAddress\nshow");
+            Assert.Contains("CB_Tenant (CheckBox) = True", output);
+            Assert.Contains("CB_Owner (CheckBox) = False", output);
+            output = session.Script("set AddrGrid 300\ncall DoubleClickOnAddress @AddrGrid\ncall PopulateContactFromAddressRule @btnFromAddress\nshow\n" +
+                "set ContactList 300\ncall SelectRecord\nshow");
+            Assert.Contains("Window opened: \"Select Contact\"", output);
+            Assert.Contains("Window closed: 300", output);
+            Assert.Contains("CB_Owner (CheckBox) = True", output);
+        }
+
+        [Fact]
+        public void AddressFromContactLoadsThePickOfSeveral()
+        {
+            string output = Session().Script(Open + "set ebContactLastName Lodger\ncall PopulateAddressFromContactRule @btnFromContact\nshow\n" +
+                "set AddressList 302\ncall SelectRecord\nshow");
+            Assert.Contains("Window opened: \"Select Address\"", output);
+            Assert.Contains("301 | 7 Mill Lane", output);
+            Assert.Contains("MessageBox Warning: Warning: [1] water off jobs  in proximity of this address.", output);
+            Assert.Contains("CB_Owner (CheckBox) = True", output);
+        }
+
+        [Fact]
+        public void NoLinkedContactsOrAddressesGiveTheirMessages()
+        {
+            string output = Session().Script(Open + "set AddrGrid 303\ncall DoubleClickOnAddress @AddrGrid\ncall PopulateContactFromAddressRule @btnFromAddress\n" +
+                "set ebContactLastName Nolink\ncall PopulateAddressFromContactRule @btnFromContact");
+            Assert.Contains("MessageBox OK: There are no contacts associated with this address.", output);
+            Assert.Contains("MessageBox OK: There are no addresses associated with this contact.", output);
+        }
+
+        [Fact]
+        public void ExistingRequestOpensWithItsCallersCommentsImpactsAndAssociations()
+        {
+            string output = Session().Script(Open + "call LoadRequestFromJobList 300\nshow");
+            Assert.Contains("CmdAddTab(\"tbCallCentre\", \"Associations\", \"AssociationsTab\"", output);
+            Assert.Contains("CmdSetDropDownBoxSelections(\"DDImpact\") [=1, HOUSE=203]", output);
+            Assert.Contains("ebCallTakenByName (EditBox) = Sam Supervisor", output);
+            Assert.Contains("ebCallDuration (EditBox) = 00:02:05", output);
+            Assert.Contains("301 | 2 | 11/02/2026 09:30:00 | Tom | Tenant", output);
+            Assert.Contains("CustomerCommentsOnDetailsTab (HTMLComments) = Caller saw sewage", output);
+            Assert.Contains("SRCommentsOnDetailsTab (HTMLComments) = Sewage in the garden", output);
+            Assert.Contains("302 | 302 | 1 |", output);
+            Assert.Contains("gdWorkOrders1 (Grid, hidden)", output);
+        }
+
+        [Fact]
+        public void RequestsOpenFromTheHistoryCaseManagedAndWaterOffLists()
+        {
+            var session = Session();
+            string output = session.Script(Open + "call LoadRequestFromWaterOffList 301\nshow");
+            Assert.Contains("SRCommentsOnDetailsTab (HTMLComments) = Paint on the wall", output);
+            output = session.Script("call LoadRequestFromCaseManagedList 300\ncall LoadRequestFromHistory 303\nshow");
+            Assert.Contains("SRCommentsOnDetailsTab (HTMLComments) = Old blockage", output);
+        }
+
+        [Fact]
+        public void OtherCallersAreAddedEditedAndDeleted()
+        {
+            var session = Session();
+            string output = session.Script(Open + "call LoadRequestFromJobList 300\ncall AddCustomerCall\n" +
+                "set ebContactLastName Lodger\ncall SaveCustomerCall\nshow");
+            Assert.Contains("Window opened: \"Assign New Customer Call\"", output);
+            Assert.Contains("| 1 | ", output);
+            Assert.Contains("| Lee | Lodger |", output);
+            output = session.Script("call EditCustomerCall 301\nset ebContactLastName Nolink\ncall SaveCustomerCall\nshow");
+            Assert.Contains("Window opened: \"Edit Customer Call\"", output);
+            Assert.Contains("| Nora | Nolink |", output);
+            output = session.Script("set gdOtherCalls -301\ncall DeleteCustomerCall @gdOtherCalls\nshow");
+            Assert.DoesNotContain("Nolink", output);
+            Assert.Contains("| Lee | Lodger |", output);
+        }
+
+        [Fact]
+        public void AnotherCallerNeedsASavedRequest()
+        {
+            string output = Session().Script(Open + "call AddCustomerCall");
+            Assert.Contains("MessageBox OK: Save the primary caller’s information before you add another caller.", output);
+        }
+
+        [Fact]
+        public void HistoryTabAndInfoViewerShowTheRequest()
+        {
+            string output = Session().Script(Open + "call LoadRequestFromJobList 300\ncall Rule_swpHistorySearchResults @TabPane2 tpHistorySearch\ncall OpenSRInfoViewer\nshow");
+            Assert.Contains("Swapped /CRM/CallCentreApplet/HistorySearchPage.ascx into tpHistorySearch", output);
+            Assert.Contains("gdHistory (Grid) = [SERVNO | RequestDescription | IsResolved]", output);
+            Assert.Contains("303 | Sewer blockage | True", output);
+            Assert.Contains("Info viewer opened: ServiceRequest 300", output);
+        }
+
+        [Fact]
+        public void SaveStopsAtTheCallCentreLicence()
+        {
+            string output = Session().Script(Open + "set AddrGrid 300\ncall DoubleClickOnAddress @AddrGrid\ncall OnSave");
+            Assert.Contains("MessageBox Error: You are not licensed for the Call Centre.", output);
+            Assert.DoesNotContain("Duplicate Requests", output);
+        }
+    }
+}
