@@ -14,6 +14,6 @@
   <wx:EditBox id="ebTakenByLastName" runat="server" Bind="ServiceRequest.TakenBy.LastName" />
   <wx:EditBox id="SearchEdit_ebInspectedBy" runat="server" Bind="ServiceRequest.Inspector.EmployeeID" />
   <wx:EditBox id="ebInspectedByLastName" runat="server" Bind="ServiceRequest.Inspector.LastName" />
-  <wx:EditBox id="ebAccountNumber" runat="server" />
+  <wx:EditBox id="ebAccountNumber" runat="server" Bind="ServiceRequest.Account.AccountNumber" />
   <wx:CheckBox id="cbNotifyCustomer" runat="server" Text="Notify customer" />
 </wx:GroupBox>
