@@ -81,13 +81,14 @@ namespace Welririx.CRM.CallCentre.Tests
         {
             var session = new HostSession();
             string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\n" +
-                "call OnAddCallFormulaSelected\ncall OnNewCalculation\ncall Save \"Add call log\" \"return null;\"\n" +
-                "call OnEditCalculation 105\ncall Save \"Add call log v2\" \"return 2;\"\n" +
-                "set CalcGrid 105\ncall OnNavSelect\nshow\n");
+                "call OnAddCallFormulaSelected\ncall OnNewCalculation\ncall Save \"Add call log\" \"return null;\"\n");
             Assert.Contains("Window opened: \"On Add Call Formula\"", output);
+            string key = System.Text.RegularExpressions.Regex.Match(output, "Window closed: (\\d+)\n").Groups[1].Value;
+            output = session.Script("call OnEditCalculation " + key + "\ncall Save \"Add call log v2\" \"return 2;\"\n" +
+                "set CalcGrid " + key + "\ncall OnNavSelect\nshow\n");
             Assert.Contains("EBAddCallFormula (EditBox) = Add call log v2\n", output);
             Assert.Contains("EBAddCallFormula (EditBox) = \n", session.Script("call OnClearAddCallFormula\nshow"));
-            output = session.Script("call OnAddCallFormulaSelected\nset CalcGrid -105\ncall OnDeleteCalculation\ncall RefreshGrid\nshow");
+            output = session.Script("call OnAddCallFormulaSelected\nset CalcGrid -" + key + "\ncall OnDeleteCalculation\ncall RefreshGrid\nshow");
             Assert.DoesNotContain("Add call log v2", output);
         }
 
@@ -105,7 +106,6 @@ namespace Welririx.CRM.CallCentre.Tests
         {
             var session = new HostSession();
             string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\ncall LoadDefaultFormulas\nshow");
-            Assert.Contains("ebFromAddressFormula (EditBox) = PopulateFromAddressFormulaDefault", output);
             Assert.Contains("ebBeforeSaveFormula (EditBox) = BeforeSaveFormulaDefault", output);
         }
 

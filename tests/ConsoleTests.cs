@@ -128,8 +128,11 @@ namespace Welririx.CRM.CallCentre.Tests
         public void RightPanelSwitchesAndTheMapStopsAtItsLicence()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call Rule_swapPages CaseManagementPage.ascx\ncall Rule_swapPages HomePage.ascx\ncall Rule_swapPages MapPage.ascx");
+            string output = session.Script(Open + "call Rule_swapPages CaseManagementPage.ascx\ncall Rule_swapPages WaterOffPage.ascx\n" +
+                "call Rule_swapPages HomePage.ascx\ncall Rule_swapPages MapPage.ascx");
             Assert.Contains("Swapped /CRM/CallCentreApplet/CaseManagementPage.ascx into uccRightPanel", output);
+            Assert.Contains("Swapped /CRM/CallCentreApplet/WaterOffPage.ascx into uccRightPanel", output);
+            Assert.DoesNotContain("Result: Error", output);
             Assert.Contains("GIS Map Drawer is not licensed for operator", output);
             Assert.DoesNotContain("MapPage.ascx into", output);
         }
