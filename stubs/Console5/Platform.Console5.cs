@@ -81,10 +81,11 @@ namespace Welririx.Property
 
     public partial class AddressCompactApplet
     {
-        /// <summary>Finds the addresses whose number and street start with what the user typed, and hands them to the applet it is embedded in.</summary>
+        /// <summary>Finds the addresses whose number and street start with what the user typed (nothing typed: no search), and hands them to the applet it is embedded in.</summary>
         private Result SearchAddresses()
         {
             string number = System.Convert.ToString(GetControlValue("StreetebStNum")) ?? "", street = System.Convert.ToString(GetControlValue("StreetebStName")) ?? "";
+            if (number == "" && street == "") return Result.Success;
             var found = new DataTablePager();
             found.Columns.Add("AddressKey", typeof(int));
             found.Columns.Add("Address");
