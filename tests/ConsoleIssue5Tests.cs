@@ -7,18 +7,13 @@ namespace Welririx.CRM.CallCentre.Tests
     {
         private const string Open = "open Welririx.CRM.CallCentre.CallCentreApplet\n";
 
-        /// <summary>A session whose configuration points at the seeded formulas (300 contacts of an address,
-        /// 301 addresses of a contact, 302 case management, 303 water off, 304 history).</summary>
+        /// <summary>A session on the shipped configuration (its formulas: 300 contacts of an address, 301 addresses
+        /// of a contact, 302 case management, 303 water off, 304 history), with the job list's settings given.</summary>
         private static HostSession Session(string excludedTypes = "", string radius = "500")
         {
             var session = new HostSession();
             string file = System.IO.Path.Combine(session.WebRoot, "CallCentre.config");
             string config = System.IO.File.ReadAllText(file)
-                .Replace("CaseManagementEventHandlerKey=\"0\"", "CaseManagementEventHandlerKey=\"302\"")
-                .Replace("WaterOffEventHandlerKey=\"0\"", "WaterOffEventHandlerKey=\"303\"")
-                .Replace("HistorySearchEventHandlerKey=\"0\"", "HistorySearchEventHandlerKey=\"304\"")
-                .Replace("PopulateFromAddressFormulaKey=\"0\"", "PopulateFromAddressFormulaKey=\"300\"")
-                .Replace("PopulateFromContactFormulaKey=\"0\"", "PopulateFromContactFormulaKey=\"301\"")
                 .Replace("JobsListExcludedRequestTypes=\"\"", "JobsListExcludedRequestTypes=\"" + excludedTypes + "\"")
                 .Replace(" RadiusFromAddress=\"500\"", " RadiusFromAddress=\"" + radius + "\"");
             System.IO.File.WriteAllText(file, config);
