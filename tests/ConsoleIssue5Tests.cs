@@ -9,13 +9,14 @@ namespace Welririx.CRM.CallCentre.Tests
 
         /// <summary>A session on the shipped configuration (its formulas: 300 contacts of an address, 301 addresses
         /// of a contact, 302 case management, 303 water off, 304 history), with the job list's settings given.</summary>
-        private static HostSession Session(string excludedTypes = "", string radius = "500")
+        private static HostSession Session(string excludedTypes = "", string radius = "500", string jobAgeDays = "90")
         {
             var session = new HostSession();
             string file = System.IO.Path.Combine(session.WebRoot, "CallCentre.config");
             string config = System.IO.File.ReadAllText(file)
                 .Replace("JobsListExcludedRequestTypes=\"\"", "JobsListExcludedRequestTypes=\"" + excludedTypes + "\"")
-                .Replace(" RadiusFromAddress=\"500\"", " RadiusFromAddress=\"" + radius + "\"");
+                .Replace(" RadiusFromAddress=\"500\"", " RadiusFromAddress=\"" + radius + "\"")
+                .Replace("SRExpireDays=\"90\"", "SRExpireDays=\"" + jobAgeDays + "\"");
             System.IO.File.WriteAllText(file, config);
             return session;
         }
@@ -39,10 +40,23 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("MessageBox Warning: Warning: [1] case managed requests and [2] water off jobs  in proximity of this address.", output);
             Assert.Contains("CB_Water (CheckBox) = True", output);
             Assert.Contains("CB_Sewer (CheckBox) = True", output);
-            Assert.Contains("300 | Sewer blockage |  | 2 |", output);
+            // jobs within the radius of 5 Mill Lane, with their number, status and distance from it; none at 9 Mill Road
+            Assert.Contains("| 300 | 1100 | 2050 |  | SR300 | 0 | Opened", output);
+            Assert.Contains("| 301 | 1120 | 2060 |  | SR301 | 22.36 | Opened", output);
+            Assert.DoesNotContain("SR302", output);
+            Assert.DoesNotContain("WO302", output);
             // work orders without a request are listed; old resolved requests are past the job age
-            Assert.Contains("|  |  |  |  | 301 | 1120 | 2060 | 301", output);
-            Assert.DoesNotContain("303 | Sewer blockage", output);
+            Assert.Contains("|  |  |  |  | 301 | 1120 | 2060 | 301 | WO301 | 22.36 | Opened", output);
+            Assert.DoesNotContain("SR303", output);
+        }
+
+        [Fact]
+        public void JobListWithNoAgeLimitShowsClosedJobs()
+        {
+            string output = Session(jobAgeDays: "0").Script(Open + "set StreetebStName High\ncall OnAddressPopupClosed\nshow");
+            Assert.Contains("| 300 | 1100 | 2050 |  | SR303 | 111.8 | Closed", output);
+            Assert.Contains("| 300 | 1100 | 2050 | 303 | WO303 | 111.8 | Closed", output);
+            Assert.DoesNotContain("SR302", output);
         }
 
         [Fact]
@@ -60,6 +74,9 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("SRCommentsOnDetailsTab (HTMLComments) = Paint on the wall", output);
             Assert.Contains("CB_Tenant (CheckBox) = True", output);
             Assert.Contains("CB_Water (CheckBox) = True", output);
+            // then the job list around the request's address (7 Mill Lane)
+            Assert.Contains("| 300 | 1100 | 2050 |  | SR300 | 22.36 | Opened", output);
+            Assert.DoesNotContain("SR302", output);
         }
 
         [Fact]

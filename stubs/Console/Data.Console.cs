@@ -1,7 +1,7 @@
 // Stand-in for the platform: the data layer's schemas, unions, data source and paged results. A query is
 // evaluated against the in-memory store through the business objects: the first part of a common ID names
 // the business object (in the schema's module), the rest is a path of its properties ("CustomerCall.Contact.City").
-// Free-form SQL (IDOpFreeForm) is carried as written and not evaluated.
+// Given SQL (IDOpFreeForm) is read against the record's physical columns; a union lines its parts up by position.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -93,38 +93,94 @@ namespace Welririx.Core.Data
         public Result Select_AsSingleTable(DBUnionCollection unions, DBOperativeCollection orderBy, out DataSetPager result)
         {
             result = new DataSetPager();
-            var table = new DataTablePager();
-            foreach (DBUnion union in unions) table.Merge(Select(union.GetSelects(), union.GetWheres()), false, MissingSchemaAction.Add);
-            result.Tables.Add(table);
+            DataTablePager table = null;
+            foreach (DBUnion union in unions)
+            {
+                DataTablePager part = Select(union.GetSelects(), union.GetWheres());
+                if (table != null && part.Columns.Count != table.Columns.Count)
+                    throw new FormatException("All queries combined using a UNION must have an equal number of expressions in their target lists.");
+                if (table == null) table = part;
+                else foreach (DataRow row in part.Rows) table.Rows.Add(row.ItemArray);
+            }
+            result.Tables.Add(table ?? new DataTablePager());
             return Result.Success;
         }
 
         public Result Select_AsSingleTable(DBUnionCollection unions, ref DataSetPager result) { return Select_AsSingleTable(unions, null, out result); }
 
-        /// <summary>The rows of the business object the first select names that meet the conditions, one column a select.</summary>
+        /// <summary>The physical columns given SQL names, as paths of the record's properties: the request's (CUSTPROB),
+        /// the work order's (HISTORY), or those of the address of either (ADDRESS).</summary>
+        private static readonly Dictionary<string, string> s_PhysicalColumns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "ADDRESS.GPSX", "*.Address.GPSXCoordinate" }, { "ADDRESS.GPSY", "*.Address.GPSYCoordinate" },
+            { "CUSTPROB.SERVNO", "ServiceRequest.ServiceRequestNumber" }, { "CUSTPROB.RESFLAG", "ServiceRequest.IsResolved" },
+            { "HISTORY.HISTKEY", "WorkOrder.WorkOrderNumber" }, { "HISTORY.COMPFLAG", "WorkOrder.IsCompleted" }
+        };
+
+        /// <summary>The rows of the business object the first field select names that meet the conditions: a column for a
+        /// field select, and the columns of given SQL worked out from the record.</summary>
         private DataTablePager Select(DBOperativeCollection selects, DBOperativeCollection wheres)
         {
             var table = new DataTablePager();
-            List<IDOperativeByCommonID> columns = (selects ?? new DBOperativeCollection()).OfType<IDOperativeByCommonID>().ToList();
-            foreach (IDOperativeByCommonID column in columns)
+            var values = new List<Func<object, object>>();
+            selects = selects ?? new DBOperativeCollection();
+            IDOperativeByCommonID first = selects.OfType<IDOperativeByCommonID>().FirstOrDefault();
+            string root = first == null ? "" : first.CommonID.Split('.')[0];
+            foreach (IDOperative select in selects)
             {
-                string name = ColumnName(column);
-                for (int i = 2; table.Columns.Contains(name); i++) name = ColumnName(column) + i;
-                table.Columns.Add(name, typeof(object));
+                var field = select as IDOperativeByCommonID;
+                var given = select as IDOpFreeForm;
+                if (field != null)
+                {
+                    AddColumn(table, ColumnName(field));
+                    values.Add(component => Resolve(component, root, field.CommonID));
+                }
+                else if (given != null)
+                    foreach (KeyValuePair<string, Func<DataRow, object>> column in given.Columns())
+                    {
+                        AddColumn(table, column.Key);
+                        values.Add(component => column.Value(PhysicalRow(component, root, given)));
+                    }
             }
-            if (columns.Count == 0) return table;
-            string root = columns[0].CommonID.Split('.')[0];
-            Type type = ServerApplication.FindType("Welririx." + columns[0].Schema + "." + root);
+            if (first == null) return table;
+            Type type = ServerApplication.FindType("Welririx." + first.Schema + "." + root);
             if (type == null || !typeof(StoreComponent).IsAssignableFrom(type)) return table;
             foreach (DataRow row in Store.Rows(root).ToList())
             {
                 var component = (StoreComponent)Activator.CreateInstance(type);
                 component.Fill(row);
                 if (!Meets(component, root, wheres, Concatinator.AND)) continue;
-                table.Rows.Add(columns.Select(c => Resolve(component, root, c.CommonID) ?? DBNull.Value).ToArray());
+                table.Rows.Add(values.Select(value => value(component) ?? DBNull.Value).ToArray());
                 if (MaxRecords > 0 && table.Rows.Count >= MaxRecords) break;
             }
             return table;
+        }
+
+        private static void AddColumn(DataTable table, string name)
+        {
+            string unique = name;
+            for (int i = 2; table.Columns.Contains(unique); i++) unique = name + i;
+            table.Columns.Add(unique, typeof(object));
+        }
+
+        /// <summary>A row of the record's physical columns that given SQL names (flags as Y/N); a column that is not the
+        /// record's is an error.</summary>
+        private static DataRow PhysicalRow(object component, string root, IDOpFreeForm given)
+        {
+            var table = new DataTable(root);
+            foreach (string name in given.PhysicalColumns)
+            {
+                string path;
+                if (!s_PhysicalColumns.TryGetValue(name, out path) || (path.Split('.')[0] != "*" && path.Split('.')[0] != root))
+                    throw new FormatException("Invalid column name '" + name + "' in \"" + given.Sql.Trim() + "\".");
+                table.Columns.Add(name, typeof(object));
+            }
+            return table.Rows.Add(table.Columns.Cast<DataColumn>().Select(column =>
+            {
+                string path = s_PhysicalColumns[column.ColumnName];
+                object value = Resolve(component, root, root + path.Substring(path.IndexOf('.')));
+                return value is bool ? ((bool)value ? "Y" : "N") : value ?? DBNull.Value;
+            }).ToArray());
         }
 
         internal static bool Meets(object component, string root, DBOperativeCollection wheres, Concatinator join)
@@ -136,6 +192,8 @@ namespace Welririx.Core.Data
                 bool matches;
                 if (op is IDOpNestCollection)
                     matches = Meets(component, root, ((IDOpNestCollection)op).Collection, ((IDOpNestCollection)op).Inner);
+                else if (op is IDOpFreeForm)
+                    matches = op.Matches(PhysicalRow(component, root, (IDOpFreeForm)op));
                 else if (op is IDOperativeByCommonID && !((IDOperativeByCommonID)op).IsSelect && ((IDOperativeByCommonID)op).CommonID.Split('.')[0] == root)
                 {
                     var condition = (IDOperativeByCommonID)op;
