@@ -168,19 +168,17 @@ namespace Welririx.Core.Data
         private static DataRow PhysicalRow(object component, string root, IDOpFreeForm given)
         {
             var table = new DataTable(root);
+            var values = new List<object>();
             foreach (string name in given.PhysicalColumns)
             {
                 string path;
-                if (!s_PhysicalColumns.TryGetValue(name, out path) || (path.Split('.')[0] != "*" && path.Split('.')[0] != root))
+                if (!s_PhysicalColumns.TryGetValue(name, out path) || !(path.StartsWith("*.") || path.StartsWith(root + ".")))
                     throw new FormatException("Invalid column name '" + name + "' in \"" + given.Sql.Trim() + "\".");
-                table.Columns.Add(name, typeof(object));
-            }
-            return table.Rows.Add(table.Columns.Cast<DataColumn>().Select(column =>
-            {
-                string path = s_PhysicalColumns[column.ColumnName];
                 object value = Resolve(component, root, root + path.Substring(path.IndexOf('.')));
-                return value is bool ? ((bool)value ? "Y" : "N") : value ?? DBNull.Value;
-            }).ToArray());
+                table.Columns.Add(name, typeof(object));
+                values.Add(value is bool ? ((bool)value ? "Y" : "N") : value ?? DBNull.Value);
+            }
+            return table.Rows.Add(values.ToArray());
         }
 
         internal static bool Meets(object component, string root, DBOperativeCollection wheres, Concatinator join)

@@ -191,7 +191,7 @@ namespace Welririx.Core.Data
                 double number;
                 if (token == "-") { Func<DataRow, object> negated = Term(); return r => Add(0d, negated(r), false); }
                 if (token == "(") { Func<DataRow, object> inner = Expression(); Expect(")"); return inner; }
-                if (token[0] == '\'') { string text = token.Substring(1, token.Length - 2).Replace("''", "'"); return r => text; }
+                if (token.Length > 1 && token[0] == '\'') { string text = token.Substring(1, token.Length - 2).Replace("''", "'"); return r => text; }
                 if (char.IsDigit(token[0]) && double.TryParse(token, NumberStyles.Float, CultureInfo.InvariantCulture, out number)) return r => number;
                 switch (token.ToUpperInvariant())
                 {
