@@ -45,8 +45,8 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("| 301 | 1120 | 2060 |  | SR301 | 22.36 | Opened", output);
             Assert.DoesNotContain("SR302", output);
             Assert.DoesNotContain("WO302", output);
-            // work orders without a request are listed; old resolved requests are past the job age
-            Assert.Contains("|  |  |  |  | 301 | 1120 | 2060 | 301 | WO301 | 22.36 | Opened", output);
+            // work orders without a request are listed with their own priority and date; old resolved requests are past the job age
+            Assert.Contains("|  |  | 2 | 11/01/2026 08:00:00 | 301 | 1120 | 2060 | 301 | WO301 | 22.36 | Opened", output);
             Assert.DoesNotContain("SR303", output);
         }
 

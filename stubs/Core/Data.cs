@@ -42,7 +42,7 @@ namespace Welririx.Core.Data
         public bool IsSelect { get; }
         public string TableName { get { return CommonID.Contains(".") ? CommonID.Substring(0, CommonID.LastIndexOf('.')) : ""; } }
         public string FieldName { get { return CommonID.Substring(CommonID.LastIndexOf('.') + 1); } }
-        public string QualifiedCommonID { get { return Schema + "." + CommonID; } }
+        public string QualifiedCommonID { get { return CommonID; } }
 
         public override bool Matches(DataRow row)
         {
