@@ -890,11 +890,11 @@ namespace Welririx.CRM.CallCentre
             //VALIDATE CONTACT
             res = ValidateContact();
 
-            if (res.IsSuccess && res.Severity == ResultSeverity.Information)
+            if (res.IsSuccess && res.Severity == ResultSeverity.Success)
             {
                 var controlsToValidate = ChildDelegates.Where(del => del.Moniker != "Welririx.Resources.ContactControlApplet");
                 res = ValidateChildApplets(controlsToValidate);
-                if (res.IsSuccess && res.Severity == ResultSeverity.Information)
+                if (res.IsSuccess && res.Severity == ResultSeverity.Success)
                 {
                     SaveStateValue(STATE_VARIABLE_VALIDATE_SAVE, false);
                     res = ContinueSaveAfterValidation();
