@@ -23,7 +23,7 @@ namespace Welririx.CRM
         public CodedValue(string table) { m_Table = table; }
         protected override string TableName { get { return m_Table; } }
         protected override string KeyField { get { return "Code"; } }
-        public string Code { get; set; }
+        public string Code { get; set; } = "";
         public string Description { get; set; }
     }
 
@@ -389,6 +389,7 @@ namespace Welririx.CRM
         protected override void FromRow(DataRow row)
         {
             base.FromRow(row);
+            ServiceRequestKey = Column(row, "ServiceRequestKey"); // the number is the key; a row added later may carry it in a column of its own
             RequestType = new ServiceRequestType { RequestTypeKey = Column(row, "RequestTypeKey") };
             if (RequestType.RequestTypeKey > 0) RequestType.LoadByKey();
             m_TakenBy = new Employee { EmployeeID = Text(row, "TakenByEmployeeID") };
