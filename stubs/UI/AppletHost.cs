@@ -27,6 +27,7 @@ namespace Welririx.UI.Web
         private static string[] s_PendingView;
         private static Result s_LoadResult;
         private static EventDelegate s_MessageBoxCallback;
+        private static readonly List<KeyValuePair<VisualApplet, Controls.Page>> s_ViewsUnderWindows = new List<KeyValuePair<VisualApplet, Controls.Page>>();
         private static int s_NextInstance;
         private static IAccessUser s_User;
 
@@ -95,6 +96,33 @@ namespace Welririx.UI.Web
             s_Loading.Page = page;
             try { s_LoadResult = s_Loading.RunInitialLoad() ?? Result.Success; }
             catch (Exception e) { s_LoadResult = new Result(0, ResultSeverity.Error, e.ToString(), e); }
+        }
+
+        /// <summary>A modal page opened by an applet that has its view: a window of that applet over its view. The page is built
+        /// as a view is (InitialLoad runs), and the applet's controls are the window's until it closes.</summary>
+        internal static Result OpenWindow(VisualApplet applet, string url, string message)
+        {
+            Controls.Page view = applet.Page;
+            applet.Page = null;
+            Result result = ShowView(applet, url, message);
+            if (applet.Page == null) applet.Page = view;
+            else s_ViewsUnderWindows.Add(new KeyValuePair<VisualApplet, Controls.Page>(applet, view));
+            return result;
+        }
+
+        internal static bool HasWindow(VisualApplet applet) { return s_ViewsUnderWindows.Any(v => v.Key == applet); }
+
+        /// <summary>Closes the applet's last window; a method named first is then called with the other values.</summary>
+        internal static Result CloseWindow(VisualApplet applet, object[] values)
+        {
+            if (values.Length == 1 && values[0] is object[]) values = (object[])values[0];
+            Write("Window closed" + (values.Length == 0 ? "" : ": " + string.Join(", ", values.Select(Format))));
+            KeyValuePair<VisualApplet, Controls.Page> under = s_ViewsUnderWindows.Last(v => v.Key == applet);
+            s_ViewsUnderWindows.Remove(under);
+            applet.Page = under.Value;
+            if (values.Length > 0 && values[0] is string)
+                return (Result)InvokeByArguments(applet, (string)values[0], values.Skip(1).ToArray()) ?? Result.Success;
+            return Result.Success;
         }
 
         /// <summary>Loads a user control into the container with that ID, in place of what it held.</summary>

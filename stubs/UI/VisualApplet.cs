@@ -198,7 +198,8 @@ namespace Welririx.UI.Web
 
         protected Result OpenModalWindow(string url, int width, int height, string title)
         {
-            return AppletHost.ShowView(this, url, "Window opened: \"" + title + "\" " + width + "x" + height + " " + url);
+            string message = "Window opened: \"" + title + "\" " + width + "x" + height + " " + url;
+            return Page != null && !string.IsNullOrEmpty(url) ? AppletHost.OpenWindow(this, url, message) : AppletHost.ShowView(this, url, message);
         }
 
         /// <summary>Loads a user control into a tab of a tab pane (or into any container with that ID).</summary>
@@ -208,7 +209,7 @@ namespace Welririx.UI.Web
 
         protected Result CloseView() { return AppletHost.Close(this, null, "View closed"); }
 
-        protected Result CloseModalView(params object[] values) { return AppletHost.Close(this, values, "Window closed"); }
+        protected Result CloseModalView(params object[] values) { return AppletHost.HasWindow(this) ? AppletHost.CloseWindow(this, values) : AppletHost.Close(this, values, "Window closed"); }
 
         protected Result CallChildApplet(string moniker, EventDelegate callback, object args) { return AppletHost.OpenChild(this, moniker, callback, args); }
         protected Result CallChildApplet(string moniker, EventDelegate callback, object[] args) { return AppletHost.OpenChild(this, moniker, callback, args); }

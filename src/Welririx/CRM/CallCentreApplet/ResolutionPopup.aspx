@@ -6,7 +6,7 @@
       <wx:Button id="btnOk" runat="server" Text="OK" />
     </wx:NavigationBar>
     <wx:GroupBox id="GroupBox1" runat="server">
-      <wx:EditBox id="EditBox1" runat="server" />
+      <wx:EditBox id="EditBox1" runat="server" Required="true" Bind="ServiceRequest.Resolution.Code" />
     </wx:GroupBox>
   </form>
 </body>
