@@ -24,7 +24,7 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("Swapped /CRM/CallCentreApplet/LocationCallerPage_Address.ascx into uccLocation", output);
             Assert.Contains("SearchEdit_ebTakenByFirstName (EditBox) = 1\n", output);
             Assert.Contains("ebTakenByLastName (EditBox) = Operator\n", output);
-            Assert.Contains("N2: Water", output);
+            Assert.Contains("theProblemTree (Tree) = action node N1\n      N1: Call Centre (expanded)\n        N2: Water\n", output);
             Assert.DoesNotContain("Supervisor escalation", output);
         }
 
@@ -37,6 +37,7 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("(Label) = Back", output);
             output = session.Script("call ProblemScriptClicked @ScriptLink20\nshow");
             Assert.Contains("<h3>Water leak</h3>", output);
+            Assert.Contains("theProblemTree (Tree) = action node N3\n", output);
             Assert.Contains("SearchEdit_ebRequestType (EditBox) = WLEAK\n", output);
             Assert.Contains("ebRequestTypeDescription (EditBox) = Water leak\n", output);
             output = session.Script("set theProblemTree N5\ncall ProblemNodeSelected @theProblemTree\nshow");

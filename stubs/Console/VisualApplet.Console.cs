@@ -19,8 +19,8 @@ namespace Welririx.UI.Web
     {
         private readonly Dictionary<string, VisualApplet> m_Children = new Dictionary<string, VisualApplet>();
 
-        /// <summary>Whether the applet's view page is built (not a popup of it).</summary>
-        public bool InViewPage { get { return Page != null; } }
+        /// <summary>Whether the applet's view page is being built (not an action on a page already sent).</summary>
+        public bool InViewPage { get { return AppletHost.IsBuildingView(this); } }
 
         /// <summary>The child applets embedded in the view.</summary>
         public IEnumerable<VisualDelegate> ChildDelegates

@@ -89,6 +89,8 @@ namespace Welririx.UI.Web
             return text.Length > 1500 ? text.Substring(0, 1500) : text;
         }
 
+        internal static bool IsBuildingView(VisualApplet applet) { return s_Loading == applet; }
+
         internal static void PageLoaded(Controls.Page page)
         {
             if (s_Loading == null || s_Loading.Page != null) return;

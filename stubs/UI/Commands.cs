@@ -14,6 +14,12 @@ namespace Welririx.UI.Web.Controls
         /// <summary>What the browser does with the command to the view's controls, so that the next action posts it back.</summary>
         internal virtual void Apply(System.Web.UI.Control view) { }
 
+        /// <summary>The tree that a tree command names (its first argument) in the view.</summary>
+        protected Tree TreeIn(System.Web.UI.Control view) { return Welririx.UI.Web.AppletHost.FindById(view, m_Arguments[0] as string) as Tree; }
+
+        /// <summary>The node that a tree command names (its second argument).</summary>
+        protected string NodeArgument { get { return m_Arguments[1] as string; } }
+
         public override string ToString()
         {
             return GetType().Name + "(" + string.Join(", ", m_Arguments.Select(Format)) + ")";
@@ -56,21 +62,25 @@ namespace Welririx.UI.Web.Controls
     public partial class CmdTreeSetFocusNode : Command
     {
         public CmdTreeSetFocusNode(string treeId, string nodeId) : base(treeId, nodeId) { }
+        internal override void Apply(System.Web.UI.Control view) { TreeIn(view)?.SetUserInput(NodeArgument); }
     }
 
     public partial class CmdTreeExpandNode : Command
     {
         public CmdTreeExpandNode(string treeId, string nodeId) : base(treeId, nodeId) { }
+        internal override void Apply(System.Web.UI.Control view) { TreeIn(view)?.Expand(NodeArgument, true); }
     }
 
     public partial class CmdTreeCollapseNode : Command
     {
         public CmdTreeCollapseNode(string treeId, string nodeId) : base(treeId, nodeId) { }
+        internal override void Apply(System.Web.UI.Control view) { TreeIn(view)?.Expand(NodeArgument, false); }
     }
 
     public partial class CmdTreeSelectNode : Command
     {
         public CmdTreeSelectNode(string treeId, string nodeId) : base(treeId, nodeId) { }
+        internal override void Apply(System.Web.UI.Control view) { TreeIn(view)?.SetUserInput(NodeArgument); }
     }
 
     public partial class CmdResetNode : Command

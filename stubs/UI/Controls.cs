@@ -309,10 +309,14 @@ namespace Welririx.UI.Web.Controls
     {
         private readonly TreeNodeWeb m_RootNode = new TreeNodeWeb();
         private readonly TreeSelectionState m_State = new TreeSelectionState();
+        private readonly HashSet<string> m_Expanded = new HashSet<string>();
 
         public TreeNodeWeb RootNode { get { return m_RootNode; } }
         public object Value { get { return m_State; } set { } }
         public void SetUserInput(string input) { m_State.ActionNodeId = input; }
+
+        /// <summary>Expands or collapses a node, as the browser does.</summary>
+        internal void Expand(string nodeId, bool expand) { if (expand) m_Expanded.Add(nodeId); else m_Expanded.Remove(nodeId); }
 
         public string Show()
         {
@@ -321,9 +325,9 @@ namespace Welririx.UI.Web.Controls
             return "action node " + m_State.ActionNodeId + Environment.NewLine + string.Join(Environment.NewLine, lines);
         }
 
-        private static void ShowNode(TreeNodeWeb node, int depth, List<string> lines)
+        private void ShowNode(TreeNodeWeb node, int depth, List<string> lines)
         {
-            lines.Add(new string(' ', 4 + depth * 2) + node.NodeId + ": " + node.DisplayText);
+            lines.Add(new string(' ', 4 + depth * 2) + node.NodeId + ": " + node.DisplayText + (m_Expanded.Contains(node.NodeId) ? " (expanded)" : ""));
             foreach (TreeNodeWeb child in node.Children) ShowNode(child, depth + 1, lines);
         }
     }
