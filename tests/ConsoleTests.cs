@@ -92,14 +92,20 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Theory]
-        [InlineData("OnCancel", false)]
-        [InlineData("OnBlankServiceRequestLabel", true)]
-        [InlineData("RestartProcessWithSameInformation", true)]
-        public void NewIssueStartsOverAsChosen(string choice, bool startsOver)
+        [InlineData("OnCancel", "WLEAK", "Leak is worse")]
+        [InlineData("OnBlankServiceRequestLabel", "", "")]
+        [InlineData("OnBlankServiceRequestPreviousCallerLabel", "", "")]
+        [InlineData("RestartProcessWithSameInformation", "WLEAK", "Leak is worse")]
+        public void NewIssueStartsOverAsChosen(string choice, string requestType, string comments)
         {
             var session = new HostSession();
-            Assert.Contains("Window opened: \"New Issue\"", session.Script(Open + "set theProblemTree N3\ncall ProblemNodeSelected @theProblemTree\ncall OnNewIssue"));
-            Assert.Equal(startsOver, session.Script("call " + choice).Contains("CmdSetCurrentTab(\"tbCallCentre\", \"LocationCaller\")"));
+            Assert.Contains("Window opened: \"New Issue\"", session.Script(Open + "set theProblemTree N3\ncall ProblemNodeSelected @theProblemTree\n" +
+                "call OnSelectLocationCallerTab\nset CustomerComments \"Leak is worse\"\ncall OnNewIssue"));
+            string output = session.Script("call " + choice + "\nshow");
+            Assert.Equal(choice != "OnCancel", output.Contains("CmdSetCurrentTab(\"tbCallCentre\", \"LocationCaller\")"));
+            Assert.Contains("SearchEdit_ebRequestType (EditBox) = " + requestType + "\n", output);
+            Assert.Contains("CustomerComments (HTMLComments) = " + comments + "\n", output);
+            Assert.Contains("CustomerCommentsOnDetailsTab (HTMLComments) = " + comments + "\n", output);
         }
 
         [Fact]

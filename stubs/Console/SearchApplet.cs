@@ -112,7 +112,13 @@ namespace Welririx.UI.Web.Controls
     {
         private readonly string m_Id, m_Value;
         public CmdSetControlValue(string id, string value) : base(id, value) { m_Id = id; m_Value = value; }
-        internal override void Apply(System.Web.UI.Control view) { (AppletHost.FindById(view, m_Id) as IValueControl)?.SetUserInput(m_Value); }
+        internal override void Apply(System.Web.UI.Control view)
+        {
+            IValueControl control = AppletHost.FindById(view, m_Id) as IValueControl;
+            if (control == null) return;
+            control.SetUserInput(m_Value);
+            AppletHost.ValueSetByApplet(control);
+        }
     }
     public partial class CmdSetControlAttribute : Command
     {
