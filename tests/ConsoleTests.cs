@@ -109,6 +109,15 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void UnknownCallerIsSavedAsTheAnonymousContact()
+        {
+            string output = new HostSession().Script(Open + "call LoadRequestFromJobList 301\ncall AddCustomerCall\n" +
+                "set ebContactLastName Nobody\ncall SaveCustomerCall\nshow");
+            Assert.Contains("Window closed: Welririx.CRM.CustomerCall", output);
+            Assert.Matches("\n      305 \\| 1 \\| [^|]+ \\|  \\|  \\|", output);
+        }
+
+        [Fact]
         public void ClearEmptiesTheRequestOnceConfirmed()
         {
             var session = new HostSession();

@@ -233,7 +233,7 @@ namespace Welririx.CRM
         public int ServiceRequestNumber { get; set; }
         public bool IsInitialCaller { get; set; }
         public bool IsPrimaryCaller { get; set; }
-        public string Comments { get; set; }
+        public string Comments { get; set; } = "";
         public DateTime CallDateTime { get; set; }
         public int CallDuration { get; set; }
         public IContact Contact { get; set; } = new Contact();

@@ -119,10 +119,10 @@ namespace Welririx.Resources
 {
     public partial class ContactIdentity
     {
-        public string FirstName { get; set; }
-        public string LastName { get; set; }
-        public string MiddleName { get; set; }
-        public string Title { get; set; }
+        public string FirstName { get; set; } = "";
+        public string LastName { get; set; } = "";
+        public string MiddleName { get; set; } = "";
+        public string Title { get; set; } = "";
     }
 
     public partial interface IContact : IComponent
@@ -158,19 +158,19 @@ namespace Welririx.Resources
         public string LastName { get { return Identity.LastName; } set { Identity.LastName = value; } }
         public string MiddleName { get { return Identity.MiddleName; } set { Identity.MiddleName = value; } }
         public string Title { get { return Identity.Title; } set { Identity.Title = value; } }
-        public string AddressLine1 { get; set; }
-        public string AddressLine2 { get; set; }
-        public string City { get; set; }
-        public string State { get; set; }
-        public string PostalCode { get; set; }
-        public string Country { get; set; }
-        public string DayPhone { get; set; }
-        public string EveningPhone { get; set; }
-        public string FaxNumber { get; set; }
-        public string PagerNumber { get; set; }
-        public string PagerPIN { get; set; }
-        public string MobileNumber { get; set; }
-        public string EMailAddress { get; set; }
+        public string AddressLine1 { get; set; } = "";
+        public string AddressLine2 { get; set; } = "";
+        public string City { get; set; } = "";
+        public string State { get; set; } = "";
+        public string PostalCode { get; set; } = "";
+        public string Country { get; set; } = "";
+        public string DayPhone { get; set; } = "";
+        public string EveningPhone { get; set; } = "";
+        public string FaxNumber { get; set; } = "";
+        public string PagerNumber { get; set; } = "";
+        public string PagerPIN { get; set; } = "";
+        public string MobileNumber { get; set; } = "";
+        public string EMailAddress { get; set; } = "";
         public Result CopyFrom(IContact other) { CopyFields(other); return Result.Success; }
     }
 
@@ -192,7 +192,7 @@ namespace Welririx.Resources
     /// <summary>The caller's contact editor embedded in the primary caller tab: its key is the contact it has loaded.</summary>
     public partial class ContactControlApplet : ChildVisualApplet
     {
-        public object PrimaryKey { get { return GetStateValue("ContactKey") ?? TypedContactKey(); } }
+        public object PrimaryKey { get { return GetStateValue("ContactKey") ?? TypedContact(); } }
         public bool Required { get; private set; }
 
         public Result SetRequired(bool required) { Required = required; return Result.Success; }
@@ -206,7 +206,8 @@ namespace Welririx.Resources
 
         public Result OnValidate(bool showMessage, bool checkRequired, string caller)
         {
-            return Required && Welririx.Core.Store.ToInt(PrimaryKey) <= 0 ? new Result(0, ResultSeverity.Warning, "Customer contact is required.") : Result.Success;
+            int key = PrimaryKey is IContact ? ((IContact)PrimaryKey).ContactKey : Welririx.Core.Store.ToInt(PrimaryKey);
+            return Required && key <= 0 ? new Result(0, ResultSeverity.Warning, "Customer contact is required.") : Result.Success;
         }
     }
 }

@@ -179,12 +179,13 @@ namespace Welririx.Resources
 {
     public partial class ContactControlApplet
     {
-        /// <summary>The contact whose last name the user typed in the child's search box, or -99 (none).</summary>
-        private object TypedContactKey()
+        /// <summary>The key of the contact whose last name the user typed in the child's search box, or else the
+        /// anonymous contact (-99) with what the user typed.</summary>
+        private object TypedContact()
         {
             string lastName = System.Convert.ToString(GetControlValue("ebContactLastName"));
             DataRow row = string.IsNullOrEmpty(lastName) ? null : Store.Find("Contact", "LastName", lastName);
-            return row == null ? -99 : Store.ToInt(row["ContactKey"]);
+            return row == null ? (object)new Contact { ContactKey = -99, LastName = lastName } : Store.ToInt(row["ContactKey"]);
         }
 
         public Result OnValidate(string caller) { return OnValidate(true, true, caller); }
