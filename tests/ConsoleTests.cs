@@ -55,6 +55,20 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void RequestTypeWithADetailPageShowsItOnTheDetailTabReadOnlyOnceSaved()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "set theProblemTree N3\ncall ProblemNodeSelected @theProblemTree\nshow");
+            Assert.Contains("Swapped ~/CRM/CallCentre/DetailPages/LeakDetails.ascx into UCCDetailPage", output);
+            Assert.Contains("ebLeakSource (EditBox) = \n", output);
+            output = session.Script("set theProblemTree N5\ncall ProblemNodeSelected @theProblemTree\nshow");
+            Assert.Contains("CmdRemoveTab(\"tbCallCentre\", \"tpDetail\")", output);
+            Assert.DoesNotContain("ebLeakSource", output);
+            output = session.Script("call LoadRequestFromJobList 300\nset SearchEdit_ebRequestType WLEAK\ncall OnServiceRequestTypeChanged\nshow");
+            Assert.Contains("ebLeakSource (EditBox) =  (disabled)\n", output);
+        }
+
+        [Fact]
         public void TypedRequestTypeFillsItsSettingsAndRunsTheDefaultValueFormula()
         {
             HostSession session = SessionWithConfig("DefaultValueFormulaKey", "100");

@@ -31,6 +31,8 @@ namespace Welririx.UI.Web.Controls
     {
         public string AppletMoniker { get; set; }
         public string ChildMoniker { get; set; }
+        /// <summary>The page of the extension in the web root.</summary>
+        internal string PageUrl { get; set; }
     }
 
     public partial class AgencyPageExtensionColl : IEnumerable<AgencyPageExtension>
@@ -135,7 +137,20 @@ namespace Welririx.UI.Web.Controls
     public partial class CmdSetFocus : Command { public CmdSetFocus(string id) : base(id) { } }
     public partial class CmdSetTabHotKeys : Command { public CmdSetTabHotKeys(string paneId) : base(paneId) { } }
     public partial class CmdSetCurrentTab : Command { public CmdSetCurrentTab(string paneId, string tabId) : base(paneId, tabId) { } }
-    public partial class CmdRemoveTab : Command { public CmdRemoveTab(string paneId, string tabId) : base(paneId, tabId) { } }
+
+    public partial class CmdRemoveTab : Command
+    {
+        private readonly string m_PaneId, m_TabId;
+        public CmdRemoveTab(string paneId, string tabId) : base(paneId, tabId) { m_PaneId = paneId; m_TabId = tabId; }
+
+        /// <summary>The browser takes the tab, with its content, off the pane.</summary>
+        internal override void Apply(System.Web.UI.Control view)
+        {
+            TabPane pane = AppletHost.FindById(view, m_PaneId) as TabPane;
+            TabPage tab = pane == null ? null : pane.Pages.FirstOrDefault(t => t.ID == m_TabId);
+            if (tab != null) pane.Controls.Remove(tab);
+        }
+    }
     public partial class CmdCollapseGroupBox : Command { public CmdCollapseGroupBox(string clientId, bool collapse) : base(clientId, collapse) { } }
 
     public partial class CmdAddTab : Command
@@ -199,30 +214,61 @@ namespace Welririx.UI.Web.Controls
     }
 
     public partial class CmdSwapView : CmdSwapContentBase { public CmdSwapView(string id, string url) : base(id, url) { } }
-    public partial class CmdSwapAgencyView : CmdSwapContentBase { public CmdSwapAgencyView(string id) : base(id) { } }
+
+    public partial class CmdSwapAgencyView : CmdSwapContentBase
+    {
+        public CmdSwapAgencyView(string id) : base(id) { }
+        public CmdSwapAgencyView(string id, Control content) : base(id) { Content = content; }
+    }
 
     /// <summary>The container of a page extension (a detail page) inside a page.</summary>
     public partial class AgencyExtensionContainer : UserControlContainer
     {
-        public AgencyExtensionContainer(string parentClientId, AgencyPageExtension extension) { AppletMoniker = extension.AppletMoniker; }
+        public AgencyExtensionContainer(string parentClientId, AgencyPageExtension extension) { AppletMoniker = extension.AppletMoniker; Extension = extension; }
         public bool FollowsBottomEdge { get; set; }
         public bool FollowsRightEdge { get; set; }
+        internal AgencyPageExtension Extension { get; }
     }
 
     public static partial class ServerControlUtils
     {
+        /// <summary>Puts the extension containers, each with its page, in place of what the container of that client ID held.</summary>
         public static Result SwapPageExtensionColl(List<AgencyPageExtension> extensions, VContext context, string clientId, ArrayList children, out CmdSwapAgencyView command)
         {
-            command = new CmdSwapAgencyView(clientId);
-            return Result.Success;
+            Control container = AppletHost.AllControls(context.Page).FirstOrDefault(c => c.ClientID == clientId);
+            command = new CmdSwapAgencyView(clientId, container);
+            if (container == null) return new Result(0, ResultSeverity.Error, "The view has no container '" + clientId + "'.");
+            container.Controls.Clear();
+            return AddExtensions(children.Cast<AgencyExtensionContainer>(), container);
         }
 
-        public static Result AddPageExtensionCollection(AgencyPageExtensionColl extensions, string clientId, UserControlContainer container) { return Result.Success; }
+        /// <summary>Adds a container with its page to the container for each extension.</summary>
+        public static Result AddPageExtensionCollection(AgencyPageExtensionColl extensions, string clientId, UserControlContainer container)
+        {
+            return AddExtensions(extensions.Select(e => new AgencyExtensionContainer(clientId, e) { ID = "SwappedContent_" + e.AppletMoniker.Replace(".", "_") }), container);
+        }
+
+        private static Result AddExtensions(IEnumerable<AgencyExtensionContainer> extensions, Control container)
+        {
+            foreach (AgencyExtensionContainer extension in extensions)
+            {
+                extension.Controls.Add(container.Page.LoadControl(extension.Extension.PageUrl));
+                container.Controls.Add(extension);
+                AppletHost.Write("Swapped " + extension.Extension.PageUrl + " into " + container.ID);
+            }
+            return Result.Success;
+        }
     }
 
     public static partial class InfoViewerPage
     {
-        public static Result InitControlForInfoViewer(CmdSwapAgencyView command) { return Result.Success; }
+        /// <summary>The info viewer shows a saved record's extension pages: their controls are read-only.</summary>
+        public static Result InitControlForInfoViewer(CmdSwapAgencyView command)
+        {
+            foreach (System.Web.UI.WebControls.WebControl control in AppletHost.AllControls(command == null ? null : command.Content).OfType<System.Web.UI.WebControls.WebControl>())
+                control.Enabled = false;
+            return Result.Success;
+        }
     }
 }
 

@@ -180,10 +180,14 @@ namespace Welririx.Core
     {
         public static void AddUserWarningToWebContext(Result warning) { Welririx.UI.Web.AppletHost.Write("Warning: " + warning.Description); }
 
-        /// <summary>The page extension of a detail page class: the applet of that class.</summary>
+        /// <summary>The page extension of a detail page class: the class, with its page in the web root
+        /// ("Welririx.CRM.CallCentre.DetailPages.LeakDetails" is ~/CRM/CallCentre/DetailPages/LeakDetails.ascx).</summary>
         public static Result GetPageExtension(string className, ref AgencyPageExtension extension)
         {
-            extension = new AgencyPageExtension { AppletMoniker = className, ChildMoniker = className };
+            string url = "~/" + (className.StartsWith("Welririx.") ? className.Substring("Welririx.".Length) : className).Replace('.', '/') + ".ascx";
+            if (!System.IO.File.Exists(System.Web.Hosting.HostingEnvironment.MapPath(url)))
+                return new Result(0, ResultSeverity.Error, "The detail page class " + className + " has no page " + url + ".");
+            extension = new AgencyPageExtension { AppletMoniker = className, ChildMoniker = className, PageUrl = url };
             return Result.Success;
         }
     }
