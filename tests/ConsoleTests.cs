@@ -132,6 +132,16 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void AssetInspectionGridStaysBehindItsLicenceAndItsInspectionOpensInTheAssetModule()
+        {
+            var session = new HostSession();
+            Assert.Contains("gdAssetInsp (Grid, hidden) = []", session.Script(Open + "call LoadRequestFromJobList 300\nshow"));
+            string output = session.Script("call OpenAssetInspInfoViewer 300\ncall Close");
+            Assert.Contains("Window opened: \"Asset Inspection INSP-300\"", output);
+            Assert.Contains("Window closed", output);
+        }
+
+        [Fact]
         public void ClearEmptiesTheRequestOnceConfirmed()
         {
             var session = new HostSession();

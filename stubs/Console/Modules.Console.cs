@@ -1,6 +1,7 @@
 // Stand-in for the platform: the other modules' business objects and applets that the call centre console
-// uses (addresses, contacts, employees' contacts, assets, work orders, billing, cases, incidents), kept in
-// the in-memory store. The licence-gated collections are types only: without the licence nothing loads them.
+// uses (addresses, contacts, employees' contacts, assets, asset inspections and their window, work orders, billing,
+// cases, incidents), kept in the in-memory store. The licence-gated collections are types only: without the
+// licence nothing loads them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -235,9 +236,29 @@ namespace Welririx.AssetManagement
     public partial interface IAssetInspection : IComponent { int CommonInspectionKey { get; set; } string InspectionNumber { get; } AssetTypeInfo AssetType { get; } Result LoadByKey(); }
     public partial interface IAssetInspectionServiceRequestCollection : IEnumerable { }
 
+    /// <summary>An inspection of an asset (table AssetInspection), with the type of the asset inspected.</summary>
+    public partial class AssetInspection : StoreComponent, IAssetInspection
+    {
+        protected override string TableName { get { return "AssetInspection"; } }
+        protected override string KeyField { get { return "CommonInspectionKey"; } }
+        public int CommonInspectionKey { get; set; }
+        public string InspectionNumber { get; set; } = "";
+        public int AssetTypeCode { get { return AssetType.AssetType; } set { AssetType.AssetType = value; } }
+        public AssetTypeInfo AssetType { get; } = new AssetTypeInfo();
+    }
+
+    /// <summary>The asset management module's inspection window (for every asset type): a plain window with no
+    /// page, opened with the inspection number; closes with nothing.</summary>
+    public partial class AssetInspectionApplet : Welririx.UI.Web.ChildVisualApplet
+    {
+        public Result InitView(string inspectionNumber) { return OpenModalWindow(null, 800, 600, "Asset Inspection " + inspectionNumber); }
+
+        public Result Close() { return CloseModalView(); }
+    }
+
     public static partial class BaseClassUtil
     {
-        public static string GetAssetInspectionAppletMoniker(int assetType, string kind) { return "Welririx.AssetManagement.AssetInspectionApplet"; }
+        public static string GetAssetInspectionAppletMoniker(int assetType, string kind) { return typeof(AssetInspectionApplet).FullName; }
     }
 }
 

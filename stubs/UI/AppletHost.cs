@@ -209,6 +209,8 @@ namespace Welririx.UI.Web
             {
                 Type type = parameters[i].ParameterType;
                 object arg = args[i];
+                int number;
+                if (type == typeof(object) && arg is string && int.TryParse((string)arg, out number)) { converted[i] = number; continue; }
                 if (arg == null || type.IsInstanceOfType(arg)) { converted[i] = arg; continue; }
                 if (!(arg is string)) return false;
                 try { converted[i] = type == typeof(DataTable) ? ReadTable((string)arg) : Store.ConvertTo(arg, type); }
