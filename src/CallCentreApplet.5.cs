@@ -10,7 +10,6 @@ using Welririx.Core.Data.Paging;
 using Welririx.Core.AccessControl;
 using Welririx.Core.ConfigurationNew;
 using Welririx.Core.ConfigurationNew.Derived.CallCentre;
-using static Welririx.Core.ServerApplication;
 
 using Welririx.UI.Web;
 using Welririx.UI.Web.Events;
@@ -46,19 +45,19 @@ namespace Welririx.CRM.CallCentre
                 bool bIsParcel = false;
                 bool bOkToSave = true;                //'buffers' the CanCreateSRWithoutAddress check so that it runs, wherein the user is warned, before the save.
 
-                Log("before ValidateChildApplets()");
+                base.Log("before ValidateChildApplets()");
 
-                    Log("afterValidateChildApplets()");
+                    base.Log("afterValidateChildApplets()");
 
                     if (sr != null && cc != null)
                     {
-                        Log("before Get Address key");
+                        base.Log("before Get Address key");
                         int addrKey = 1;
 
                         res = GetAddressKey(out addrKey);
                         if (res.IsSuccess)
                         {
-                            Log("before  AssignAddressKey");
+                            base.Log("before  AssignAddressKey");
                             res = AssignAddressKey(addrKey);
                         }
 
@@ -224,12 +223,12 @@ namespace Welririx.CRM.CallCentre
 
                     if (Config.BeforeSaveEventKey != 0)
                     {
-                        Log("before invoke beforeSave formula");
+                        base.Log("before invoke beforeSave formula");
                         object o;
                         res = ServerApplication.InvokeSpecificEvent(Config.BeforeSaveEventKey, base.CurrentUser,
                             out o /* retval*/, sr /*args*/, cc /*args*/, problemCode /*args*/);
                         CheckResult(res);
-                        Log("after invoke beforeSave formula");
+                        base.Log("after invoke beforeSave formula");
                         if (cc.Contact.ContactKey > 1)
                         { // since we aren't posting or returning a parcel, only update contact if we found one
                             res = cc.Contact.Update();
@@ -253,7 +252,7 @@ namespace Welririx.CRM.CallCentre
                     rt.CalculateInspCompDueDate(start, ref inspCompDateDue);
                     rt.CalculateResolveDueDate(start, ref resolveDateDue);
 
-                    Log("before save service request");
+                    base.Log("before save service request");
 
                     AssociatedItemsHandler itemsHandler = new AssociatedItemsHandler(base.VContext);
                     List<AssociatedItems> associatedItems = new List<AssociatedItems>();
@@ -266,18 +265,18 @@ namespace Welririx.CRM.CallCentre
 
                     if (bAddingNewCaller)
                     {
-                        Log("before load saved service request");
+                        base.Log("before load saved service request");
                         res = LoadExistingRequestForAddingCallerFromDuplicateRequestCheck(sr.ServiceRequestNumber);
-                        Log("after load saved service request");
+                        base.Log("after load saved service request");
                     }
                     else
                     {
                         SaveStateValue(STATE_VARIABLE_CURRENT_SR_SAVED, true);
                         SaveStateValue("ServiceRequestNumber", sr.ServiceRequestNumber);
 
-                        Log("before toggling controls");
+                        base.Log("before toggling controls");
                         this.ToggleNonEditableControls();
-                        Log("after toggling controls");
+                        base.Log("after toggling controls");
                     }
 
                     if (res.IsSuccess)

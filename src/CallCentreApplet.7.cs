@@ -1055,7 +1055,7 @@ namespace Welririx.CRM.CallCentre
                 }
                 else
                 {
-                    result = this.OpenMessageBox(LoadLocalString("SelectExistingRequest"));
+                    result = this.OpenMessageBox(Translator.Translate(CallCentrePhrases.SelectExistingRequest));
                 }
             }
             catch (WelririxException hExp)

@@ -142,6 +142,12 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void AddingTheCallToAnExistingRequestAsksWhichRequest()
+        {
+            Assert.Contains("MessageBox OK: Select an existing request to add this call to.", new HostSession().Script(Open + "call OnAddANewCall"));
+        }
+
+        [Fact]
         public void ClearEmptiesTheRequestOnceConfirmed()
         {
             var session = new HostSession();

@@ -17,6 +17,9 @@ namespace Welririx.Search
     {
         public virtual bool SearchPerformFromWindow { get; set; }
         public virtual bool SearchPerformToWindow { get; set; }
+
+        /// <summary>Writes a debug entry to the log, under the applet's moniker.</summary>
+        protected void Log(string message) { ServerApplication.LogEntry(GetType().FullName, ResultSeverity.Info, 0, message); }
     }
 }
 

@@ -1,6 +1,7 @@
 // Stand-in for the platform: the applet members the call centre console calls: the child applets embedded
 // in its view (a user control container names their moniker), calls into them, control values by part of
-// their name, the system search popup, the info viewer, page extensions, and the user's access rights by path.
+// their name, the system search popup, the info viewer, page extensions, the user's access rights by path, and
+// the translator of the call centre's phrases.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -190,6 +191,24 @@ namespace Welririx.Core
             extension = new AgencyPageExtension { AppletMoniker = className, ChildMoniker = className, PageUrl = url };
             return Result.Success;
         }
+    }
+}
+
+namespace Welririx.Core
+{
+    /// <summary>Puts a phrase in the user's language: the text of the local string the phrase names.</summary>
+    public static partial class Translator
+    {
+        public static string Translate(string phrase) { return ServerApplication.Strings.LoadLocalString(phrase, null); }
+    }
+}
+
+namespace Welririx.CRM.CallCentre
+{
+    /// <summary>The call centre's phrases, each the key of its local string.</summary>
+    public static partial class CallCentrePhrases
+    {
+        public const string SelectExistingRequest = "SelectExistingRequest";
     }
 }
 
