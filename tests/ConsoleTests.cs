@@ -123,6 +123,16 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void LoadedRequestShowsItsOwnNumberPriorityResponsibilityAndCallDate()
+        {
+            string output = new HostSession().Script(Open + "call LoadRequestFromJobList 301\nshow");
+            Assert.Contains("SearchEdit_ebServiceRequestNumber (EditBox) = 301\n", output);
+            Assert.Contains("SearchEdit_ebPriority (EditBox) = 2\n", output);
+            Assert.Contains("ebResponsibility (EditBox) = WASTE\n", output);
+            Assert.Contains("ebCallDate (EditBox) = 11/02/2026 09:30:00\n", output);
+        }
+
+        [Fact]
         public void UnknownCallerIsSavedAsTheAnonymousContact()
         {
             string output = new HostSession().Script(Open + "call LoadRequestFromJobList 301\ncall AddCustomerCall\n" +

@@ -52,6 +52,12 @@ namespace Welririx.UI.Web
             });
         }
 
+        /// <summary>A field with no value (a zero number or key, the minimum date) shows an empty box.</summary>
+        private static object Shown(object value)
+        {
+            return (value is int && (int)value == 0) || (value is DateTime && (DateTime)value == DateTime.MinValue) ? "" : value;
+        }
+
         private static readonly HashSet<IValueControl> s_SetByApplet = new HashSet<IValueControl>();
 
         /// <summary>A value the applet gives a control is what the browser shows; the next action posts it into the field.</summary>
@@ -61,7 +67,7 @@ namespace Welririx.UI.Web
         internal static void FillBoundControls()
         {
             foreach (VisualApplet applet in s_Applets.Where(a => a.Page != null))
-                ForEachBound(applet, (control, target, field) => { if (!s_SetByApplet.Contains(control)) control.Value = field.GetValue(target, null); });
+                ForEachBound(applet, (control, target, field) => { if (!s_SetByApplet.Contains(control)) control.Value = Shown(field.GetValue(target, null)); });
             s_SetByApplet.Clear();
         }
     }
