@@ -23,10 +23,9 @@ namespace Welririx.CRM.CallCentre.Tests
         [Fact]
         public void AccountLookupGivesTheRequestThePickedAccount()
         {
-            string output = Session().Script(Open + "set ebAccountNumber ACC\ncall OnAccountNumberPopup\ncall Select 301\nshow");
-            Assert.Contains("301: ACC-301 Tom Tenant", output);
-            Assert.Contains("Window closed: GridState(selected 301)", output);
-            Assert.Contains("ebAccountNumber (EditBox) = ACC-301", output);
+            var session = Session();
+            Assert.Contains("ebAccountNumber (EditBox) = ACC-301\n", session.Script(Open + "set ebAccountNumber ACC\ncall OnAccountNumberPopup\ncall Select 301\nshow"));
+            Assert.Contains("ebAccountNumber (EditBox) = ACC-301\n", session.Script("call OnAccountNumberPopup\ncall Cancel\nshow"));
         }
 
         [Fact]
@@ -127,12 +126,18 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
-        public void RequestsOpenFromTheHistoryCaseManagedAndWaterOffLists()
+        public void RequestsOpenFromTheWaterOffListWithTheirAddressThenFromTheCaseManagedListAndHistory()
         {
             var session = Session();
+            // No address is loaded yet: the request's address comes with its warnings.
             string output = session.Script(Open + "call LoadRequestFromWaterOffList 301\nshow");
+            Assert.Contains("MessageBox Warning: Warning: [1] case managed requests and [2] water off jobs  in proximity of this address.", output);
             Assert.Contains("SRCommentsOnDetailsTab (HTMLComments) = Paint on the wall", output);
-            output = session.Script("call LoadRequestFromCaseManagedList 300\ncall LoadRequestFromHistory 303\nshow");
+            // An address is loaded: the request opens as from the job list, without the address's warnings.
+            output = session.Script("call LoadRequestFromCaseManagedList 300\nshow");
+            Assert.DoesNotContain("MessageBox", output);
+            Assert.Contains("SRCommentsOnDetailsTab (HTMLComments) = Sewage in the garden", output);
+            output = session.Script("call LoadRequestFromHistory 303\nshow");
             Assert.Contains("SRCommentsOnDetailsTab (HTMLComments) = Old blockage", output);
         }
 
@@ -143,8 +148,7 @@ namespace Welririx.CRM.CallCentre.Tests
             string output = session.Script(Open + "call LoadRequestFromJobList 300\ncall AddCustomerCall\n" +
                 "set ebContactLastName Lodger\ncall SaveCustomerCall\nshow");
             Assert.Contains("Window opened: \"Assign New Customer Call\"", output);
-            Assert.Contains("| 1 | ", output);
-            Assert.Contains("| Lee | Lodger |", output);
+            Assert.Matches("\n      305 \\| 1 \\| [^|]+ \\| Lee \\| Lodger \\|", output);
             output = session.Script("call EditCustomerCall 301\nset ebContactLastName Nolink\ncall SaveCustomerCall\nshow");
             Assert.Contains("Window opened: \"Edit Customer Call\"", output);
             Assert.Contains("| Nora | Nolink |", output);
