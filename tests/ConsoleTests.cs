@@ -24,7 +24,7 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("Swapped /CRM/CallCentreApplet/LocationCallerPage_Address.ascx into uccLocation", output);
             Assert.Contains("SearchEdit_ebTakenByFirstName (EditBox) = 1\n", output);
             Assert.Contains("ebTakenByLastName (EditBox) = Operator\n", output);
-            Assert.Contains("N2: Water", output);
+            Assert.Contains("theProblemTree (Tree) = action node N1\n      N1: Call Centre (expanded)\n        N2: Water\n", output);
             Assert.DoesNotContain("Supervisor escalation", output);
         }
 
@@ -37,6 +37,7 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("(Label) = Back", output);
             output = session.Script("call ProblemScriptClicked @ScriptLink20\nshow");
             Assert.Contains("<h3>Water leak</h3>", output);
+            Assert.Contains("theProblemTree (Tree) = action node N3\n", output);
             Assert.Contains("SearchEdit_ebRequestType (EditBox) = WLEAK\n", output);
             Assert.Contains("ebRequestTypeDescription (EditBox) = Water leak\n", output);
             output = session.Script("set theProblemTree N5\ncall ProblemNodeSelected @theProblemTree\nshow");
@@ -51,6 +52,20 @@ namespace Welririx.CRM.CallCentre.Tests
             string output = session.Script(Open + "set ddbProblem0 N2\ncall ProblemDDSelected @ddbProblem0\nshow");
             Assert.Contains("CmdSetDropDownBoxSelections(\"ddbProblem0\") [Water problems=N2, Pothole in the road=N5", output);
             Assert.Contains("ddbProblem1 (DropDownBox) = BLANK [N3=Water is leaking, N4=No water supply", output);
+        }
+
+        [Fact]
+        public void RequestTypeWithADetailPageShowsItOnTheDetailTabReadOnlyOnceSaved()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "set theProblemTree N3\ncall ProblemNodeSelected @theProblemTree\nshow");
+            Assert.Contains("Swapped ~/CRM/CallCentre/DetailPages/LeakDetails.ascx into UCCDetailPage", output);
+            Assert.Contains("ebLeakSource (EditBox) = \n", output);
+            output = session.Script("set theProblemTree N5\ncall ProblemNodeSelected @theProblemTree\nshow");
+            Assert.Contains("CmdRemoveTab(\"tbCallCentre\", \"tpDetail\")", output);
+            Assert.DoesNotContain("ebLeakSource", output);
+            output = session.Script("call LoadRequestFromJobList 300\nset SearchEdit_ebRequestType WLEAK\ncall OnServiceRequestTypeChanged\nshow");
+            Assert.Contains("ebLeakSource (EditBox) =  (disabled)\n", output);
         }
 
         [Fact]
@@ -91,14 +106,55 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Theory]
-        [InlineData("OnCancel", false)]
-        [InlineData("OnBlankServiceRequestLabel", true)]
-        [InlineData("RestartProcessWithSameInformation", true)]
-        public void NewIssueStartsOverAsChosen(string choice, bool startsOver)
+        [InlineData("OnCancel", "WLEAK", "Leak is worse")]
+        [InlineData("OnBlankServiceRequestLabel", "", "")]
+        [InlineData("OnBlankServiceRequestPreviousCallerLabel", "", "")]
+        [InlineData("RestartProcessWithSameInformation", "WLEAK", "Leak is worse")]
+        public void NewIssueStartsOverAsChosen(string choice, string requestType, string comments)
         {
             var session = new HostSession();
-            Assert.Contains("Window opened: \"New Issue\"", session.Script(Open + "set theProblemTree N3\ncall ProblemNodeSelected @theProblemTree\ncall OnNewIssue"));
-            Assert.Equal(startsOver, session.Script("call " + choice).Contains("CmdSetCurrentTab(\"tbCallCentre\", \"LocationCaller\")"));
+            Assert.Contains("Window opened: \"New Issue\"", session.Script(Open + "set theProblemTree N3\ncall ProblemNodeSelected @theProblemTree\n" +
+                "call OnSelectLocationCallerTab\nset CustomerComments \"Leak is worse\"\ncall OnNewIssue"));
+            string output = session.Script("call " + choice + "\nshow");
+            Assert.Equal(choice != "OnCancel", output.Contains("CmdSetCurrentTab(\"tbCallCentre\", \"LocationCaller\")"));
+            Assert.Contains("SearchEdit_ebRequestType (EditBox) = " + requestType + "\n", output);
+            Assert.Contains("CustomerComments (HTMLComments) = " + comments + "\n", output);
+            Assert.Contains("CustomerCommentsOnDetailsTab (HTMLComments) = " + comments + "\n", output);
+        }
+
+        [Fact]
+        public void LoadedRequestShowsItsOwnNumberPriorityResponsibilityAndCallDate()
+        {
+            string output = new HostSession().Script(Open + "call LoadRequestFromJobList 301\nshow");
+            Assert.Contains("SearchEdit_ebServiceRequestNumber (EditBox) = 301\n", output);
+            Assert.Contains("SearchEdit_ebPriority (EditBox) = 2\n", output);
+            Assert.Contains("ebResponsibility (EditBox) = WASTE\n", output);
+            Assert.Contains("ebCallDate (EditBox) = 11/02/2026 09:30:00\n", output);
+        }
+
+        [Fact]
+        public void UnknownCallerIsSavedAsTheAnonymousContact()
+        {
+            string output = new HostSession().Script(Open + "call LoadRequestFromJobList 301\ncall AddCustomerCall\n" +
+                "set ebContactLastName Nobody\ncall SaveCustomerCall\nshow");
+            Assert.Contains("Window closed: Welririx.CRM.CustomerCall", output);
+            Assert.Matches("\n      305 \\| 1 \\| [^|]+ \\|  \\|  \\|", output);
+        }
+
+        [Fact]
+        public void AssetInspectionGridStaysBehindItsLicenceAndItsInspectionOpensInTheAssetModule()
+        {
+            var session = new HostSession();
+            Assert.Contains("gdAssetInsp (Grid, hidden) = []", session.Script(Open + "call LoadRequestFromJobList 300\nshow"));
+            string output = session.Script("call OpenAssetInspInfoViewer 300\ncall Close");
+            Assert.Contains("Window opened: \"Asset Inspection INSP-300\"", output);
+            Assert.Contains("Window closed", output);
+        }
+
+        [Fact]
+        public void AddingTheCallToAnExistingRequestAsksWhichRequest()
+        {
+            Assert.Contains("MessageBox OK: Select an existing request to add this call to.", new HostSession().Script(Open + "call OnAddANewCall"));
         }
 
         [Fact]

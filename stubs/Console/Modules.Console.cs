@@ -1,6 +1,7 @@
 // Stand-in for the platform: the other modules' business objects and applets that the call centre console
-// uses (addresses, contacts, employees' contacts, assets, work orders, billing, cases, incidents), kept in
-// the in-memory store. The licence-gated collections are types only: without the licence nothing loads them.
+// uses (addresses, contacts, employees' contacts, assets, asset inspections and their window, work orders, billing,
+// cases, incidents), kept in the in-memory store. The licence-gated collections are types only: without the
+// licence nothing loads them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -119,10 +120,10 @@ namespace Welririx.Resources
 {
     public partial class ContactIdentity
     {
-        public string FirstName { get; set; }
-        public string LastName { get; set; }
-        public string MiddleName { get; set; }
-        public string Title { get; set; }
+        public string FirstName { get; set; } = "";
+        public string LastName { get; set; } = "";
+        public string MiddleName { get; set; } = "";
+        public string Title { get; set; } = "";
     }
 
     public partial interface IContact : IComponent
@@ -158,19 +159,19 @@ namespace Welririx.Resources
         public string LastName { get { return Identity.LastName; } set { Identity.LastName = value; } }
         public string MiddleName { get { return Identity.MiddleName; } set { Identity.MiddleName = value; } }
         public string Title { get { return Identity.Title; } set { Identity.Title = value; } }
-        public string AddressLine1 { get; set; }
-        public string AddressLine2 { get; set; }
-        public string City { get; set; }
-        public string State { get; set; }
-        public string PostalCode { get; set; }
-        public string Country { get; set; }
-        public string DayPhone { get; set; }
-        public string EveningPhone { get; set; }
-        public string FaxNumber { get; set; }
-        public string PagerNumber { get; set; }
-        public string PagerPIN { get; set; }
-        public string MobileNumber { get; set; }
-        public string EMailAddress { get; set; }
+        public string AddressLine1 { get; set; } = "";
+        public string AddressLine2 { get; set; } = "";
+        public string City { get; set; } = "";
+        public string State { get; set; } = "";
+        public string PostalCode { get; set; } = "";
+        public string Country { get; set; } = "";
+        public string DayPhone { get; set; } = "";
+        public string EveningPhone { get; set; } = "";
+        public string FaxNumber { get; set; } = "";
+        public string PagerNumber { get; set; } = "";
+        public string PagerPIN { get; set; } = "";
+        public string MobileNumber { get; set; } = "";
+        public string EMailAddress { get; set; } = "";
         public Result CopyFrom(IContact other) { CopyFields(other); return Result.Success; }
     }
 
@@ -192,7 +193,7 @@ namespace Welririx.Resources
     /// <summary>The caller's contact editor embedded in the primary caller tab: its key is the contact it has loaded.</summary>
     public partial class ContactControlApplet : ChildVisualApplet
     {
-        public object PrimaryKey { get { return GetStateValue("ContactKey") ?? TypedContactKey(); } }
+        public object PrimaryKey { get { return GetStateValue("ContactKey") ?? TypedContact(); } }
         public bool Required { get; private set; }
 
         public Result SetRequired(bool required) { Required = required; return Result.Success; }
@@ -206,7 +207,8 @@ namespace Welririx.Resources
 
         public Result OnValidate(bool showMessage, bool checkRequired, string caller)
         {
-            return Required && Welririx.Core.Store.ToInt(PrimaryKey) <= 0 ? new Result(0, ResultSeverity.Warning, "Customer contact is required.") : Result.Success;
+            int key = PrimaryKey is IContact ? ((IContact)PrimaryKey).ContactKey : Welririx.Core.Store.ToInt(PrimaryKey);
+            return Required && key <= 0 ? new Result(0, ResultSeverity.Warning, "Customer contact is required.") : Result.Success;
         }
     }
 }
@@ -234,9 +236,29 @@ namespace Welririx.AssetManagement
     public partial interface IAssetInspection : IComponent { int CommonInspectionKey { get; set; } string InspectionNumber { get; } AssetTypeInfo AssetType { get; } Result LoadByKey(); }
     public partial interface IAssetInspectionServiceRequestCollection : IEnumerable { }
 
+    /// <summary>An inspection of an asset (table AssetInspection), with the type of the asset inspected.</summary>
+    public partial class AssetInspection : StoreComponent, IAssetInspection
+    {
+        protected override string TableName { get { return "AssetInspection"; } }
+        protected override string KeyField { get { return "CommonInspectionKey"; } }
+        public int CommonInspectionKey { get; set; }
+        public string InspectionNumber { get; set; } = "";
+        public int AssetTypeCode { get { return AssetType.AssetType; } set { AssetType.AssetType = value; } }
+        public AssetTypeInfo AssetType { get; } = new AssetTypeInfo();
+    }
+
+    /// <summary>The asset management module's inspection window (for every asset type): a plain window with no
+    /// page, opened with the inspection number; closes with nothing.</summary>
+    public partial class AssetInspectionApplet : Welririx.UI.Web.ChildVisualApplet
+    {
+        public Result InitView(string inspectionNumber) { return OpenModalWindow(null, 800, 600, "Asset Inspection " + inspectionNumber); }
+
+        public Result Close() { return CloseModalView(); }
+    }
+
     public static partial class BaseClassUtil
     {
-        public static string GetAssetInspectionAppletMoniker(int assetType, string kind) { return "Welririx.AssetManagement.AssetInspectionApplet"; }
+        public static string GetAssetInspectionAppletMoniker(int assetType, string kind) { return typeof(AssetInspectionApplet).FullName; }
     }
 }
 

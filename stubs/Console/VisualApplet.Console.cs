@@ -1,6 +1,7 @@
 // Stand-in for the platform: the applet members the call centre console calls: the child applets embedded
 // in its view (a user control container names their moniker), calls into them, control values by part of
-// their name, the system search popup, the info viewer, page extensions, and the user's access rights by path.
+// their name, the system search popup, the info viewer, page extensions, the user's access rights by path, and
+// the translator of the call centre's phrases.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,8 +20,8 @@ namespace Welririx.UI.Web
     {
         private readonly Dictionary<string, VisualApplet> m_Children = new Dictionary<string, VisualApplet>();
 
-        /// <summary>Whether the applet's view page is built (not a popup of it).</summary>
-        public bool InViewPage { get { return Page != null; } }
+        /// <summary>Whether the applet's view page is being built (not an action on a page already sent).</summary>
+        public bool InViewPage { get { return AppletHost.IsBuildingView(this); } }
 
         /// <summary>The child applets embedded in the view.</summary>
         public IEnumerable<VisualDelegate> ChildDelegates
@@ -180,12 +181,34 @@ namespace Welririx.Core
     {
         public static void AddUserWarningToWebContext(Result warning) { Welririx.UI.Web.AppletHost.Write("Warning: " + warning.Description); }
 
-        /// <summary>The page extension of a detail page class: the applet of that class.</summary>
+        /// <summary>The page extension of a detail page class: the class, with its page in the web root
+        /// ("Welririx.CRM.CallCentre.DetailPages.LeakDetails" is ~/CRM/CallCentre/DetailPages/LeakDetails.ascx).</summary>
         public static Result GetPageExtension(string className, ref AgencyPageExtension extension)
         {
-            extension = new AgencyPageExtension { AppletMoniker = className, ChildMoniker = className };
+            string url = "~/" + (className.StartsWith("Welririx.") ? className.Substring("Welririx.".Length) : className).Replace('.', '/') + ".ascx";
+            if (!System.IO.File.Exists(System.Web.Hosting.HostingEnvironment.MapPath(url)))
+                return new Result(0, ResultSeverity.Error, "The detail page class " + className + " has no page " + url + ".");
+            extension = new AgencyPageExtension { AppletMoniker = className, ChildMoniker = className, PageUrl = url };
             return Result.Success;
         }
+    }
+}
+
+namespace Welririx.Core
+{
+    /// <summary>Puts a phrase in the user's language: the text of the local string the phrase names.</summary>
+    public static partial class Translator
+    {
+        public static string Translate(string phrase) { return ServerApplication.Strings.LoadLocalString(phrase, null); }
+    }
+}
+
+namespace Welririx.CRM.CallCentre
+{
+    /// <summary>The call centre's phrases, each the key of its local string.</summary>
+    public static partial class CallCentrePhrases
+    {
+        public const string SelectExistingRequest = "SelectExistingRequest";
     }
 }
 

@@ -90,6 +90,8 @@ namespace Welririx.UI.Web
             return text.Length > 1500 ? text.Substring(0, 1500) : text;
         }
 
+        internal static bool IsBuildingView(VisualApplet applet) { return s_Loading == applet; }
+
         internal static void PageLoaded(Controls.Page page)
         {
             if (s_Loading == null || s_Loading.Page != null) return;
@@ -235,6 +237,8 @@ namespace Welririx.UI.Web
             {
                 Type type = parameters[i].ParameterType;
                 object arg = args[i];
+                int number;
+                if (type == typeof(object) && arg is string && int.TryParse((string)arg, out number)) { converted[i] = number; continue; }
                 if (arg == null || type.IsInstanceOfType(arg)) { converted[i] = arg; continue; }
                 if (!(arg is string)) return false;
                 try { converted[i] = type == typeof(DataTable) ? ReadTable((string)arg) : Store.ConvertTo(arg, type); }
