@@ -6,17 +6,18 @@ namespace Welririx.CRM.CallCentre.Tests
     public class AdminTests
     {
         private const string Open = "open Welririx.CRM.CallCentre.CallCentreAdminApplet\n";
-        private const string ScriptTreeTab = "call SelectScriptTree @tbAdmin ScriptTree\ncall SwapScriptTree @tbAdmin ScriptTree\n";
 
         [Fact]
-        public void OpenShowsTheConfiguredTreeAndWarnsOfNodesTheUserMayNotSee()
+        public void OpenHoldsEveryTabSoWhatIsTypedOnTheFirstIsSavedAndComesBack()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectMap @tbAdmin Map\ncall SwapMap @tbAdmin Map\n" + ScriptTreeTab + "show");
+            string output = session.Script(Open + "show");
             Assert.Contains("The current user does not have access to every node in the script tree.", output);
             Assert.Contains("ebMapDrawerDefaultZoom (EditBox) = 200", output);
             Assert.Contains("N2: Water", output);
             Assert.DoesNotContain("Supervisor escalation", output);
+            Assert.EndsWith("Result: Success\n", session.Script("set ebMapDrawerDefaultZoom 350\ncall OnSave @btnSave"));
+            Assert.Contains("ebMapDrawerDefaultZoom (EditBox) = 350\n", session.Script(Open + "show"));
         }
 
         [Fact]
@@ -24,8 +25,7 @@ namespace Welririx.CRM.CallCentre.Tests
         {
             var session = new HostSession();
             string output = session.Script(Open +
-                "call SelectMap @tbAdmin Map\ncall SwapMap @tbAdmin Map\nset ebMapDrawerDefaultZoom 350\n" +
-                "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\n" +
+                "set ebMapDrawerDefaultZoom 350\ncall SelectUI @tbAdmin UI\n" +
                 "set ddbScriptLookupMethod DropDownList\nset ebScriptWindowHeight 420\nset ebDropDownWidth 250\nset ebDropDownBlankSelection \"(none)\"\n" +
                 "set ddHomePageUrlType File\nset cbDisableAfterSave true\n" +
                 "set cbPromptIfSaved true\ncall OnPromptIfSavedChanged @cbPromptIfSaved\n" +
@@ -34,8 +34,7 @@ namespace Welririx.CRM.CallCentre.Tests
                 "set gdAlwaysDisabledControls +ebAddress\ncall OnAlwaysDisabledControlAdd @gdAlwaysDisabledControls\n" +
                 "set gdAlwaysDisabledControls +ebCity\ncall OnAlwaysDisabledControlAdd @gdAlwaysDisabledControls\n" +
                 "set gdAlwaysDisabledControls -ebCity\ncall OnAlwaysDisabledControlDeleted @gdAlwaysDisabledControls\n" +
-                "call SelectSearch @tbAdmin Search\ncall SwapSearch @tbAdmin Search\nset ebRadius 750.5\nset ebJobAge 30\n" +
-                ScriptTreeTab + "call OnSave @btnSave");
+                "call SelectSearch @tbAdmin Search\nset ebRadius 750.5\nset ebJobAge 30\ncall OnSave @btnSave");
             Assert.Contains("Attribute ebPromptIfSavedMessage.Enabled = true", output);
             string config = session.File("CallCentre.config");
             Assert.Contains("DefaultZoomLevel=\"350\"", config);
@@ -54,7 +53,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void HomePageIsBrowsedAsAUrl()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\ncall OnBrowseHomePageUrl\nshow");
+            string output = session.Script(Open + "call OnBrowseHomePageUrl\nshow");
             string file = System.Text.RegularExpressions.Regex.Match(output, @"\s(\S+Home\.htm): ").Groups[1].Value;
             output = session.Script("set tree " + file + "\ncall OnSelect @tree\nshow");
             Assert.Contains("ebHomePageUrl (EditBox) = http://127.0.0.1/Welririx/CRM/CallCentreApplet/Scripts/Home.htm", output);
@@ -64,13 +63,11 @@ namespace Welririx.CRM.CallCentre.Tests
         public void ExcludedRequestTypesAreLookedUpCheckedAndRemoved()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectSearch @tbAdmin Search\ncall SwapSearch @tbAdmin Search\n" +
-                "call OnExcludedRequestTypeAdd\ncall Select NOSUCH\n" +
+            string output = session.Script(Open + "call OnExcludedRequestTypeAdd\ncall Select NOSUCH\n" +
                 "call OnExcludedRequestTypeAdd\ncall Select WLEAK\n" +
                 "call OnExcludedRequestTypeAdd\ncall Select POTHOLE\n" +
                 "call OnExcludedRequestTypeAdd\ncall Select WLEAK\n" +
-                "set gdExcludedRequestTypes -4\ncall OnExcludedRequestTypeDeleted @gdExcludedRequestTypes\n" +
-                ScriptTreeTab + "call OnSave @btnSave");
+                "set gdExcludedRequestTypes -4\ncall OnExcludedRequestTypeDeleted @gdExcludedRequestTypes\ncall OnSave @btnSave");
             Assert.Contains("The request type NOSUCH does not exist.", output);
             Assert.Contains("The request type WLEAK is already in the list.", output);
             Assert.Contains("JobsListExcludedRequestTypes=\"2\"", session.File("CallCentre.config"));
@@ -80,7 +77,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void FormulaIsWrittenEditedPickedClearedAndDeleted()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\n" +
+            string output = session.Script(Open +
                 "call OnAddCallFormulaSelected\ncall OnNewCalculation\ncall Save \"Add call log\" \"return null;\"\n");
             Assert.Contains("Window opened: \"On Add Call Formula\"", output);
             string key = System.Text.RegularExpressions.Regex.Match(output, "Window closed: (\\d+)\n").Groups[1].Value;
@@ -96,7 +93,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void FormulaThatDoesNotCompileIsRefused()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\n" +
+            string output = session.Script(Open +
                 "call OnAddCallFormulaSelected\ncall OnNewCalculation\ncall Save \"Broken\" \"return ;;(\"");
             Assert.Contains("The formula does not compile", output);
         }
@@ -105,7 +102,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void DefaultFormulasAreGenerated()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\ncall LoadDefaultFormulas\nshow");
+            string output = session.Script(Open + "call LoadDefaultFormulas\nshow");
             Assert.Contains("ebBeforeSaveFormula (EditBox) = BeforeSaveFormulaDefault", output);
         }
 
@@ -113,7 +110,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void ScriptNodeIsAddedRenamedAndEdited()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N5\n");
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N5\n");
             string added = System.Text.RegularExpressions.Regex.Match(output, "CmdAddTreeNode\\(\"theProblemTree\", \"N5\", (N\\d+):Blank").Groups[1].Value;
             output = session.Script("set theProblemTree " + added + "\ncall OnNodeSelected @theProblemTree\n" +
                 "set ebName \"Pothole depth\"\ncall OnNameChanged @ebName\n" +
@@ -137,7 +134,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void IconAndUrlAreBrowsedAndTheBasePathsSaved()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnBrowseIcon\nshow");
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnBrowseIcon\nshow");
             string icon = System.Text.RegularExpressions.Regex.Match(output, @"\s(\S+water\.gif): ").Groups[1].Value;
             output = session.Script("set tree " + icon + "\ncall OnSelect @tree\ncall OnBrowseFileSystem\n" +
                 "set tree http://127.0.0.1/Welririx/CRM/CallCentreApplet/Scripts/ScriptPage_Water.htm\ncall OnSelect @tree\n" +
@@ -154,7 +151,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void SaveReportsAnEndNodeWithoutARequestType()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnRemoveRequestType\ncall OnSave @btnSave");
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnRemoveRequestType\ncall OnSave @btnSave");
             Assert.Contains("Result: Warning 0: The node \"Call Centre -> Roads\" does not have a Request Type.", output);
             Assert.Contains("ProblemCode=\"POTHOLE\"", session.File("CallCentre.config"));
         }
@@ -163,7 +160,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void RemovedNodeLeavesTheTreeAndItsPageIsDeletedOnSave()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N5\n");
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N5\n");
             string added = System.Text.RegularExpressions.Regex.Match(output, "CmdAddTreeNode\\(\"theProblemTree\", \"N5\", (N\\d+):").Groups[1].Value;
             string page = Path.Combine(session.WebRoot, "CRM", "CallCentreApplet", "Scripts", "ScriptPage_" + added + ".htm");
             session.Script("set theProblemTree " + added + "\ncall OnNodeSelected @theProblemTree\nset ebName Depth\ncall OnNameChanged @ebName");
@@ -178,7 +175,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void TreeIsFilteredByRequestTypeAndPriority()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N2\ncall OnScriptTreeNeedsChildren @theProblemTree\n" +
+            string output = session.Script(Open + "set theProblemTree N2\ncall OnScriptTreeNeedsChildren @theProblemTree\n" +
                 "set EBFilterProblemType NOWATER\ncall OnProblemCodeFilter @EBFilterProblemType");
             Assert.Contains("CmdTreeDeleteNode(\"theProblemTree\", \"N5\")", output);
             Assert.DoesNotContain("CmdTreeDeleteNode(\"theProblemTree\", \"N8\")", output);
@@ -188,7 +185,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void AccessIdIsCreatedForTheNodeOnceTheUserAgrees()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnCreateAccessID @btnCreateAccessID\n");
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnCreateAccessID @btnCreateAccessID\n");
             Assert.Contains("MessageBox YesNo:", output);
             Assert.DoesNotContain("AccessID=\"5003\"", session.File("CallCentre.config"));
             session.Script("answer Yes");

@@ -93,8 +93,30 @@ namespace Welririx.UI.Web
         {
             if (s_Loading == null || s_Loading.Page != null) return;
             s_Loading.Page = page;
-            try { s_LoadResult = s_Loading.RunInitialLoad() ?? Result.Success; }
+            try
+            {
+                s_LoadResult = s_Loading.RunInitialLoad() ?? Result.Success;
+                if (s_LoadResult.IsSuccess) s_LoadResult += FillTabPanes(s_Loading);
+            }
             catch (Exception e) { s_LoadResult = new Result(0, ResultSeverity.Error, e.ToString(), e); }
+        }
+
+        /// <summary>
+        /// A tab pane holds every tab's content from the start: each tab's swap rule fills it, then the
+        /// select rule of the pane's selected tab makes that tab the current one.
+        /// </summary>
+        private static Result FillTabPanes(VisualApplet applet)
+        {
+            Result result = Result.Success;
+            foreach (TabPane pane in AllControls(applet.Page).OfType<TabPane>().ToList())
+            {
+                applet.VContext.SourceID = pane.ID;
+                foreach (TabPage tab in pane.Pages.Where(t => !string.IsNullOrEmpty(t.SwapRule)).ToList())
+                    result += (Result)InvokeByArguments(applet, tab.SwapRule, new object[] { tab.ID });
+                TabPage selected = pane.Pages.FirstOrDefault(t => t.ID == pane.SelectedTab && !string.IsNullOrEmpty(t.OnSelectRule));
+                if (selected != null) result += (Result)InvokeByArguments(applet, selected.OnSelectRule, new object[] { selected.ID });
+            }
+            return result;
         }
 
         /// <summary>Loads a user control into the container with that ID, in place of what it held.</summary>

@@ -155,6 +155,8 @@ namespace Welririx.UI.Web.Controls
         public string Moniker { get; set; }
         public string AppletId { get; set; }
         public string OnSelectRule { get; set; }
+        /// <summary>The rule that fills the tab with its content.</summary>
+        public string SwapRule { get; set; }
         public string Icon { get; set; }
     }
 
