@@ -172,6 +172,16 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void RemovingTheRootDoesNothingAndTheTreeIsStillSaved()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "call OnRemoveScriptNode N1\ncall OnSave @btnSave");
+            Assert.DoesNotContain("CmdTreeDeleteNode", output);
+            Assert.DoesNotContain("Result: Error", output);
+            Assert.Contains("<ITEM Name=\"Roads\"", session.File("CallCentre.config"));
+        }
+
+        [Fact]
         public void TreeIsFilteredByRequestTypeAndPriority()
         {
             var session = new HostSession();

@@ -309,7 +309,7 @@ namespace Welririx.UI.Web.Controls
     /// <summary>A tree; its value is the selection state with the node the user acted on.</summary>
     public partial class Tree : WebControl, IValueControl
     {
-        private readonly TreeNodeWeb m_RootNode = new TreeNodeWeb();
+        private readonly TreeNodeWeb m_RootNode = new TreeNodeWeb { IsTreeRoot = true };
         private readonly TreeSelectionState m_State = new TreeSelectionState();
 
         public TreeNodeWeb RootNode { get { return m_RootNode; } }
@@ -359,6 +359,8 @@ namespace Welririx.UI.Web.Controls
         public TreeNodeWebCollection Children { get { return m_Children; } }
         public TreeNodeWeb ParentNode { get; internal set; }
         public TreeNodeWeb Parent { get { return ParentNode; } }
+        /// <summary>The tree control's hidden root: the nodes added to it are top nodes, with no parent.</summary>
+        internal bool IsTreeRoot { get; set; }
         public MenuCommandCollection ContextMenu { get { return m_ContextMenu; } }
 
         public override string ToString() { return NodeId + ":" + DisplayText; }
@@ -372,7 +374,7 @@ namespace Welririx.UI.Web.Controls
 
         protected override void InsertItem(int index, TreeNodeWeb item)
         {
-            item.ParentNode = m_Owner;
+            item.ParentNode = m_Owner.IsTreeRoot ? null : m_Owner;
             base.InsertItem(index, item);
         }
     }
