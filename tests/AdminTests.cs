@@ -21,6 +21,15 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void AnEmptiedNumberIsRefusedOnSave()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "set ebMapDrawerDefaultZoom \"\"\ncall OnSave @btnSave");
+            Assert.EndsWith("Result: Error 0: Error obtaining the value of control ebMapDrawerDefaultZoom.\n", output);
+            Assert.Contains("DefaultZoomLevel=\"200\"", session.File("CallCentre.config"));
+        }
+
+        [Fact]
         public void TabSettingsAreReadBackWhenTheTabIsLeftAndSaved()
         {
             var session = new HostSession();

@@ -53,7 +53,7 @@ namespace Welririx.UI.Web.Controls
         {
             get
             {
-                if (DataType == "Integer") return Text == "" ? 0 : int.Parse(Text, CultureInfo.InvariantCulture);
+                if (DataType == "Integer") return Text == "" ? null : (object)int.Parse(Text, CultureInfo.InvariantCulture);
                 if (DataType == "Double") return Text == "" ? 0.0 : double.Parse(Text, CultureInfo.InvariantCulture);
                 return Text;
             }
