@@ -668,6 +668,8 @@ namespace Welririx.CRM.CallCentre
             gridAlwaysDisabledControls.AddData(dtAlwaysDisabledControls);
             CheckBox cb_promptIfSaved = (CheckBox)FindControl(CONTROL_CHECKBOX_PROMPTIFSAVED);
             cb_promptIfSaved.Checked = callcenterConfig.UIProperties.PromptIfAlreadySaved;
+            ((EditBox)FindControl(CONTROL_EDITBOX_PROMPTIFSAVEDMESSAGE)).Text = callcenterConfig.UIProperties.PromptIfAlreadySavedMessage;
+            SetControlAttribute(CONTROL_EDITBOX_PROMPTIFSAVEDMESSAGE, "Enabled", "enabled", callcenterConfig.UIProperties.PromptIfAlreadySaved.ToString().ToLower());
             
             EditBox eb_ScriptWindowHeight = (EditBox)FindControl(CONTROL_EDITBOX_SCRIPTWINDOWHEIGHT);
             // Shown here as text, but SetLastEditedValues reads it back by unboxing the control
@@ -2998,7 +3000,7 @@ namespace Welririx.CRM.CallCentre
                 // expanded.
                 newChild.MightHaveChildren = false;
 
-                scriptTree.CurrentNode.IconUrl = oNode.IconUrl;
+                newChild.IconUrl = oNode.IconUrl;
                 
                 string url;
                 // Each new node gets a script page URL built from its node ID. This matches the
@@ -3622,7 +3624,7 @@ namespace Welririx.CRM.CallCentre
                         request.RequestType.RequestType = requestTypeCode;
                         r = request.RequestType.LoadByID();
                         CheckResult(r);
-                        // The stored list is split now but used only once both checks below pass.
+                        // The stored list is split now; the duplicate check and the grid rebuild use it.
                         string[] ExcludedRequestTypes = callcenterConfig.JobsListExcludedRequestTypes != null ? 
                             callcenterConfig.JobsListExcludedRequestTypes.Split(',') : string.Empty.Split(',');
                         // An unknown code puts the localized "errNoDataFound" message, with the
@@ -3636,9 +3638,9 @@ namespace Welririx.CRM.CallCentre
                         }
                         if (callcenterConfig.JobsListExcludedRequestTypes != null)
                         {
-                            // A key found in the stored list text shows the localized
+                            // A key already among the stored keys shows the localized
                             // "errAlreadyExists" message and stops.
-                            if (callcenterConfig.JobsListExcludedRequestTypes.Contains(request.RequestType.RequestTypeKey.ToString()))
+                            if (Array.IndexOf(ExcludedRequestTypes, request.RequestType.RequestTypeKey.ToString()) >= 0)
                             {
                                 // Set validation marker for duplicates
                                 Page.AddCommand(new CmdSetValidationMsg(gridExcludedRequestTypes, LoadLocalString("errAlreadyExists", new string[] { requestTypeCode })));

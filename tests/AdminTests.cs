@@ -56,6 +56,7 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("ebCallerName", config);
             Assert.Contains("ebAddress", config);
             Assert.DoesNotContain("ebCity", config);
+            Assert.Contains("ebPromptIfSavedMessage (EditBox) = Saved already\n", session.Script(Open + "show"));
         }
 
         [Fact]
@@ -73,13 +74,14 @@ namespace Welririx.CRM.CallCentre.Tests
         {
             var session = new HostSession();
             string output = session.Script(Open + "call OnExcludedRequestTypeAdd\ncall Select NOSUCH\n" +
+                "call OnExcludedRequestTypeAdd\ncall Select GRAFF\n" +
                 "call OnExcludedRequestTypeAdd\ncall Select WLEAK\n" +
                 "call OnExcludedRequestTypeAdd\ncall Select POTHOLE\n" +
                 "call OnExcludedRequestTypeAdd\ncall Select WLEAK\n" +
                 "set gdExcludedRequestTypes -4\ncall OnExcludedRequestTypeDeleted @gdExcludedRequestTypes\ncall OnSave @btnSave");
             Assert.Contains("The request type NOSUCH does not exist.", output);
             Assert.Contains("The request type WLEAK is already in the list.", output);
-            Assert.Contains("JobsListExcludedRequestTypes=\"2\"", session.File("CallCentre.config"));
+            Assert.Contains("JobsListExcludedRequestTypes=\"201,2\"", session.File("CallCentre.config"));
         }
 
         [Fact]
@@ -137,6 +139,17 @@ namespace Welririx.CRM.CallCentre.Tests
             string config = session.File("CallCentre.config");
             Assert.Contains("Name=\"Pothole depth\" IsInitiallyExpanded=\"True\"", config);
             Assert.Contains("ProblemCode=\"NOWATER\"", config);
+        }
+
+        [Fact]
+        public void ANodeAddedUnderAnotherLeavesTheSelectedNodesIcon()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N1\n");
+            string added = System.Text.RegularExpressions.Regex.Match(output, "CmdAddTreeNode\\(\"theProblemTree\", \"N1\", (N\\d+):Blank").Groups[1].Value;
+            session.Script("set theProblemTree " + added + "\ncall OnNodeSelected @theProblemTree\n" +
+                "set ebProblemCode NOWATER\ncall OnServiceRequestTypeChanged @ebProblemCode\ncall OnSave @btnSave");
+            Assert.Contains("ProblemCode=\"POTHOLE\" TreeIcon=\"road\"", session.File("CallCentre.config"));
         }
 
         [Fact]
