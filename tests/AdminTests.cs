@@ -6,6 +6,7 @@ namespace Welririx.CRM.CallCentre.Tests
     public class AdminTests
     {
         private const string Open = "open Welririx.CRM.CallCentre.CallCentreAdminApplet\n";
+        private const string OpenDetailPage = "open Welririx.CRM.CallCentre.CallCentreCreateDetailPageApplet ";
 
         [Fact]
         public void OpenHoldsEveryTabSoWhatIsTypedOnTheFirstIsSavedAndComesBack()
@@ -225,16 +226,32 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
-        public void DetailPageIsChosenCreatedAndSaved()
+        public void DetailPageShowsItsFieldsAndSavesWhatIsTypedChosenAndPicked()
         {
             var session = new HostSession();
-            string output = session.Script("open Welririx.CRM.CallCentre.CallCentreCreateDetailPageApplet 100\n" +
+            string output = session.Script(OpenDetailPage + "100\nshow");
+            Assert.Contains("ebDescription (EditBox) = Leak details\n", output);
+            Assert.Contains("ClassName (EditBox) = Welririx.CRM.CallCentre.DetailPages.LeakDetails\n", output);
+            output = session.Script("call SaveDetailPage\n" + OpenDetailPage + "1\nset ebDescription \"Burst main\"\n" +
                 "call GetPage\nset rbaDetail 3\ncall OnNext\nset SystemSearchGrid 101\ncall SelectRecord\n" +
                 "call GetPage\nset rbaDetail 1\ncall OnNext\ncall Create Welririx.CRM.CallCentre.DetailPages BurstMain\n" +
-                "call GetEventHandler\nset CalcGrid 103\ncall OnNavSelect\ncall OnFormulaChange\ncall SaveDetailPage");
+                "call GetEventHandler\nset CalcGrid 103\ncall OnNavSelect\nshow");
             Assert.Contains("Window closed: Welririx.CRM.CallCentre.DetailPages.RoadDamage, 3", output);
-            Assert.Contains("Window closed: Welririx.CRM.CallCentre.DetailPages.BurstMain, 1", output);
-            Assert.EndsWith("Window closed: 1\n", output);
+            Assert.Contains("eventNameEditBox (EditBox) = Leaks only\n", output);
+            output = session.Script("call SaveDetailPage\n" + OpenDetailPage + "102\nshow");
+            Assert.Contains("ebDescription (EditBox) = Burst main\n", output);
+            Assert.Contains("ClassName (EditBox) = Welririx.CRM.CallCentre.DetailPages.BurstMain\n", output);
+            Assert.Contains("eventNameEditBox (EditBox) = Leaks only\n", output);
+        }
+
+        [Fact]
+        public void DetailPageFormulaNameIsCheckedAndAnEmptiedNameDropsTheFormula()
+        {
+            var session = new HostSession();
+            string output = session.Script(OpenDetailPage + "100\nset eventNameEditBox \"\"\ncall SaveDetailPage\n" + OpenDetailPage + "100\nshow\n" +
+                "set eventNameEditBox \"No such formula\"\ncall OnFormulaChange @eventNameEditBox");
+            Assert.Contains("eventNameEditBox (EditBox) = \n", output);
+            Assert.Contains("CmdSetValidationMsg(\"eventNameEditBox\", \"InvalidFormula\")", output);
         }
     }
 }

@@ -89,7 +89,6 @@ namespace Welririx.CRM
         public int DetailPageKey { get; set; }
         public string ClassName { get; set; }
         public string ClassDescription { get; set; }
-        public string Description { get; set; }
         public int DisplayOrder { get; set; }
         public int AccessIDViewKey { get; set; }
         public IEventHandler EventHandler { get { return m_EventHandler; } }

@@ -1,7 +1,9 @@
 // Stand-in for the platform: data binding. A control whose Bind names a bound component's field
 // ("ServiceRequest.RequestType.RequestType": the CompList ID, then properties) shows that field after
 // each user action, and what the user typed goes into the field before the applet handles the next one.
+// A value the applet sets on a bound control is kept, as the browser shows it, and posted with the next action.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Welririx.Core;
@@ -50,11 +52,17 @@ namespace Welririx.UI.Web
             });
         }
 
-        /// <summary>Shows the bound fields in their controls.</summary>
+        private static readonly HashSet<IValueControl> s_SetByApplet = new HashSet<IValueControl>();
+
+        /// <summary>A value the applet gives a control is what the browser shows; the next action posts it into the field.</summary>
+        internal static void ValueSetByApplet(IValueControl control) { s_SetByApplet.Add(control); }
+
+        /// <summary>Shows the bound fields in their controls, but for the controls the applet gave a value.</summary>
         internal static void FillBoundControls()
         {
             foreach (VisualApplet applet in s_Applets.Where(a => a.Page != null))
-                ForEachBound(applet, (control, target, field) => control.Value = field.GetValue(target, null));
+                ForEachBound(applet, (control, target, field) => { if (!s_SetByApplet.Contains(control)) control.Value = field.GetValue(target, null); });
+            s_SetByApplet.Clear();
         }
     }
 }

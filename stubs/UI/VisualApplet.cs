@@ -154,6 +154,7 @@ namespace Welririx.UI.Web
             IValueControl control = AppletHost.FindById(Page, decoratedName) as IValueControl;
             if (control == null) return new Result(0, ResultSeverity.Error, "The view has no control '" + decoratedName + "'.");
             control.Value = value;
+            AppletHost.ValueSetByApplet(control);
             return Result.Success;
         }
 

@@ -6,9 +6,9 @@
       <wx:Button id="btnOK" runat="server" Text="OK" />
     </wx:NavigationBar>
     <wx:GroupBox id="DetailGroupBox" runat="server" GroupingText="Detail page">
-      <wx:EditBox id="ebDescription" runat="server" />
-      <wx:EditBox id="ClassName" runat="server" />
-      <wx:EditBox id="eventNameEditBox" runat="server" />
+      <wx:EditBox id="ebDescription" runat="server" Bind="DetailPage.ClassDescription" />
+      <wx:EditBox id="ClassName" runat="server" Bind="DetailPage.ClassName" />
+      <wx:EditBox id="eventNameEditBox" runat="server" Bind="DetailPage.EventHandler.HandlerDisplayName" />
       <wx:EditBox id="ebEffectiveDate" runat="server" />
       <wx:EditBox id="ebExpireDate" runat="server" />
       <wx:EditBox id="ebTabPaneID" runat="server" />
