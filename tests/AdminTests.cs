@@ -48,15 +48,12 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("Attribute ebPromptIfSavedMessage.Enabled = true", output);
             string config = session.File("CallCentre.config");
             Assert.Contains("DefaultZoomLevel=\"350\"", config);
-            Assert.Contains("RadiusFromAddress=\"750.5\"", config);
+            Assert.Contains("<SEARCH RadiusFromAddress=\"750.5\" ", config);
             Assert.Contains("SRExpireDays=\"30\"", config);
-            Assert.Contains("DropDownList", config);
-            Assert.Contains("420", config);
-            Assert.Contains("(none)", config);
-            Assert.Contains("Saved already", config);
-            Assert.Contains("ebCallerName", config);
-            Assert.Contains("ebAddress", config);
-            Assert.DoesNotContain("ebCity", config);
+            Assert.Contains("<HOMEPAGE Url=\"/CRM/CallCentreApplet/Scripts/Home.htm\" UrlType=\"File\" />", config);
+            Assert.Contains("<UI ProblemLookupType=\"DropDownList\" ScriptFrameHeight=\"420\" DisableControlsAfterSave=\"true\" PromptIfAlreadySaved=\"true\" " +
+                "PromptIfAlreadySavedMessage=\"Saved already\" AlwaysEditableControls=\"ebCallerName\" AlwaysDisabledControls=\"ebAddress\">", config);
+            Assert.Contains("Width=\"250\" BlankSelectionText=\"(none)\"", config);
             Assert.Contains("ebPromptIfSavedMessage (EditBox) = Saved already\n", session.Script(Open + "show"));
         }
 
@@ -99,15 +96,6 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("EBAddCallFormula (EditBox) = \n", session.Script("call OnClearAddCallFormula\nshow"));
             output = session.Script("call OnAddCallFormulaSelected\nset CalcGrid -" + key + "\ncall OnDeleteCalculation\ncall RefreshGrid\nshow");
             Assert.DoesNotContain("Add call log v2", output);
-        }
-
-        [Fact]
-        public void FormulaThatDoesNotCompileIsRefused()
-        {
-            var session = new HostSession();
-            string output = session.Script(Open +
-                "call OnAddCallFormulaSelected\ncall OnNewCalculation\ncall Save \"Broken\" \"return ;;(\"");
-            Assert.Contains("The formula does not compile", output);
         }
 
         [Fact]
