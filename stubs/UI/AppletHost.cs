@@ -101,6 +101,19 @@ namespace Welririx.UI.Web
             catch (Exception e) { s_LoadResult = new Result(0, ResultSeverity.Error, e.ToString(), e); }
         }
 
+        /// <summary>Loads a user control into the container with that ID, in place of what it held.</summary>
+        internal static Result LoadInto(VisualApplet applet, string containerId, string url)
+        {
+            Control container = FindById(applet.Page, containerId);
+            if (container == null) return new Result(0, ResultSeverity.Error, "The view has no container '" + containerId + "'.");
+            Control content = applet.Page.LoadControl("~/" + url.TrimStart('~', '/'));
+            content.ID = containerId + "_content";
+            container.Controls.Clear();
+            container.Controls.Add(content);
+            Write("Swapped " + url + " into " + containerId);
+            return Result.Success;
+        }
+
         /// <summary>
         /// A tab pane holds every tab's content from the start: each tab's swap rule fills it, then the
         /// select rule of the pane's selected tab makes that tab the current one.
@@ -117,19 +130,6 @@ namespace Welririx.UI.Web
                 if (selected != null) result += (Result)InvokeByArguments(applet, selected.OnSelectRule, new object[] { selected.ID });
             }
             return result;
-        }
-
-        /// <summary>Loads a user control into the container with that ID, in place of what it held.</summary>
-        internal static Result LoadInto(VisualApplet applet, string containerId, string url)
-        {
-            Control container = FindById(applet.Page, containerId);
-            if (container == null) return new Result(0, ResultSeverity.Error, "The view has no container '" + containerId + "'.");
-            Control content = applet.Page.LoadControl("~/" + url.TrimStart('~', '/'));
-            content.ID = containerId + "_content";
-            container.Controls.Clear();
-            container.Controls.Add(content);
-            Write("Swapped " + url + " into " + containerId);
-            return Result.Success;
         }
         #endregion
 
