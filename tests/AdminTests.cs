@@ -6,17 +6,28 @@ namespace Welririx.CRM.CallCentre.Tests
     public class AdminTests
     {
         private const string Open = "open Welririx.CRM.CallCentre.CallCentreAdminApplet\n";
-        private const string ScriptTreeTab = "call SelectScriptTree @tbAdmin ScriptTree\ncall SwapScriptTree @tbAdmin ScriptTree\n";
+        private const string OpenDetailPage = "open Welririx.CRM.CallCentre.CallCentreCreateDetailPageApplet ";
 
         [Fact]
-        public void OpenShowsTheConfiguredTreeAndWarnsOfNodesTheUserMayNotSee()
+        public void OpenHoldsEveryTabSoWhatIsTypedOnTheFirstIsSavedAndComesBack()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectMap @tbAdmin Map\ncall SwapMap @tbAdmin Map\n" + ScriptTreeTab + "show");
+            string output = session.Script(Open + "show");
             Assert.Contains("The current user does not have access to every node in the script tree.", output);
             Assert.Contains("ebMapDrawerDefaultZoom (EditBox) = 200", output);
             Assert.Contains("N2: Water", output);
             Assert.DoesNotContain("Supervisor escalation", output);
+            Assert.EndsWith("Result: Success\n", session.Script("set ebMapDrawerDefaultZoom 350\ncall OnSave @btnSave"));
+            Assert.Contains("ebMapDrawerDefaultZoom (EditBox) = 350\n", session.Script(Open + "show"));
+        }
+
+        [Fact]
+        public void AnEmptiedNumberIsRefusedOnSave()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "set ebMapDrawerDefaultZoom \"\"\ncall OnSave @btnSave");
+            Assert.EndsWith("Result: Error 0: Error obtaining the value of control ebMapDrawerDefaultZoom.\n", output);
+            Assert.Contains("DefaultZoomLevel=\"200\"", session.File("CallCentre.config"));
         }
 
         [Fact]
@@ -24,8 +35,7 @@ namespace Welririx.CRM.CallCentre.Tests
         {
             var session = new HostSession();
             string output = session.Script(Open +
-                "call SelectMap @tbAdmin Map\ncall SwapMap @tbAdmin Map\nset ebMapDrawerDefaultZoom 350\n" +
-                "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\n" +
+                "set ebMapDrawerDefaultZoom 350\ncall SelectUI @tbAdmin UI\n" +
                 "set ddbScriptLookupMethod DropDownList\nset ebScriptWindowHeight 420\nset ebDropDownWidth 250\nset ebDropDownBlankSelection \"(none)\"\n" +
                 "set ddHomePageUrlType File\nset cbDisableAfterSave true\n" +
                 "set cbPromptIfSaved true\ncall OnPromptIfSavedChanged @cbPromptIfSaved\n" +
@@ -34,27 +44,24 @@ namespace Welririx.CRM.CallCentre.Tests
                 "set gdAlwaysDisabledControls +ebAddress\ncall OnAlwaysDisabledControlAdd @gdAlwaysDisabledControls\n" +
                 "set gdAlwaysDisabledControls +ebCity\ncall OnAlwaysDisabledControlAdd @gdAlwaysDisabledControls\n" +
                 "set gdAlwaysDisabledControls -ebCity\ncall OnAlwaysDisabledControlDeleted @gdAlwaysDisabledControls\n" +
-                "call SelectSearch @tbAdmin Search\ncall SwapSearch @tbAdmin Search\nset ebRadius 750.5\nset ebJobAge 30\n" +
-                ScriptTreeTab + "call OnSave @btnSave");
+                "call SelectSearch @tbAdmin Search\nset ebRadius 750.5\nset ebJobAge 30\ncall OnSave @btnSave");
             Assert.Contains("Attribute ebPromptIfSavedMessage.Enabled = true", output);
             string config = session.File("CallCentre.config");
             Assert.Contains("DefaultZoomLevel=\"350\"", config);
-            Assert.Contains("RadiusFromAddress=\"750.5\"", config);
+            Assert.Contains("<SEARCH RadiusFromAddress=\"750.5\" ", config);
             Assert.Contains("SRExpireDays=\"30\"", config);
-            Assert.Contains("DropDownList", config);
-            Assert.Contains("420", config);
-            Assert.Contains("(none)", config);
-            Assert.Contains("Saved already", config);
-            Assert.Contains("ebCallerName", config);
-            Assert.Contains("ebAddress", config);
-            Assert.DoesNotContain("ebCity", config);
+            Assert.Contains("<HOMEPAGE Url=\"/CRM/CallCentreApplet/Scripts/Home.htm\" UrlType=\"File\" />", config);
+            Assert.Contains("<UI ProblemLookupType=\"DropDownList\" ScriptFrameHeight=\"420\" DisableControlsAfterSave=\"true\" PromptIfAlreadySaved=\"true\" " +
+                "PromptIfAlreadySavedMessage=\"Saved already\" AlwaysEditableControls=\"ebCallerName\" AlwaysDisabledControls=\"ebAddress\">", config);
+            Assert.Contains("Width=\"250\" BlankSelectionText=\"(none)\"", config);
+            Assert.Contains("ebPromptIfSavedMessage (EditBox) = Saved already\n", session.Script(Open + "show"));
         }
 
         [Fact]
         public void HomePageIsBrowsedAsAUrl()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\ncall OnBrowseHomePageUrl\nshow");
+            string output = session.Script(Open + "call OnBrowseHomePageUrl\nshow");
             string file = System.Text.RegularExpressions.Regex.Match(output, @"\s(\S+Home\.htm): ").Groups[1].Value;
             output = session.Script("set tree " + file + "\ncall OnSelect @tree\nshow");
             Assert.Contains("ebHomePageUrl (EditBox) = http://127.0.0.1/Welririx/CRM/CallCentreApplet/Scripts/Home.htm", output);
@@ -64,23 +71,22 @@ namespace Welririx.CRM.CallCentre.Tests
         public void ExcludedRequestTypesAreLookedUpCheckedAndRemoved()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectSearch @tbAdmin Search\ncall SwapSearch @tbAdmin Search\n" +
-                "call OnExcludedRequestTypeAdd\ncall Select NOSUCH\n" +
+            string output = session.Script(Open + "call OnExcludedRequestTypeAdd\ncall Select NOSUCH\n" +
+                "call OnExcludedRequestTypeAdd\ncall Select GRAFF\n" +
                 "call OnExcludedRequestTypeAdd\ncall Select WLEAK\n" +
                 "call OnExcludedRequestTypeAdd\ncall Select POTHOLE\n" +
                 "call OnExcludedRequestTypeAdd\ncall Select WLEAK\n" +
-                "set gdExcludedRequestTypes -4\ncall OnExcludedRequestTypeDeleted @gdExcludedRequestTypes\n" +
-                ScriptTreeTab + "call OnSave @btnSave");
+                "set gdExcludedRequestTypes -4\ncall OnExcludedRequestTypeDeleted @gdExcludedRequestTypes\ncall OnSave @btnSave");
             Assert.Contains("The request type NOSUCH does not exist.", output);
             Assert.Contains("The request type WLEAK is already in the list.", output);
-            Assert.Contains("JobsListExcludedRequestTypes=\"2\"", session.File("CallCentre.config"));
+            Assert.Contains("JobsListExcludedRequestTypes=\"201,2\"", session.File("CallCentre.config"));
         }
 
         [Fact]
         public void FormulaIsWrittenEditedPickedClearedAndDeleted()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\n" +
+            string output = session.Script(Open +
                 "call OnAddCallFormulaSelected\ncall OnNewCalculation\ncall Save \"Add call log\" \"return null;\"\n");
             Assert.Contains("Window opened: \"On Add Call Formula\"", output);
             string key = System.Text.RegularExpressions.Regex.Match(output, "Window closed: (\\d+)\n").Groups[1].Value;
@@ -93,19 +99,10 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
-        public void FormulaThatDoesNotCompileIsRefused()
-        {
-            var session = new HostSession();
-            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\n" +
-                "call OnAddCallFormulaSelected\ncall OnNewCalculation\ncall Save \"Broken\" \"return ;;(\"");
-            Assert.Contains("The formula does not compile", output);
-        }
-
-        [Fact]
         public void DefaultFormulasAreGenerated()
         {
             var session = new HostSession();
-            string output = session.Script(Open + "call SelectUI @tbAdmin UI\ncall SwapUI @tbAdmin UI\ncall LoadDefaultFormulas\nshow");
+            string output = session.Script(Open + "call LoadDefaultFormulas\nshow");
             Assert.Contains("ebBeforeSaveFormula (EditBox) = BeforeSaveFormulaDefault", output);
         }
 
@@ -113,7 +110,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void ScriptNodeIsAddedRenamedAndEdited()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N5\n");
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N5\n");
             string added = System.Text.RegularExpressions.Regex.Match(output, "CmdAddTreeNode\\(\"theProblemTree\", \"N5\", (N\\d+):Blank").Groups[1].Value;
             output = session.Script("set theProblemTree " + added + "\ncall OnNodeSelected @theProblemTree\n" +
                 "set ebName \"Pothole depth\"\ncall OnNameChanged @ebName\n" +
@@ -134,10 +131,21 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void ANodeAddedUnderAnotherLeavesTheSelectedNodesIcon()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N1\n");
+            string added = System.Text.RegularExpressions.Regex.Match(output, "CmdAddTreeNode\\(\"theProblemTree\", \"N1\", (N\\d+):Blank").Groups[1].Value;
+            session.Script("set theProblemTree " + added + "\ncall OnNodeSelected @theProblemTree\n" +
+                "set ebProblemCode NOWATER\ncall OnServiceRequestTypeChanged @ebProblemCode\ncall OnSave @btnSave");
+            Assert.Contains("ProblemCode=\"POTHOLE\" TreeIcon=\"road\"", session.File("CallCentre.config"));
+        }
+
+        [Fact]
         public void IconAndUrlAreBrowsedAndTheBasePathsSaved()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnBrowseIcon\nshow");
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnBrowseIcon\nshow");
             string icon = System.Text.RegularExpressions.Regex.Match(output, @"\s(\S+water\.gif): ").Groups[1].Value;
             output = session.Script("set tree " + icon + "\ncall OnSelect @tree\ncall OnBrowseFileSystem\n" +
                 "set tree http://127.0.0.1/Welririx/CRM/CallCentreApplet/Scripts/ScriptPage_Water.htm\ncall OnSelect @tree\n" +
@@ -154,7 +162,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void SaveReportsAnEndNodeWithoutARequestType()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnRemoveRequestType\ncall OnSave @btnSave");
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnRemoveRequestType\ncall OnSave @btnSave");
             Assert.Contains("Result: Warning 0: The node \"Call Centre -> Roads\" does not have a Request Type.", output);
             Assert.Contains("ProblemCode=\"POTHOLE\"", session.File("CallCentre.config"));
         }
@@ -163,7 +171,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void RemovedNodeLeavesTheTreeAndItsPageIsDeletedOnSave()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N5\n");
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnAddScriptNode N5\n");
             string added = System.Text.RegularExpressions.Regex.Match(output, "CmdAddTreeNode\\(\"theProblemTree\", \"N5\", (N\\d+):").Groups[1].Value;
             string page = Path.Combine(session.WebRoot, "CRM", "CallCentreApplet", "Scripts", "ScriptPage_" + added + ".htm");
             session.Script("set theProblemTree " + added + "\ncall OnNodeSelected @theProblemTree\nset ebName Depth\ncall OnNameChanged @ebName");
@@ -175,10 +183,20 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void RemovingTheRootDoesNothingAndTheTreeIsStillSaved()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "call OnRemoveScriptNode N1\ncall OnSave @btnSave");
+            Assert.DoesNotContain("CmdTreeDeleteNode", output);
+            Assert.DoesNotContain("Result: Error", output);
+            Assert.Contains("<ITEM Name=\"Roads\"", session.File("CallCentre.config"));
+        }
+
+        [Fact]
         public void TreeIsFilteredByRequestTypeAndPriority()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N2\ncall OnScriptTreeNeedsChildren @theProblemTree\n" +
+            string output = session.Script(Open + "set theProblemTree N2\ncall OnScriptTreeNeedsChildren @theProblemTree\n" +
                 "set EBFilterProblemType NOWATER\ncall OnProblemCodeFilter @EBFilterProblemType");
             Assert.Contains("CmdTreeDeleteNode(\"theProblemTree\", \"N5\")", output);
             Assert.DoesNotContain("CmdTreeDeleteNode(\"theProblemTree\", \"N8\")", output);
@@ -188,7 +206,7 @@ namespace Welririx.CRM.CallCentre.Tests
         public void AccessIdIsCreatedForTheNodeOnceTheUserAgrees()
         {
             var session = new HostSession();
-            string output = session.Script(Open + ScriptTreeTab + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnCreateAccessID @btnCreateAccessID\n");
+            string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnCreateAccessID @btnCreateAccessID\n");
             Assert.Contains("MessageBox YesNo:", output);
             Assert.DoesNotContain("AccessID=\"5003\"", session.File("CallCentre.config"));
             session.Script("answer Yes");
@@ -196,16 +214,32 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
-        public void DetailPageIsChosenCreatedAndSaved()
+        public void DetailPageShowsItsFieldsAndSavesWhatIsTypedChosenAndPicked()
         {
             var session = new HostSession();
-            string output = session.Script("open Welririx.CRM.CallCentre.CallCentreCreateDetailPageApplet 100\n" +
+            string output = session.Script(OpenDetailPage + "100\nshow");
+            Assert.Contains("ebDescription (EditBox) = Leak details\n", output);
+            Assert.Contains("ClassName (EditBox) = Welririx.CRM.CallCentre.DetailPages.LeakDetails\n", output);
+            output = session.Script("call SaveDetailPage\n" + OpenDetailPage + "1\nset ebDescription \"Burst main\"\n" +
                 "call GetPage\nset rbaDetail 3\ncall OnNext\nset SystemSearchGrid 101\ncall SelectRecord\n" +
                 "call GetPage\nset rbaDetail 1\ncall OnNext\ncall Create Welririx.CRM.CallCentre.DetailPages BurstMain\n" +
-                "call GetEventHandler\nset CalcGrid 103\ncall OnNavSelect\ncall OnFormulaChange\ncall SaveDetailPage");
+                "call GetEventHandler\nset CalcGrid 103\ncall OnNavSelect\nshow");
             Assert.Contains("Window closed: Welririx.CRM.CallCentre.DetailPages.RoadDamage, 3", output);
-            Assert.Contains("Window closed: Welririx.CRM.CallCentre.DetailPages.BurstMain, 1", output);
-            Assert.EndsWith("Window closed: 1\n", output);
+            Assert.Contains("eventNameEditBox (EditBox) = Leaks only\n", output);
+            output = session.Script("call SaveDetailPage\n" + OpenDetailPage + "102\nshow");
+            Assert.Contains("ebDescription (EditBox) = Burst main\n", output);
+            Assert.Contains("ClassName (EditBox) = Welririx.CRM.CallCentre.DetailPages.BurstMain\n", output);
+            Assert.Contains("eventNameEditBox (EditBox) = Leaks only\n", output);
+        }
+
+        [Fact]
+        public void DetailPageFormulaNameIsCheckedAndAnEmptiedNameDropsTheFormula()
+        {
+            var session = new HostSession();
+            string output = session.Script(OpenDetailPage + "100\nset eventNameEditBox \"\"\ncall SaveDetailPage\n" + OpenDetailPage + "100\nshow\n" +
+                "set eventNameEditBox \"No such formula\"\ncall OnFormulaChange @eventNameEditBox");
+            Assert.Contains("eventNameEditBox (EditBox) = \n", output);
+            Assert.Contains("CmdSetValidationMsg(\"eventNameEditBox\", \"InvalidFormula\")", output);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace Welririx.UI.Web.Controls
         {
             get
             {
-                if (DataType == "Integer") return Text == "" ? 0 : int.Parse(Text, CultureInfo.InvariantCulture);
+                if (DataType == "Integer") return Text == "" ? null : (object)int.Parse(Text, CultureInfo.InvariantCulture);
                 if (DataType == "Double") return Text == "" ? 0.0 : double.Parse(Text, CultureInfo.InvariantCulture);
                 return Text;
             }
@@ -155,6 +155,8 @@ namespace Welririx.UI.Web.Controls
         public string Moniker { get; set; }
         public string AppletId { get; set; }
         public string OnSelectRule { get; set; }
+        /// <summary>The rule that fills the tab with its content.</summary>
+        public string SwapRule { get; set; }
         public string Icon { get; set; }
     }
 
@@ -307,7 +309,7 @@ namespace Welririx.UI.Web.Controls
     /// <summary>A tree; its value is the selection state with the node the user acted on.</summary>
     public partial class Tree : WebControl, IValueControl
     {
-        private readonly TreeNodeWeb m_RootNode = new TreeNodeWeb();
+        private readonly TreeNodeWeb m_RootNode = new TreeNodeWeb { IsTreeRoot = true };
         private readonly TreeSelectionState m_State = new TreeSelectionState();
         private readonly HashSet<string> m_Expanded = new HashSet<string>();
 
@@ -361,6 +363,8 @@ namespace Welririx.UI.Web.Controls
         public TreeNodeWebCollection Children { get { return m_Children; } }
         public TreeNodeWeb ParentNode { get; internal set; }
         public TreeNodeWeb Parent { get { return ParentNode; } }
+        /// <summary>The tree control's hidden root: the nodes added to it are top nodes, with no parent.</summary>
+        internal bool IsTreeRoot { get; set; }
         public MenuCommandCollection ContextMenu { get { return m_ContextMenu; } }
 
         public override string ToString() { return NodeId + ":" + DisplayText; }
@@ -374,7 +378,7 @@ namespace Welririx.UI.Web.Controls
 
         protected override void InsertItem(int index, TreeNodeWeb item)
         {
-            item.ParentNode = m_Owner;
+            item.ParentNode = m_Owner.IsTreeRoot ? null : m_Owner;
             base.InsertItem(index, item);
         }
     }
