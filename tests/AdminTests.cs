@@ -22,6 +22,25 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
+        public void FormulaAndAccessIdMadeInTheAdminAreThereWhenTheAdminAndConsoleStartAgain()
+        {
+            var session = new HostSession();
+            string output = session.Script(Open + "call OnDefaultFormulaSelect\ncall OnNewCalculation\n" +
+                "call Save \"Upper path\" \"((Welririx.CRM.IServiceRequest)args[0]).Comments = args[1].ToString().ToUpper(); return null;\"");
+            string key = System.Text.RegularExpressions.Regex.Match(output, "Window closed: (\\d+)\n").Groups[1].Value;
+            session.Script("call OnDefaultFormulaSelect\nset CalcGrid " + key + "\ncall OnNavSelect\n" +
+                "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnCreateAccessID @btnCreateAccessID\nanswer Yes\ncall OnSave @btnSave");
+            output = new HostSession(session).Script(Open + "show");
+            Assert.Contains("EBDefaultValueFormula (EditBox) = Upper path\n", output);
+            // the operator has no access to the node's new access ID, so the node is kept out of the tree
+            Assert.DoesNotContain("N5: Roads", output);
+            output = new HostSession(session).Script("open Welririx.CRM.CallCentre.CallCentreApplet\nset theProblemTree N3\n" +
+                "call ProblemNodeSelected @theProblemTree\nset SearchEdit_ebRequestType SEWBLK\ncall OnServiceRequestTypeChanged @SearchEdit_ebRequestType\nshow");
+            Assert.Contains("SRComments (HTMLComments) = CALL CENTRE--WATER--WATER LEAK\n", output);
+            Assert.DoesNotContain("N5: Roads", output);
+        }
+
+        [Fact]
         public void AnEmptiedNumberIsRefusedOnSave()
         {
             var session = new HostSession();

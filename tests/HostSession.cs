@@ -22,6 +22,13 @@ namespace Welririx.CRM.CallCentre.Tests
             m_Runner = HostRunner.Create(WebRoot);
         }
 
+        /// <summary>The module started again on the web root of an earlier session, with what that run kept.</summary>
+        public HostSession(HostSession earlier)
+        {
+            WebRoot = earlier.WebRoot;
+            m_Runner = HostRunner.Create(WebRoot);
+        }
+
         public string WebRoot { get; }
 
         /// <summary>Runs the commands in order and returns what the host printed for the last.</summary>
@@ -44,7 +51,8 @@ namespace Welririx.CRM.CallCentre.Tests
         private static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from)) System.IO.File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            // the copy starts its own store from the seed data, not from a run's
+            foreach (string file in Directory.GetFiles(from).Where(f => Path.GetFileName(f) != "Store.xml")) System.IO.File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
             foreach (string folder in Directory.GetDirectories(from)) Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
         }
     }

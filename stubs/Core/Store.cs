@@ -1,9 +1,10 @@
-// Stand-in for the platform: the in-memory store behind the business objects, seeded from the
-// data files in stubs/Data (embedded in this assembly). Nothing is written back to the files.
+// Stand-in for the platform: the store behind the business objects, kept in memory and in one file in the
+// web root between runs, and seeded from the data files in stubs/Data (embedded in this assembly) when there is none.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 
@@ -13,6 +14,9 @@ namespace Welririx.Core
     {
         private static DataSet m_Data;
 
+        /// <summary>The file in the web root that keeps the store between runs.</summary>
+        private static string FileName { get { return ServerApplication.Path + "Store.xml"; } }
+
         public static DataSet Data
         {
             get
@@ -21,7 +25,8 @@ namespace Welririx.Core
                 {
                     DataSet data = new DataSet("Store");
                     Assembly assembly = typeof(Store).Assembly;
-                    foreach (string name in assembly.GetManifestResourceNames().Where(n => n.EndsWith(".xml")).OrderBy(n => n))
+                    if (File.Exists(FileName)) data.ReadXml(FileName, XmlReadMode.ReadSchema);
+                    else foreach (string name in assembly.GetManifestResourceNames().Where(n => n.EndsWith(".xml")).OrderBy(n => n))
                     {
                         DataSet part = new DataSet();
                         using (var stream = assembly.GetManifestResourceStream(name))
@@ -32,10 +37,19 @@ namespace Welririx.Core
                             else data.Tables.Add(table.Copy());
                         }
                     }
+                    data.AcceptChanges();
                     m_Data = data;
                 }
                 return m_Data;
             }
+        }
+
+        /// <summary>Writes the store to its file when it has changed since it was read or last written.</summary>
+        public static void Save()
+        {
+            if (m_Data == null || !m_Data.HasChanges()) return;
+            m_Data.WriteXml(FileName, XmlWriteMode.WriteSchema);
+            m_Data.AcceptChanges();
         }
 
         public static DataTable Table(string name)

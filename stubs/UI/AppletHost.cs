@@ -298,6 +298,7 @@ namespace Welririx.UI.Web
                 result = e is ResultException ? ((ResultException)e).Result : new Result(0, ResultSeverity.Error, e.GetType().Name + ": " + e.Message, e);
             }
             if (words.Length > 0 && words[0] != "set" && words[0] != "show") FillBoundControls();
+            Store.Save();
             HttpContext.Current = null;
             return "Result: " + (result == null ? "null" : result.ToString()) + Environment.NewLine + s_Output;
         }
