@@ -1,6 +1,6 @@
 // Stand-in for the platform: the CRM module's business objects the call centre console uses (service
 // requests, customer calls, request type settings, impacts and severities, priorities and other codes,
-// associated items), kept in the in-memory store, and the CRM module's to-do list window.
+// associated items, the requests and work orders linked to a request), kept in the store, and the CRM module's to-do list window.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -502,6 +502,29 @@ namespace Welririx.CRM
 
         /// <summary>No data miners are defined in this stand-in.</summary>
         public Result ProcessesDataMiners(string owner, string kind) { return Result.Success; }
+
+        /// <summary>The requests linked to this one (their LinkedServiceRequest) and its work orders.</summary>
+        private Result LoadAssociated(ref IServiceRequestCollection linkedRequests, ref Welririx.WorkManagement.IWorkOrderCollection workOrders, ref int count)
+        {
+            var requests = new ServiceRequestCollection();
+            foreach (DataRow row in Store.Rows("ServiceRequest").Where(r => Column(r, "LinkedServiceRequest") == ServiceRequestNumber && ServiceRequestNumber > 1))
+            {
+                var request = new ServiceRequest();
+                request.Fill(row);
+                requests.Add(request);
+            }
+            var orders = new Welririx.WorkManagement.WorkOrderCollection();
+            foreach (DataRow row in Store.Rows("WorkOrder").Where(r => Column(r, "ServiceRequest") == ServiceRequestNumber && ServiceRequestNumber > 1))
+            {
+                var order = new Welririx.WorkManagement.WorkOrder();
+                order.Fill(row);
+                orders.Add(order);
+            }
+            linkedRequests = requests;
+            workOrders = orders;
+            count = requests.Count + orders.Count;
+            return Result.Success;
+        }
     }
 
     public partial interface IServiceRequestCollection : IEnumerable

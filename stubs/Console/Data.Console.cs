@@ -1,6 +1,7 @@
 // Stand-in for the platform: the data layer's schemas, unions, data source and paged results. A query is
 // evaluated against the in-memory store through the business objects: the first part of a common ID names
-// the business object (in the schema's module), the rest is a path of its properties ("CustomerCall.Contact.City").
+// the business object (in the schema's module), the rest is a path of its properties ("CustomerCall.Contact.City"),
+// and a column takes the database's name where the module reads it by that name (SERVNO, HISTKEY, GPSX…).
 // Given SQL (IDOpFreeForm) is read against the record's physical columns; a union lines its parts up by position.
 using System;
 using System.Collections.Generic;
@@ -74,6 +75,19 @@ namespace Welririx.Core.Data
 
     public partial class DataSource
     {
+        private static readonly Dictionary<string, string> s_Columns = new Dictionary<string, string>
+        {
+            { "ServiceRequestNumber", "SERVNO" }, { "WorkOrderNumber", "HISTKEY" }, { "Address.GPSXCoordinate", "GPSX" }, { "Address.GPSYCoordinate", "GPSY" }, { "Priority.Code", "Priority" }
+        };
+
+        /// <summary>The database column a select gives: the table's column name where the code reads it by that name, else the field's name.</summary>
+        internal static string ColumnName(IDOperativeByCommonID column)
+        {
+            string path = column.CommonID.Substring(column.CommonID.IndexOf('.') + 1);
+            string name;
+            return s_Columns.TryGetValue(path, out name) ? name : column.FieldName;
+        }
+
         public int MaxRecords { get; set; }
 
         public Result Init(CDBSchema schema, DataProvider provider) { return Result.Success; }

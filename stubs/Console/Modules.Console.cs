@@ -1,6 +1,7 @@
 // Stand-in for the platform: the other modules' business objects and applets that the call centre console
-// uses (addresses, contacts, employees' contacts, assets, asset inspections and their window, work orders, billing,
-// cases, incidents), kept in the in-memory store. The licence-gated collections are types only: without the
+// uses (addresses and the address child's search, contacts and their links to addresses, employees' contacts,
+// assets, asset inspections and their window, work orders, billing accounts and the account number lookup, cases,
+// incidents), kept in the store. The licence-gated collections are types only: without the
 // licence nothing loads them.
 using System;
 using System.Collections;
@@ -10,6 +11,7 @@ using System.Linq;
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
+using Welririx.Core.Data.Paging;
 using Welririx.UI.Web;
 
 namespace Welririx.Property
@@ -78,6 +80,8 @@ namespace Welririx.Property
         public int ContactKey { get; set; }
         public bool IsOwner { get; set; }
         public bool IsOccupant { get; set; }
+        public Welririx.Resources.IContact Contact { get { return new Welririx.Resources.Contact { ContactKey = ContactKey }; } }
+        public IAddress Address { get { return new Address { AddressKey = AddressKey }; } }
     }
 
     public partial interface IAddressContactLinkCollection : IEnumerable
@@ -113,6 +117,20 @@ namespace Welririx.Property
         }
 
         public Result PerformSearch(object criteria) { return SearchAddresses(); }
+
+        /// <summary>Finds the addresses whose number and street start with what the user typed (nothing typed: no search), and hands them to the applet it is embedded in.</summary>
+        private Result SearchAddresses()
+        {
+            string number = System.Convert.ToString(GetControlValue("StreetebStNum")) ?? "", street = System.Convert.ToString(GetControlValue("StreetebStName")) ?? "";
+            if (number == "" && street == "") return Result.Success;
+            var found = new DataTablePager();
+            found.Columns.Add("AddressKey", typeof(int));
+            found.Columns.Add("Address");
+            foreach (DataRow row in Store.Rows("Address").Where(r => r["StreetNumber"].ToString().StartsWith(number) && r["StreetName"].ToString().StartsWith(street, System.StringComparison.OrdinalIgnoreCase)))
+                found.Rows.Add(Store.ToInt(row["AddressKey"]), row["StreetNumber"] + " " + row["StreetName"] + ", " + row["City"]);
+            var complete = Parent.GetType().GetMethod("PerformAddrSearchComplete", new[] { typeof(DataTablePager) });
+            return complete == null ? Result.Success : (Result)complete.Invoke(Parent, new object[] { found });
+        }
     }
 }
 
@@ -210,6 +228,17 @@ namespace Welririx.Resources
             int key = PrimaryKey is IContact ? ((IContact)PrimaryKey).ContactKey : Welririx.Core.Store.ToInt(PrimaryKey);
             return Required && key <= 0 ? new Result(0, ResultSeverity.Warning, "Customer contact is required.") : Result.Success;
         }
+
+        /// <summary>The key of the contact whose last name the user typed in the child's search box, or else the
+        /// anonymous contact (-99) with what the user typed.</summary>
+        private object TypedContact()
+        {
+            string lastName = System.Convert.ToString(GetControlValue("ebContactLastName"));
+            DataRow row = string.IsNullOrEmpty(lastName) ? null : Store.Find("Contact", "LastName", lastName);
+            return row == null ? (object)new Contact { ContactKey = -99, LastName = lastName } : Store.ToInt(row["ContactKey"]);
+        }
+
+        public Result OnValidate(string caller) { return OnValidate(true, true, caller); }
     }
 }
 
@@ -266,6 +295,22 @@ namespace Welririx.WorkManagement
 {
     public partial interface IWorkOrderCollection : IEnumerable { }
     public partial class WorkOrderCollection : List<object>, IWorkOrderCollection { }
+
+    /// <summary>A work order; ServiceRequest is the request's number (1 for none), IsCompleted "Y"/"N".</summary>
+    public partial class WorkOrder : StoreComponent
+    {
+        protected override string TableName { get { return "WorkOrder"; } }
+        protected override string KeyField { get { return "WorkOrderNumber"; } }
+        public int WorkOrderNumber { get; set; }
+        public int ServiceRequest { get; set; }
+        public string IsCompleted { get; set; }
+        public System.DateTime CompletedDateTime { get; set; }
+        public System.DateTime InitiatedDateTime { get; set; }
+        public string Priority { get; set; }
+        public bool IsWaterOff { get; set; }
+        public int AddressKey { get; set; }
+        public Welririx.Property.IAddress Address { get { var a = new Welririx.Property.Address { AddressKey = AddressKey }; if (AddressKey > 0) a.LoadByKey(); return a; } }
+    }
 }
 namespace Welririx.CDR.CodeEnforcement { public partial interface ICaseCollection : IEnumerable { } }
 namespace Welririx.Incident { public partial interface IIncidentCollection : IEnumerable { } }
@@ -274,7 +319,34 @@ namespace Welririx.Billing
 {
     public partial interface IOOCServiceRequestCollection : IEnumerable { }
     public partial interface IAccount { int AccountKey { get; set; } }
-    public partial class Account : IAccount { public int AccountKey { get; set; } }
+    public partial class Account : IAccount
+    {
+        public int AccountKey { get; set; }
+
+        private string m_Typed;
+
+        /// <summary>The number of the account picked (by its key), or what the user typed.</summary>
+        public string AccountNumber
+        {
+            get { DataRow row = AccountKey > 0 ? Store.Find("Account", "AccountKey", AccountKey) : null; return row == null ? m_Typed : row["AccountNumber"].ToString(); }
+            set { m_Typed = value; }
+        }
+    }
+
+    /// <summary>Looks up a billing account by its number; closes with the grid state whose selected key is the account's key.</summary>
+    public partial class AccountNumberPopupApplet : ChildVisualApplet
+    {
+        public Result InitView(string accountNumber)
+        {
+            foreach (DataRow row in Store.Rows("Account").Where(r => r["AccountNumber"].ToString().StartsWith(accountNumber ?? "")))
+                AppletHost.Write("  " + row["AccountKey"] + ": " + row["AccountNumber"] + " " + row["Name"]);
+            return OpenModalWindow(null, 500, 300, "Account Number Lookup");
+        }
+
+        public Result Select(string accountKey) { return CloseModalView(new Welririx.UI.Web.Controls.GridState { SelectedKey = accountKey }); }
+
+        public Result Cancel() { return CloseModalView(); }
+    }
 }
 
 namespace Welririx.GIS

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Web.UI;
 using Welririx.Core;
@@ -111,6 +112,19 @@ namespace Welririx.UI.Web.Controls
     public partial class Grid
     {
         public Result AddData(object data) { return AddData(data as System.Data.DataTable ?? ToTable(data)); }
+
+        /// <summary>A list of business objects as a table: one row an object, its key first, then its simple fields.</summary>
+        private static DataTable ToTable(object list)
+        {
+            var table = new DataTable();
+            foreach (object item in (list as System.Collections.IEnumerable) ?? new object[0])
+            {
+                var fields = item.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0 && (p.PropertyType.IsPrimitive || p.PropertyType == typeof(string) || p.PropertyType == typeof(System.DateTime))).ToList();
+                foreach (var field in fields.Where(f => !table.Columns.Contains(f.Name))) table.Columns.Add(field.Name, typeof(object));
+                table.Rows.Add(table.Columns.Cast<DataColumn>().Select(c => fields.FirstOrDefault(f => f.Name == c.ColumnName)?.GetValue(item, null) ?? System.DBNull.Value).ToArray());
+            }
+            return table;
+        }
     }
 
     public partial class CmdSetControlValue : Command

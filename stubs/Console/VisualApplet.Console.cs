@@ -1,7 +1,7 @@
 // Stand-in for the platform: the applet members the call centre console calls: the child applets embedded
 // in its view (a user control container names their moniker), calls into them, control values by part of
-// their name, the system search popup, the info viewer, page extensions, the user's access rights by path, and
-// the translator of the call centre's phrases.
+// their name, the system search popup, the info viewer, page extensions, the user's access rights by path, the
+// job list's search form, and the translator of the call centre's phrases.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -131,6 +131,22 @@ namespace Welririx.UI.Web
         }
 
         public virtual Result HandleMapEvent(string mapId) { return Result.Success; }
+
+        /// <summary>The job list's columns as service request fields, and the request type or number the user typed as criteria.</summary>
+        private Result DeriveSearchForm(DBOperativeCollection selects, DBOperativeCollection wheres, bool excludeFormCriteria)
+        {
+            if (selects.Count == 0)
+                foreach (string field in new[] { "ServiceRequestNumber", "RequestType.RequestDescription", "RequestType.Category", "Priority.Code", "InitiatedDateTime", "Address.AddressKey", "Address.GPSXCoordinate", "Address.GPSYCoordinate" })
+                    selects.Add(new IDOperativeByCommonID("CRM", "ServiceRequest." + field));
+            if (excludeFormCriteria) return Result.Success;
+            string[][] criteria = { new[] { "SearchEdit_ebRequestType", "RequestType.RequestType" }, new[] { "SearchEdit_ebServiceRequestNumber", "ServiceRequestNumber" } };
+            foreach (string[] criterion in criteria)
+            {
+                string value = System.Convert.ToString(GetControlValue(GetDecoratedName(criterion[0])));
+                if (!string.IsNullOrEmpty(value)) wheres.Add(new IDOperativeByCommonID("CRM", "ServiceRequest." + criterion[1], ComparisonOperator.Equal, value));
+            }
+            return Result.Success;
+        }
     }
 }
 

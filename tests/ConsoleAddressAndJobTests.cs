@@ -2,8 +2,8 @@ using Xunit;
 
 namespace Welririx.CRM.CallCentre.Tests
 {
-    /// <summary>Issue 5: address, contact, job list, existing requests, other callers, history and save.</summary>
-    public class ConsoleIssue5Tests
+    /// <summary>The console's address, contact, job list, existing requests, other callers, history and save.</summary>
+    public class ConsoleAddressAndJobTests
     {
         private const string Open = "open Welririx.CRM.CallCentre.CallCentreApplet\n";
 
