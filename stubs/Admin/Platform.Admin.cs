@@ -10,8 +10,7 @@ namespace Welririx.Core
     [AttributeUsage(AttributeTargets.Class)]
     public partial class ClassVersionAttribute : Attribute
     {
-        public ClassVersionAttribute(string version) { Version = version; }
-        public string Version { get; }
+        public ClassVersionAttribute(string version) { }
     }
 
     public static partial class NullDefault

@@ -28,24 +28,19 @@ namespace Welririx.Core.Data.Paging
 
 namespace Welririx.Core.Data
 {
-    public partial class CDBSchema
-    {
-        public List<string> CommonIDs { get; } = new List<string>();
-    }
+    public partial class CDBSchema { }
 
     public partial class SchemaLoader
     {
         public Result GenerateSchemaByCommonID(string schemaName, string commonId, out CDBSchema schema)
         {
             schema = new CDBSchema();
-            schema.CommonIDs.Add(schemaName + "." + commonId);
             return Result.Success;
         }
 
         public Result AddToSchemaByCommonID(string schemaName, string commonId, ref CDBSchema schema)
         {
             if (schema == null) schema = new CDBSchema();
-            schema.CommonIDs.Add(schemaName + "." + commonId);
             return Result.Success;
         }
     }

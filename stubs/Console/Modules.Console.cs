@@ -307,7 +307,6 @@ namespace Welririx.WorkManagement
         public System.DateTime CompletedDateTime { get; set; }
         public System.DateTime InitiatedDateTime { get; set; }
         public string Priority { get; set; }
-        public bool IsWaterOff { get; set; }
         public int AddressKey { get; set; }
         public Welririx.Property.IAddress Address { get { var a = new Welririx.Property.Address { AddressKey = AddressKey }; if (AddressKey > 0) a.LoadByKey(); return a; } }
     }

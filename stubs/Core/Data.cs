@@ -12,7 +12,7 @@ namespace Welririx.Core.Data
     public enum ComparisonOperator
     {
         Equal, Equals = Equal, EqualsTo = Equal,
-        NotEqual, GreaterThan, GreaterEqualThan, LessThan, LessEqualThan, Like, In, NotIn
+        GreaterThan, GreaterEqualThan, LessEqualThan, NotIn
     }
 
     public enum Concatinator { AND, OR }
@@ -49,20 +49,15 @@ namespace Welririx.Core.Data
             if (IsSelect || (TableName != "" && TableName != row.Table.TableName)) return true;
             object stored = row.Table.Columns.Contains(FieldName) ? row[FieldName] : null;
             IEnumerable<object> values = Value is string || !(Value is System.Collections.IEnumerable)
-                ? (Value is string && (Operator == ComparisonOperator.In || Operator == ComparisonOperator.NotIn) ? ((string)Value).Split(',').Select(v => (object)v.Trim()) : new[] { Value })
+                ? (Value is string && Operator == ComparisonOperator.NotIn ? ((string)Value).Split(',').Select(v => (object)v.Trim()) : new[] { Value })
                 : ((System.Collections.IEnumerable)Value).Cast<object>();
             switch (Operator)
             {
                 case ComparisonOperator.Equal: return Store.Matches(stored, Value);
-                case ComparisonOperator.NotEqual: return !Store.Matches(stored, Value);
-                case ComparisonOperator.In: return values.Any(v => Store.Matches(stored, v));
                 case ComparisonOperator.NotIn: return !values.Any(v => Store.Matches(stored, v));
-                case ComparisonOperator.Like:
-                    return Convert.ToString(stored).IndexOf(Convert.ToString(Value).Trim('%'), StringComparison.OrdinalIgnoreCase) >= 0;
                 default:
                     int compared = Compare(stored, Value);
-                    return Operator == ComparisonOperator.GreaterThan ? compared > 0 : Operator == ComparisonOperator.GreaterEqualThan ? compared >= 0
-                        : Operator == ComparisonOperator.LessThan ? compared < 0 : compared <= 0;
+                    return Operator == ComparisonOperator.GreaterThan ? compared > 0 : Operator == ComparisonOperator.GreaterEqualThan ? compared >= 0 : compared <= 0;
             }
         }
 

@@ -32,14 +32,12 @@ namespace Welririx.Core
         public Result(ResultType type, ResultSeverity severity, string description, Exception exception) : this(null, (int)type, severity, description, exception) { }
         public Result(object source, int code, ResultSeverity severity, string description, Exception exception)
         {
-            Source = source == null ? "" : source.ToString();
             Code = code;
             Severity = severity;
             Description = description ?? "";
             Exception = exception;
         }
 
-        public string Source { get; }
         public int Code { get; set; }
         public ResultSeverity Severity { get; set; }
         public string Description { get; set; }
@@ -59,7 +57,7 @@ namespace Welririx.Core
             Result worse = right.Severity > left.Severity ? right : left;
             string description = left.Description == right.Description ? left.Description
                 : (left.Description + (left.Description != "" && right.Description != "" ? "\r\n" : "") + right.Description);
-            return new Result(worse.Source, worse.Code, worse.Severity, description, worse.Exception ?? left.Exception ?? right.Exception);
+            return new Result(null, worse.Code, worse.Severity, description, worse.Exception ?? left.Exception ?? right.Exception);
         }
 
         public override string ToString()

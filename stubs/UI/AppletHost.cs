@@ -218,7 +218,7 @@ namespace Welririx.UI.Web
 
         internal static Result MessageBox(string message, CmdShowMessageBox.MessageBoxType type, EventDelegate callback, CmdShowMessageBox.MessageBoxButton[] buttons)
         {
-            Write("MessageBox " + (type == CmdShowMessageBox.MessageBoxType.OK ? "OK" : type.ToString()) + ": " + message);
+            Write("MessageBox " + type + ": " + message);
             s_MessageBoxCallback = callback;
             return Result.Success;
         }

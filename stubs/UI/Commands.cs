@@ -95,7 +95,7 @@ namespace Welririx.UI.Web.Controls
 
     public partial class CmdShowMessageBox : Command
     {
-        public enum MessageBoxType { OK, Ok = OK, OkCancel, YesNo, YesNoCancel, Error, Warning, Information }
+        public enum MessageBoxType { OK, OkCancel, YesNo, Error, Warning }
 
         [Flags]
         public enum MessageBoxButton { OK = 1, Ok = OK, Cancel = 2, Yes = 16, No = 32 }

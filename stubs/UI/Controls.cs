@@ -89,10 +89,9 @@ namespace Welririx.UI.Web.Controls
     public partial class DropDownItem : Control
     {
         public DropDownItem() { }
-        public DropDownItem(string text, string value, string extendedValue) { Text = text; Value = value; ExtendedValue = extendedValue; }
+        public DropDownItem(string text, string value, string extendedValue) { Text = text; Value = value; }
         public string Text { get; set; }
         public string Value { get; set; }
-        public string ExtendedValue { get; set; }
     }
 
     /// <summary>A drop-down; its items come from the markup (DropDownItem children) or from Items.Add.</summary>

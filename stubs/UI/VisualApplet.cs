@@ -16,7 +16,7 @@ namespace Welririx.UI.Web.Events
 
 namespace Welririx.UI.Web
 {
-    public enum PageValidationMode { None, Client, ExplicitClient, Server }
+    public enum PageValidationMode { None, Client, ExplicitClient }
 
     public partial class MonikerInfo
     {
