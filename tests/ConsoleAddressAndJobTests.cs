@@ -11,14 +11,7 @@ namespace Welririx.CRM.CallCentre.Tests
         /// of a contact, 302 case management, 303 water off, 304 history), with the job list's settings given.</summary>
         private static HostSession Session(string excludedTypes = "", string radius = "500", string jobAgeDays = "90")
         {
-            var session = new HostSession();
-            string file = System.IO.Path.Combine(session.WebRoot, "CallCentre.config");
-            string config = System.IO.File.ReadAllText(file)
-                .Replace("JobsListExcludedRequestTypes=\"\"", "JobsListExcludedRequestTypes=\"" + excludedTypes + "\"")
-                .Replace(" RadiusFromAddress=\"500\"", " RadiusFromAddress=\"" + radius + "\"")
-                .Replace("SRExpireDays=\"90\"", "SRExpireDays=\"" + jobAgeDays + "\"");
-            System.IO.File.WriteAllText(file, config);
-            return session;
+            return HostSession.WithConfig("JobsListExcludedRequestTypes", excludedTypes, "RadiusFromAddress", radius, "SRExpireDays", jobAgeDays);
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 namespace Welririx.CRM.CallCentre.Tests
@@ -11,18 +10,6 @@ namespace Welririx.CRM.CallCentre.Tests
     {
         private const string SaveBehindTheCheck = "call ContinueSaveAfterFormulaPrompt Yes\n";
 
-        /// <summary>A session on a copy of the shipped configuration with the given attributes set.</summary>
-        private static HostSession Session(params string[] attributesAndValues)
-        {
-            var session = new HostSession();
-            string file = Path.Combine(session.WebRoot, "CallCentre.config");
-            string config = File.ReadAllText(file);
-            for (int i = 0; i < attributesAndValues.Length; i += 2)
-                config = System.Text.RegularExpressions.Regex.Replace(config, " " + attributesAndValues[i] + "=\"[^\"]*\"", " " + attributesAndValues[i] + "=\"" + attributesAndValues[i + 1] + "\"");
-            File.WriteAllText(file, config);
-            return session;
-        }
-
         /// <summary>The console with an address found by its street number, a caller and a request type.</summary>
         private static string Call(string streetNumber, string contactLastName, string requestType)
         {
@@ -34,7 +21,7 @@ namespace Welririx.CRM.CallCentre.Tests
         [Fact]
         public void NewRequestIsSavedListedLockedAndTakesAnotherCaller()
         {
-            HostSession session = Session("DisableControlsAfterSave", "true", "AlwaysEditableControls", "ebAccountNumber");
+            HostSession session = HostSession.WithConfig("DisableControlsAfterSave", "true", "AlwaysEditableControls", "ebAccountNumber");
             string output = session.Script(Call("7", "Owner", "SEWBLK") + SaveBehindTheCheck + "call ReloadHistory\nshow");
             Assert.Contains("MessageBox OK: To do: Send a crew to clear the sewer", output);
             Assert.Contains("304 | Sewer blockage | False", output);
@@ -89,7 +76,7 @@ namespace Welririx.CRM.CallCentre.Tests
         [Fact]
         public void FormulaStepsRunWhenTheirKeysAreSet()
         {
-            HostSession session = Session("OnSavePromptEventKey", "102", "BeforeSaveEventKey", "200", "AddCallEventKey", "201");
+            HostSession session = HostSession.WithConfig("OnSavePromptEventKey", "102", "BeforeSaveEventKey", "200", "AddCallEventKey", "201");
             string output = session.Script(Call("5", "Owner", "SEWBLK") + "call OnSave\n" + SaveBehindTheCheck +
                 "set gdDuplication 300\ncall OnAddANewCall\n" + SaveBehindTheCheck + "show");
             Assert.Contains("MessageBox Error: You are not licensed for the Call Centre.", output);

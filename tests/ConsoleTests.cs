@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 namespace Welririx.CRM.CallCentre.Tests
@@ -6,14 +5,6 @@ namespace Welririx.CRM.CallCentre.Tests
     public class ConsoleTests
     {
         private const string Open = "open Welririx.CRM.CallCentre.CallCentreApplet\n";
-
-        private static HostSession SessionWithConfig(string attribute, string value)
-        {
-            var session = new HostSession();
-            string config = Path.Combine(session.WebRoot, "CallCentre.config");
-            File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config), attribute + "=\"[^\"]*\"", attribute + "=\"" + value + "\""));
-            return session;
-        }
 
         [Fact]
         public void OpenTakesANewRequestForTheUserWithTheHomePageAndTheScriptTree()
@@ -48,7 +39,7 @@ namespace Welririx.CRM.CallCentre.Tests
         [Fact]
         public void ProblemIsPickedFromTheDropDownsWhenTheConfigSaysSo()
         {
-            HostSession session = SessionWithConfig("ProblemLookupType", "DropDownList");
+            HostSession session = HostSession.WithConfig("ProblemLookupType", "DropDownList");
             string output = session.Script(Open + "set ddbProblem0 N2\ncall ProblemDDSelected @ddbProblem0\nshow");
             Assert.Contains("CmdSetDropDownBoxSelections(\"ddbProblem0\") [Water problems=N2, Pothole in the road=N5", output);
             Assert.Contains("ddbProblem1 (DropDownBox) = BLANK [N3=Water is leaking, N4=No water supply", output);
@@ -71,7 +62,7 @@ namespace Welririx.CRM.CallCentre.Tests
         [Fact]
         public void TypedRequestTypeFillsItsSettingsAndRunsTheDefaultValueFormula()
         {
-            HostSession session = SessionWithConfig("DefaultValueFormulaKey", "100");
+            HostSession session = HostSession.WithConfig("DefaultValueFormulaKey", "100");
             string output = session.Script(Open + "set theProblemTree N3\ncall ProblemNodeSelected @theProblemTree\n" +
                 "set SearchEdit_ebRequestType SEWBLK\ncall OnServiceRequestTypeChanged @SearchEdit_ebRequestType\nshow");
             Assert.Contains("ebRequestTypeDescription (EditBox) = Sewer blockage\n", output);

@@ -22,6 +22,18 @@ namespace Welririx.CRM.CallCentre.Tests
             m_Runner = HostRunner.Create(WebRoot);
         }
 
+        /// <summary>A session on a copy of the shipped configuration with the given attributes set.</summary>
+        public static HostSession WithConfig(params string[] attributesAndValues)
+        {
+            var session = new HostSession();
+            string file = Path.Combine(session.WebRoot, "CallCentre.config");
+            string config = System.IO.File.ReadAllText(file);
+            for (int i = 0; i < attributesAndValues.Length; i += 2)
+                config = System.Text.RegularExpressions.Regex.Replace(config, " " + attributesAndValues[i] + "=\"[^\"]*\"", " " + attributesAndValues[i] + "=\"" + attributesAndValues[i + 1] + "\"");
+            System.IO.File.WriteAllText(file, config);
+            return session;
+        }
+
         /// <summary>The module started again on the web root of an earlier session, with what that run kept.</summary>
         public HostSession(HostSession earlier)
         {
