@@ -115,6 +115,8 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("EBAddCallFormula (EditBox) = \n", session.Script("call OnClearAddCallFormula\nshow"));
             output = session.Script("call OnAddCallFormulaSelected\nset CalcGrid -" + key + "\ncall OnDeleteCalculation\ncall RefreshGrid\nshow");
             Assert.DoesNotContain("Add call log v2", output);
+            // the delete is kept when the admin starts again
+            Assert.DoesNotContain("Add call log v2", new HostSession(session).Script(Open + "call OnAddCallFormulaSelected\nshow"));
         }
 
         [Fact]

@@ -13,6 +13,7 @@ namespace Welririx.Core
     public static partial class Store
     {
         private static DataSet m_Data;
+        private static bool m_RowsRemoved;
 
         /// <summary>The file in the web root that keeps the store between runs.</summary>
         private static string FileName { get { return ServerApplication.Path + "Store.xml"; } }
@@ -47,9 +48,17 @@ namespace Welririx.Core
         /// <summary>Writes the store to its file when it has changed since it was read or last written.</summary>
         public static void Save()
         {
-            if (m_Data == null || !m_Data.HasChanges()) return;
+            if (m_Data == null || !(m_Data.HasChanges() || m_RowsRemoved)) return;
             m_Data.WriteXml(FileName, XmlWriteMode.WriteSchema);
             m_Data.AcceptChanges();
+            m_RowsRemoved = false;
+        }
+
+        /// <summary>Takes a row out of the store; the store is written at the next save as after any other change.</summary>
+        public static void Remove(DataRow row)
+        {
+            row.Table.Rows.Remove(row);
+            m_RowsRemoved = true;
         }
 
         public static DataTable Table(string name)
@@ -115,7 +124,7 @@ namespace Welririx.Core.Business
     }
 
     /// <summary>
-    /// A business object kept in a table of the in-memory store: its simple public properties
+    /// A business object kept in a table of the store: its simple public properties
     /// are the table's columns of the same name.
     /// </summary>
     public abstract partial class StoreComponent : IComponent
@@ -193,7 +202,7 @@ namespace Welririx.Core.Business
         {
             DataRow row = Store.Find(TableName, KeyField, PrimaryKey);
             if (row == null) return Result.NoDataFound;
-            row.Table.Rows.Remove(row);
+            Store.Remove(row);
             return Result.Success;
         }
 
