@@ -31,6 +31,16 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Matches(@"306 \| 1 \| [^|]+ \| Tom \| Tenant", output);
             output = session.Script("set AddrGrid 301\ncall DoubleClickOnAddress @AddrGrid\nshow");
             Assert.Contains("304 | Sewer blockage |", output);
+            // due three days (the type's ResolveDays) after the call
+            output = session.Script("call LoadRequestFromJobList 304\nshow");
+            double seconds = (Shown(output, "ebDueDateTime") - Shown(output, "ebCallDate")).TotalSeconds;
+            Assert.InRange(seconds, 3 * 86400 - 1, 3 * 86400 + 1);
+        }
+
+        private static System.DateTime Shown(string output, string controlId)
+        {
+            string value = System.Text.RegularExpressions.Regex.Match(output, controlId + " \\(EditBox\\) = ([0-9/]+ [0-9:]+)").Groups[1].Value;
+            return System.DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         [Fact]

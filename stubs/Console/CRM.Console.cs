@@ -454,7 +454,7 @@ namespace Welririx.CRM
         public Result CalculateDueDates()
         {
             DateTime due = DateTime.MinValue;
-            Result res = RequestType.CalculateResolveDueDate(InitiatedDateTime, ref due);
+            Result res = RequestType.CalculateResolveDueDate(InitiatedDateTime == DateTime.MinValue ? ServerApplication.GetDateNow() : InitiatedDateTime, ref due);
             ResolveDueDateTime = due;
             return res;
         }
@@ -480,31 +480,10 @@ namespace Welririx.CRM
             return res;
         }
 
+        /// <summary>The requests linked to this one (their LinkedServiceRequest) and its work orders.</summary>
         public Result GetAssociatedComponentCollections(ref IServiceRequestCollection linkedRequests, ref Welririx.WorkManagement.IWorkOrderCollection workOrders,
             ref Welririx.AssetManagement.IAssetInspectionServiceRequestCollection inspections, ref Welririx.CDR.CodeEnforcement.ICaseCollection cases,
             ref Welririx.Billing.IOOCServiceRequestCollection charges, ref Welririx.Incident.IIncidentCollection incidents, ref int count)
-        {
-            return LoadAssociated(ref linkedRequests, ref workOrders, ref count);
-        }
-
-        /// <summary>The detail pages of the request's type (table RequestTypeDetailPage: RequestTypeKey, DetailPageKey).</summary>
-        public Result GetAllDetailPageRecords(ref IDetailPageCollection detailPages)
-        {
-            var pages = new DetailPageCollection();
-            foreach (DataRow link in Store.Rows("RequestTypeDetailPage").Where(r => Store.ToInt(r["RequestTypeKey"]) == RequestType.RequestTypeKey))
-            {
-                var page = new DetailPage { DetailPageKey = Store.ToInt(link["DetailPageKey"]) };
-                if (page.LoadByKey().IsSuccess && page.IsLoaded) pages.Add(page);
-            }
-            detailPages = pages;
-            return Result.Success;
-        }
-
-        /// <summary>No data miners are defined in this stand-in.</summary>
-        public Result ProcessesDataMiners(string owner, string kind) { return Result.Success; }
-
-        /// <summary>The requests linked to this one (their LinkedServiceRequest) and its work orders.</summary>
-        private Result LoadAssociated(ref IServiceRequestCollection linkedRequests, ref Welririx.WorkManagement.IWorkOrderCollection workOrders, ref int count)
         {
             var requests = new ServiceRequestCollection();
             foreach (DataRow row in Store.Rows("ServiceRequest").Where(r => Column(r, "LinkedServiceRequest") == ServiceRequestNumber && ServiceRequestNumber > 1))
@@ -525,6 +504,22 @@ namespace Welririx.CRM
             count = requests.Count + orders.Count;
             return Result.Success;
         }
+
+        /// <summary>The detail pages of the request's type (table RequestTypeDetailPage: RequestTypeKey, DetailPageKey).</summary>
+        public Result GetAllDetailPageRecords(ref IDetailPageCollection detailPages)
+        {
+            var pages = new DetailPageCollection();
+            foreach (DataRow link in Store.Rows("RequestTypeDetailPage").Where(r => Store.ToInt(r["RequestTypeKey"]) == RequestType.RequestTypeKey))
+            {
+                var page = new DetailPage { DetailPageKey = Store.ToInt(link["DetailPageKey"]) };
+                if (page.LoadByKey().IsSuccess && page.IsLoaded) pages.Add(page);
+            }
+            detailPages = pages;
+            return Result.Success;
+        }
+
+        /// <summary>No data miners are defined in this stand-in.</summary>
+        public Result ProcessesDataMiners(string owner, string kind) { return Result.Success; }
     }
 
     public partial interface IServiceRequestCollection : IEnumerable
