@@ -103,7 +103,7 @@ namespace Welririx.Content.Editor
     {
         public Result InitView(bool isNew, string className, string title, string classDescription)
         {
-            return OpenModalWindow(null, 800, 600, title + ": " + classDescription + "." + className);
+            return OpenModalWindow(null, 800, 600, title + ": " + classDescription);
         }
 
         public Result Close() { return CloseModalView(); }

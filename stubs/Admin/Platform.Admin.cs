@@ -1,5 +1,5 @@
 // Stand-in for the platform: the class version attribute, null defaults, the data provider's transactions
-// (snapshots of the in-memory store) and the agency's page extension files, as the admin's code calls them.
+// (snapshots of the store) and the agency's page extension files, as the admin's code calls them.
 using System;
 using System.Collections.Generic;
 using System.Data;

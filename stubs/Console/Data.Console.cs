@@ -1,5 +1,5 @@
 // Stand-in for the platform: the data layer's schemas, unions, data source and paged results. A query is
-// evaluated against the in-memory store through the business objects: the first part of a common ID names
+// evaluated against the store through the business objects: the first part of a common ID names
 // the business object (in the schema's module), the rest is a path of its properties ("CustomerCall.Contact.City"),
 // and a column takes the database's name where the module reads it by that name (SERVNO, HISTKEY, GPSX…).
 // Given SQL (IDOpFreeForm) is read against the record's physical columns; a union lines its parts up by position.

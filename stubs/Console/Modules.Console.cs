@@ -116,10 +116,8 @@ namespace Welririx.Property
             return res;
         }
 
-        public Result PerformSearch(object criteria) { return SearchAddresses(); }
-
         /// <summary>Finds the addresses whose number and street start with what the user typed (nothing typed: no search), and hands them to the applet it is embedded in.</summary>
-        private Result SearchAddresses()
+        public Result PerformSearch(object criteria)
         {
             string number = System.Convert.ToString(GetControlValue("StreetebStNum")) ?? "", street = System.Convert.ToString(GetControlValue("StreetebStName")) ?? "";
             if (number == "" && street == "") return Result.Success;

@@ -1,5 +1,6 @@
-// Stand-in for the platform: the search applet base that the call centre console derives from, and the
-// applet members the console calls (children embedded in its view, popups, page extensions).
+// Stand-in for the platform: the search applet base that the call centre console derives from, the page extensions
+// (detail pages) swapped into its view, and the controls and client commands of that view (map drawer, tabs, grids
+// and their columns, labels, control values and attributes, focus, swapped content, the info viewer's read-only pages).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -113,7 +114,7 @@ namespace Welririx.UI.Web.Controls
     {
         public Result AddData(object data) { return AddData(data as System.Data.DataTable ?? ToTable(data)); }
 
-        /// <summary>A list of business objects as a table: one row an object, its key first, then its simple fields.</summary>
+        /// <summary>A list of business objects as a table: one row an object, a column for each of its simple fields.</summary>
         private static DataTable ToTable(object list)
         {
             var table = new DataTable();

@@ -100,14 +100,6 @@ namespace Welririx.UI.Web
         /// <summary>Keeps the grids' states as the user left them (the host holds them in the controls already).</summary>
         protected void UpdateGridStates() { }
 
-        /// <summary>The search form's result columns and the criteria the user typed into it.</summary>
-        protected Result GetDerivedSelectsAndWheres(ref DBOperativeCollection selects, ref DBOperativeCollection wheres, bool excludeFormCriteria)
-        {
-            if (selects == null) selects = new DBOperativeCollection();
-            if (wheres == null) wheres = new DBOperativeCollection();
-            return DeriveSearchForm(selects, wheres, excludeFormCriteria);
-        }
-
         protected void RemoveExtensionChild(AgencyPageExtension extension) { RemoveExtensionChild(extension, true); }
         protected void RemoveExtensionChild(AgencyPageExtension extension, bool removeComponent) { m_Children.Remove(extension.AppletMoniker ?? ""); }
 
@@ -132,9 +124,12 @@ namespace Welririx.UI.Web
 
         public virtual Result HandleMapEvent(string mapId) { return Result.Success; }
 
-        /// <summary>The job list's columns as service request fields, and the request type or number the user typed as criteria.</summary>
-        private Result DeriveSearchForm(DBOperativeCollection selects, DBOperativeCollection wheres, bool excludeFormCriteria)
+        /// <summary>The search form's result columns (the job list's, as service request fields) and the criteria the user
+        /// typed into it (the request type or number).</summary>
+        protected Result GetDerivedSelectsAndWheres(ref DBOperativeCollection selects, ref DBOperativeCollection wheres, bool excludeFormCriteria)
         {
+            if (selects == null) selects = new DBOperativeCollection();
+            if (wheres == null) wheres = new DBOperativeCollection();
             if (selects.Count == 0)
                 foreach (string field in new[] { "ServiceRequestNumber", "RequestType.RequestDescription", "RequestType.Category", "Priority.Code", "InitiatedDateTime", "Address.AddressKey", "Address.GPSXCoordinate", "Address.GPSYCoordinate" })
                     selects.Add(new IDOperativeByCommonID("CRM", "ServiceRequest." + field));

@@ -1,4 +1,4 @@
-// Stand-in for the platform: the data layer's query operatives, evaluated against the in-memory store.
+// Stand-in for the platform: the data layer's query operatives, evaluated against the store.
 // Given SQL (IDOpFreeForm) is carried with the query as written and read by a small evaluator of the forms the module writes.
 using System;
 using System.Collections.Generic;
