@@ -1213,9 +1213,8 @@ namespace Welririx.CRM.CallCentre
             // only process selection if an item has been selected.
             if (oGridState != null && oGridState.SelectedKey != null)
             {
-                // Runs only when the popup returned a selected row. Otherwise nothing is written,
-                // and the key and name from an earlier selection or from ClearSelectedFormulas
-                // stay in state; that is what the caller reads next.
+                // Runs only when the popup returned a selected row; otherwise the key and name
+                // in state are reset to 0 and "" below, which is what the caller reads next.
                 int SelectedFormulaKey;
                 string SelectedFormulaName = "";
                 // The key is converted through its string form, so a selected key of 57 of any
@@ -1227,6 +1226,12 @@ namespace Welririx.CRM.CallCentre
                 //save formula key and name to state for processing when the popup closes.
                 SaveStateValue("SelectedFormulaKeyStateID", SelectedFormulaKey);
                 SaveStateValue("SelectedFormulaNameStateID", SelectedFormulaName);
+            }
+            else
+            {
+                // a popup closed with no row selected gives no formula, not an earlier popup's
+                SaveStateValue("SelectedFormulaKeyStateID", 0);
+                SaveStateValue("SelectedFormulaNameStateID", "");
             }
         }
 
@@ -2045,10 +2050,10 @@ namespace Welririx.CRM.CallCentre
             {
                 // clear the state keys
                 SaveStateValue("SelectedFormulaKeyStateID", 0);
-                // Resetting the shared selection keys to 0 and "" decides what a later popup close
-                // without a selection reads. The history, water off, case management, populate and
-                // before save handlers then store 0. The default value, on-save prompt, switch to
-                // detail and add call handlers keep their key.
+                // The shared selection keys go back to 0 and "", as after a popup closed without a
+                // selection. The history, water off, case management, populate and before save
+                // handlers then store 0. The default value, on-save prompt, switch to detail and add
+                // call handlers keep their key.
                 SaveStateValue("SelectedFormulaNameStateID", "");
                 //depending on which formula, clear the relevant formula key
                 switch (controlId)
@@ -2619,7 +2624,7 @@ namespace Welririx.CRM.CallCentre
             try
             {
                 // Passing null makes the overload read the code from the problem code edit box.
-                OnServiceRequestTypeChanged(null);
+                r = OnServiceRequestTypeChanged(null);
             }
             catch (WelririxException e)
             {
@@ -3079,6 +3084,10 @@ namespace Welririx.CRM.CallCentre
 
             try
             {
+                // check the tree for invalid end nodes before any access item is deleted
+                ScriptTreeContent oContent = (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
+                ValidateEndNodes(oContent);
+
                 #region Access and Script Save
 
                 // One access item object serves every key and is cleared after each.
@@ -3154,11 +3163,6 @@ namespace Welririx.CRM.CallCentre
 
                 #region Get the scriptTree
 
-                ScriptTreeContent oContent = (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
-
-                // check the tree before saving for invalid end nodes
-                ValidateEndNodes(oContent);
-
                 XmlDocument tmpDoc = new XmlDocument();
                 // The tree is serialized to XML, and AssignScriptNodes turns that XML into the new
                 // SCRIPTNODES content.
@@ -3197,8 +3201,8 @@ namespace Welririx.CRM.CallCentre
                 ((CallCentreConfig)editableConfig).AssignScriptNodes(tmpDoc);
 
                 //Put the fields from the screen into our local config variable.
-                ((CallCentreConfig)editableConfig).ScriptPathPhysicalPath = (string)GetControlValue(GetDecoratedName(CONTROL_PHYSICAL_PATH));
-                ((CallCentreConfig)editableConfig).ScriptPathUrlPath = (string)GetControlValue(GetDecoratedName(CONTROL_URL_PATH));
+                ((CallCentreConfig)editableConfig).ScriptPathPhysicalPath = (string)GetControlValue(CONTROL_PHYSICAL_PATH);
+                ((CallCentreConfig)editableConfig).ScriptPathUrlPath = (string)GetControlValue(CONTROL_URL_PATH);
 
                 // Takes a snapshot of the UI, formula and search properties of the config in state
                 // and assigns them again. SaveAndCombineChanges then writes the config out with
@@ -5209,7 +5213,7 @@ namespace Welririx.CRM.CallCentre
 
                 ScriptTreeNode selectedNode = script.GetNode(tState.ActionNodeId);
                 // Remove all the nodes - replacing them with new nodes
-                r = this.Page.AddCommand(new CmdResetNode(CONTROL_TREE_PROBLEM, tState.ActionNodeId));
+                r = this.Page.AddCommand(new CmdResetNode(GetDecoratedName(CONTROL_TREE_PROBLEM), tState.ActionNodeId));
                 CheckResult(r);
 
                 // Copy all the children to the new node.
@@ -5219,7 +5223,7 @@ namespace Welririx.CRM.CallCentre
                     // Each child is sent without its own children, and its state entry takes the
                     // clone's ID, so later events from the client tree find it with GetNode.
                     ScriptTreeNode clonedChild = child.CloneWithoutChildren();
-                    r = this.Page.AddCommand(new CmdAddTreeNode(CONTROL_TREE_PROBLEM, selectedNode.NodeId, clonedChild, true));
+                    r = this.Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(CONTROL_TREE_PROBLEM), selectedNode.NodeId, clonedChild, true));
                     CheckResult(r);
                     script.ChangeNodeId(child, clonedChild.NodeId);
                 }

@@ -285,6 +285,7 @@ namespace Welririx.CRM.CallCentre
 				
                         // Get next display order of the detail page record we are adding.
                         result = detailPageCollection.Load();
+                        WelririxErrorHandler.CheckResult(result);
                         
                         detailPage.DisplayOrder = detailPageCollection.Count + 1;
 
@@ -300,7 +301,7 @@ namespace Welririx.CRM.CallCentre
                             // setting the handler to blank
                             result += detailPage.EventHandler.Clear();
                         }
-                        result = detailPage.Update();
+                        result += detailPage.Update();
                         WelririxErrorHandler.CheckResult(result);
                     }
 				}

@@ -2,6 +2,7 @@ using System;
 using System.Web.UI.WebControls;
 using Welririx.Core;
 using Welririx.Core.Business;
+using Welririx.Core.Data;
 using Welririx.CRM;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
@@ -227,7 +228,10 @@ namespace Welririx.CRM.CallCentre
                     "Welririx.CRM.DetailPageCollection",
                     CurrentUser);
 
-            res = detailPageCollection.Load();
+            // the pages of the request type links to this page
+            DBOperativeCollection oWheres = new DBOperativeCollection();
+            oWheres.Add(new IDOperativeByCommonID("CRM", "RequestTypeDetailPage.DetailPageKey", ComparisonOperator.Equals, pageKey));
+            res = detailPageCollection.Load(oWheres);
             // means one page uses the pageClass
             if (res.IsSuccess && !res.IsNoDataFound)
             {

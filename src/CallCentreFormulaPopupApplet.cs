@@ -135,7 +135,7 @@ namespace Welririx.CRM.CallCentre
                 }
                 else
                 {
-                    res = OpenModalWindow(PageUrl, 600, 286, sPopupTitle);
+                    res = OpenModalWindow(PageUrl, 600, 286, "");
                 }
                 SaveStateValue("owner", owner);
                 SaveStateValue("event", evtName);
@@ -304,7 +304,7 @@ namespace Welririx.CRM.CallCentre
                 res += calc.Delete();
                 if (res.IsSuccess)
                 {
-                    calc.CommitTransaction();
+                    res += calc.CommitTransaction();
                 }
                 else
                 {

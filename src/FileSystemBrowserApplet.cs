@@ -130,8 +130,10 @@ namespace Welririx.CRM.CallCentre
         {
             TreeSelectionState state = (TreeSelectionState)GetControlValue("tree");
             string nodeid = state.ActionNodeId;
+            // only folders inside the folder the browser opened on are listed
+            string root = Path.GetFullPath((!string.IsNullOrWhiteSpace(GetStateValue<string>(STATE_VARIABLE_PATH)) ? GetStateValue<string>(STATE_VARIABLE_PATH) : GetWWWRootPath()).Replace('\\', Path.DirectorySeparatorChar)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
-            if (nodeid.EndsWith("\\"))
+            if (nodeid.EndsWith("\\") && Path.GetFullPath(nodeid.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(root, StringComparison.Ordinal))
             {
                 string[] dirs = Directory.GetDirectories(nodeid);
 

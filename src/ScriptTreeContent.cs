@@ -95,7 +95,7 @@ namespace Welririx.CRM.CallCentre
         public string CurrentHTMLScript
         {
             get { return m_CurrentHTMLScript; }
-            set { StringToFile(m_CurrentNode.Url, value); }
+            set { StringToFile(m_CurrentNode.Url, value); m_CurrentHTMLScript = value; }
         }
 
         public ScriptTreeNode RootNode
@@ -183,7 +183,7 @@ namespace Welririx.CRM.CallCentre
 
             //reads the filestream into the byte buffer
             fs.Read(btBuf, 0, (int)fs.Length);
-            returnString = System.Text.Encoding.ASCII.GetString(btBuf);
+            returnString = System.Text.Encoding.UTF8.GetString(btBuf);
             fs.Close();
 
             return returnString;
@@ -195,8 +195,8 @@ namespace Welririx.CRM.CallCentre
             FileStream fs = File.Create(FilePath);
 
             //converts the message to bytes
-            byte[] btBuf = System.Text.Encoding.ASCII.GetBytes(Message);
-            fs.Write(btBuf, 0, Message.Length);
+            byte[] btBuf = System.Text.Encoding.UTF8.GetBytes(Message);
+            fs.Write(btBuf, 0, btBuf.Length);
             fs.Close();
         }
 
@@ -216,17 +216,17 @@ namespace Welririx.CRM.CallCentre
                 parentName.Append(parent.Name + Delimetre);
 
             if (parentName.ToString().Length > trimLength && MaxLength != 0)
-                RetVal = parentName.ToString().Substring(0, trimLength);
+                RetVal = parentName.ToString().Substring(0, Math.Max(trimLength, 0)) + Delimetre;
             else
                 RetVal = parentName.ToString();
 
-            return RetVal + (MaxLength != 0 ? Delimetre : "") + oNode.Name;
+            return RetVal + oNode.Name;
         }
 
         private ScriptTreeNode XmlToScriptTreeNode(XmlDocument xmlDocument, ref RecursiveIndexer recursiveIndexer)
         {
             // get the root xml node
-            XmlNode rootXmlNode = xmlDocument.ChildNodes[0].ChildNodes[0];
+            XmlNode rootXmlNode = xmlDocument.DocumentElement.ChildNodes[0];
 
             // create the actual root script node
             ScriptTreeNode rootTreeNode = new ScriptTreeNode(rootXmlNode, this, m_ContextMenu, null);
@@ -364,6 +364,8 @@ namespace Welririx.CRM.CallCentre
                     }
                     catch
                     {
+                        // a missing or unreadable page shows no script, not the previous node's
+                        m_CurrentHTMLScript = "";
                     }
                     break;
                     // URL Type:  the script is navigated to, so no html is held.

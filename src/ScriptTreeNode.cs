@@ -59,7 +59,9 @@ namespace Welririx.CRM.CallCentre
 
 		public ScriptTreeNode CloneWithoutChildren()
 		{
-			ScriptTreeNode result = new ScriptTreeNode(this.Content, this.Name, this.UrlType, this.Url, this.IconName, this.LinkText, this.ProblemCodeKey, this.IsInitiallyExpanded, this.ContextMenu, (ScriptTreeNode)this.Parent);
+			ScriptTreeNode result = new ScriptTreeNode(this.Content, this.Name, this.UrlType, this.Url, this.IconName, this.LinkText, this.ProblemCodeKey, this.IsInitiallyExpanded, this.ContextMenu, this.NodeDepth, (ScriptTreeNode)this.Parent);
+			result.ProblemCode = this.ProblemCode;
+			result.AccessID = this.AccessID;
 			return result;
 		}
 		

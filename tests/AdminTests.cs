@@ -73,7 +73,9 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("<UI ProblemLookupType=\"DropDownList\" ScriptFrameHeight=\"420\" DisableControlsAfterSave=\"true\" PromptIfAlreadySaved=\"true\" " +
                 "PromptIfAlreadySavedMessage=\"Saved already\" AlwaysEditableControls=\"ebCallerName\" AlwaysDisabledControls=\"ebAddress\">", config);
             Assert.Contains("Width=\"250\" BlankSelectionText=\"(none)\"", config);
-            Assert.Contains("ebPromptIfSavedMessage (EditBox) = Saved already\n", session.Script(Open + "show"));
+            output = session.Script(Open + "show");
+            Assert.Contains("ebPromptIfSavedMessage (EditBox) = Saved already\n", output);
+            Assert.Contains("cbPromptIfSaved (CheckBox) = True\n", output);
         }
 
         [Fact]
@@ -105,13 +107,16 @@ namespace Welririx.CRM.CallCentre.Tests
         public void FormulaIsWrittenEditedPickedClearedAndDeleted()
         {
             var session = new HostSession();
-            string output = session.Script(Open +
+            string output = session.Script(Open + "call OnDefaultFormulaSelect\ncall OnNavSelect\n" +
                 "call OnAddCallFormulaSelected\ncall OnNewCalculation\ncall Save \"Add call log\" \"return null;\"\n");
+            Assert.DoesNotContain("Result: Error", output);
             Assert.Contains("Window opened: \"On Add Call Formula\"", output);
             string key = System.Text.RegularExpressions.Regex.Match(output, "Window closed: (\\d+)\n").Groups[1].Value;
             output = session.Script("call OnEditCalculation " + key + "\ncall Save \"Add call log v2\" \"return 2;\"\n" +
                 "set CalcGrid " + key + "\ncall OnNavSelect\nshow\n");
             Assert.Contains("EBAddCallFormula (EditBox) = Add call log v2\n", output);
+            // a popup closed with no row selected does not take the formula picked before
+            Assert.Contains("EBWaterOffFormula (EditBox) = \n", session.Script("call OnWaterOffFormulaSelect\ncall OnNavSelect\nshow"));
             Assert.Contains("EBAddCallFormula (EditBox) = \n", session.Script("call OnClearAddCallFormula\nshow"));
             output = session.Script("call OnAddCallFormulaSelected\nset CalcGrid -" + key + "\ncall OnDeleteCalculation\ncall RefreshGrid\nshow");
             Assert.DoesNotContain("Add call log v2", output);
@@ -186,6 +191,12 @@ namespace Welririx.CRM.CallCentre.Tests
             string output = session.Script(Open + "set theProblemTree N5\ncall OnNodeSelected @theProblemTree\ncall OnRemoveRequestType\ncall OnSave @btnSave");
             Assert.Contains("Result: Warning 0: The node \"Call Centre -> Roads\" does not have a Request Type.", output);
             Assert.Contains("ProblemCode=\"POTHOLE\"", session.File("CallCentre.config"));
+            Assert.Contains("No data found", session.Script("set ebProblemCode NOSUCH\ncall OnServiceRequestTypeChanged @ebProblemCode"));
+            // the access item of a removed node is kept while the save is refused
+            output = session.Script("call OnCreateAccessID @btnCreateAccessID\nanswer Yes\nset theProblemTree N3\ncall OnNodeSelected @theProblemTree\n" +
+                "call OnRemoveRequestType\ncall OnRemoveScriptNode N5\ncall OnSave @btnSave");
+            Assert.Contains("Water leak\" does not have a Request Type", output);
+            Assert.Contains("<AccessId>5003</AccessId>", session.File("Store.xml"));
         }
 
         [Fact]
@@ -251,6 +262,8 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("ebDescription (EditBox) = Burst main\n", output);
             Assert.Contains("ClassName (EditBox) = Welririx.CRM.CallCentre.DetailPages.BurstMain\n", output);
             Assert.Contains("eventNameEditBox (EditBox) = Leaks only\n", output);
+            // a page no request type uses may be deleted
+            Assert.Contains("Window closed: , 4, Welririx.CRM.CallCentre.DetailPages.RoadDamage", session.Script(OpenDetailPage + "101\ncall GetPage\nset rbaDetail 4\ncall OnNext"));
         }
 
         [Fact]

@@ -42,6 +42,9 @@ namespace Welririx.CRM.CallCentre.Tests
             session.Run("set tree " + folder);
             string children = session.Run("call GetChildNodes");
             Assert.Contains("CmdAddTreeNode(\"tree\", \"" + folder + "\"", children);
+            // a folder outside the one the browser opened on is not listed
+            session.Run("set tree " + folder + "..\\..\\");
+            Assert.DoesNotContain("CmdAddTreeNode", session.Run("call GetChildNodes"));
             Assert.DoesNotContain("Window closed", session.Run("call OnSelect"));
             string file = Path.Combine(session.WebRoot, "CRM", "CallCentreApplet", "Scripts", "Home.htm");
             session.Run("set tree " + file);

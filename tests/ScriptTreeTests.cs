@@ -24,6 +24,8 @@ namespace Welririx.CRM.CallCentre.Tests
 
             var again = new XmlDocument();
             again.LoadXml(content.ToXmlString());
+            again.InsertBefore(again.CreateXmlDeclaration("1.0", "utf-8", null), again.DocumentElement);
+            Assert.Equal("Call Centre", new ScriptTreeContent(again, "", new AccessUser("operator")).RootNode.Name);
             XmlElement root = (XmlElement)again.DocumentElement.FirstChild;
             Assert.Equal("blank.htm", again.DocumentElement.GetAttribute("BlankUrl"));
             Assert.Equal("Call Centre", root.GetAttribute("Name"));
@@ -57,18 +59,23 @@ namespace Welririx.CRM.CallCentre.Tests
         public void CurrentNodeGivesLinksAndTheHtmlOfAFileNode()
         {
             string page = Path.GetTempFileName();
-            File.WriteAllText(page, "<p>Is the water running?</p>");
+            File.WriteAllText(page, "<p>Is the water running? Café</p>");
             ScriptTreeContent content = Load(
                 "<ITEM Name=\"Root\"><ITEM Name=\"Water\" LinkText=\"Water problems\" UrlType=\"File\" MessageURL=\"" + page + "\">" +
-                "<ITEM Name=\"Burst main\" /><ITEM Name=\"Low pressure\" /></ITEM><ITEM Name=\"Roads\" /></ITEM>");
+                "<ITEM Name=\"Burst main\" /><ITEM Name=\"Low pressure\" UrlType=\"File\" MessageURL=\"" + page + ".missing\" /></ITEM><ITEM Name=\"Roads\" /></ITEM>");
 
             Assert.Equal(new[] { "Water problems", "Roads" }, content.LinkNodeTextValues);
             string water = content.LinkNodeIDs[0];
             content.SetCurrentNode(water);
             Assert.Equal("Water", content.CurrentNode.Name);
-            Assert.Equal("<p>Is the water running?</p>", content.CurrentHTMLScript);
+            Assert.Equal("<p>Is the water running? Café</p>", content.CurrentHTMLScript);
+            content.CurrentHTMLScript = "<p>Is the water off? Café</p>";
+            Assert.Equal("<p>Is the water off? Café</p>", File.ReadAllText(page));
             Assert.Equal(new[] { "Burst main", "Low pressure" }, content.LinkNodeTextValues);
-            content.SetCurrentNode(content.LinkNodeIDs[0]);
+            string[] children = content.LinkNodeIDs;
+            content.SetCurrentNode(children[1]);
+            Assert.Equal("", content.CurrentHTMLScript);
+            content.SetCurrentNode(children[0]);
             Assert.Equal("", content.CurrentHTMLScript);
         }
     }

@@ -121,6 +121,7 @@ namespace Welririx.CRM
     {
         int Count { get; }
         Result Load();
+        Result Load(DBOperativeCollection wheres);
     }
 
     public partial class DetailPageCollection : List<IDetailPage>, IDetailPageCollection
@@ -133,6 +134,20 @@ namespace Welririx.CRM
             {
                 var page = new DetailPage();
                 page.DetailPageKey = Store.ToInt(row["DetailPageKey"]);
+                page.LoadByKey();
+                Add(page);
+            }
+            return Count == 0 ? Result.NoDataFound : Result.Success;
+        }
+
+        /// <summary>Loads the pages of the request type links (table RequestTypeDetailPage) that meet the conditions.</summary>
+        public Result Load(DBOperativeCollection wheres)
+        {
+            Clear();
+            foreach (DataRow link in wheres.Select("RequestTypeDetailPage"))
+            {
+                var page = new DetailPage();
+                page.DetailPageKey = Store.ToInt(link["DetailPageKey"]);
                 page.LoadByKey();
                 Add(page);
             }
