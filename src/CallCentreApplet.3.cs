@@ -335,7 +335,7 @@ namespace Welririx.CRM.CallCentre
                             case "ServiceRequest.RequestType.RequestDescription":
                                 oSelectsWO.Add(new IDOperativeByCommonID(workMgtMoniker, workOrderGen + ".Activity.Description")); continue;
                             case "ServiceRequest.ResolvedDateTime":
-                                oSelectsWO.Add(new IDOperativeByCommonID(workMgtMoniker, workOrderGen + ".CompletedDataTime")); continue;
+                                oSelectsWO.Add(new IDOperativeByCommonID(workMgtMoniker, workOrderGen + ".CompletedDateTime")); continue;
                             default:
                                 {
                                     if (oSelectsWO.Count > 0) oSelectsWO.Add(new IDOpFreeForm(", null AS COL" + colNo.ToString()));
@@ -430,6 +430,8 @@ namespace Welririx.CRM.CallCentre
                 }
 
             }
+
+            if (serv == null) return hr;
 
             //account number.
             if (base.GetDecoratedName(CONTROL_EDITBOX_ACCOUNT_NUMBER) != null)

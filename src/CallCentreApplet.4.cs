@@ -864,7 +864,7 @@ namespace Welririx.CRM.CallCentre
 
             try
             {
-                if ((string)args[0] == "Yes")
+                if (args[0].Equals("Yes") || args[0].Equals(CmdShowMessageBox.MessageBoxButton.OK))
                 {
                     res = this.ValidateAndSave();
                 }

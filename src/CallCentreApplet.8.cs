@@ -64,7 +64,6 @@ namespace Welririx.CRM.CallCentre
 							}
 							else
 							{
-								srReq_.TakenBy = CurrentUser.Employee;
 								oCustCall.TakenBy.EmployeeID = srReq_.TakenBy.EmployeeID;
 							}
 

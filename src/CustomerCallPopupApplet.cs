@@ -195,7 +195,10 @@ namespace Welririx.CRM.CallCentre
               
               IContact oContact = (IContact)NewComponent("Welririx.Resources.Contact", CurrentUser);
               oContact.ContactKey = nContactKey;
-              result = oContact.LoadByKey();
+              if (result.IsSuccess)
+              {
+                result = oContact.LoadByKey();
+              }
 
               if (result.IsSuccess && (nContactKey > 1 || oCall.Contact.ContactKey <= 1))
               {

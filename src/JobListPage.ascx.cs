@@ -56,7 +56,7 @@ namespace Welririx.CRM.CallCentre
     
     /// <summary>
     /// Adds a control that stores the name/Id of the grid in which the username row will be selected.  
-    /// This control can have any id as it is hidden by the JavaScript in this user control.
+    /// This control can have any id as it is hidden by its style, so that it is still rendered for the client script.
     /// </summary>
     private void StoreGridInfo(Grid grid)
     {
@@ -66,7 +66,7 @@ namespace Welririx.CRM.CallCentre
 
       // Create text box control to store grid client id value.
       EditBox gridName = new EditBox();
-      gridName.Visible = false;
+      gridName.Style.Add("display", "none");
       gridName.ID = "searchEditBoxGridName";
       gridName.Text = grid.ClientID;
 

@@ -54,9 +54,14 @@ namespace Welririx.CRM.CallCentre.Tests
             output = session.Script("set gdDuplication 300\ncall OnAddANewCall\nshow");
             Assert.Contains("Window closed: OnDupicateRequestsClosed, 300", output);
             Assert.Matches(@"305 \| 1 \| [^|]+ \| Paula \| Owner", output);
-            output = new HostSession().Script(Call("5", "Owner", "SEWBLK") + SaveBehindTheCheck + "call CancelDuplicateRequests\ncall ReloadHistory\nshow");
+            session = new HostSession();
+            output = session.Script(Call("5", "Owner", "SEWBLK") + "set SearchEdit_ebTakenByFirstName 2\ncall OnTakenByChanged\n" + SaveBehindTheCheck +
+                "call CancelDuplicateRequests\ncall ReloadHistory\nshow");
             Assert.Contains("MessageBox OK: To do: Send a crew to clear the sewer", output);
             Assert.Contains("304 | Sewer blockage | False", output);
+            // a call added to that request leaves it taken by whoever took it
+            output = session.Script(Call("5", "Tenant", "SEWBLK") + SaveBehindTheCheck + "set gdDuplication 304\ncall OnAddANewCall\nshow");
+            Assert.Contains("ebTakenByLastName (EditBox) = Inspector\n", output);
         }
 
         [Fact]
@@ -102,6 +107,10 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("Result: Warning 0: Customer contact is required.", output);
             Assert.DoesNotContain("To do:", output);
             Assert.Contains("To do:", session.Script("set ebContactLastName Owner\n" + SaveBehindTheCheck));
+            // the answer to the save formula's OK/Cancel box
+            session = new HostSession();
+            Assert.DoesNotContain("To do:", session.Script(Call("7", "Owner", "SEWBLK") + "answer Cancel ContinueSaveAfterFormulaPrompt"));
+            Assert.Contains("To do:", session.Script("answer OK ContinueSaveAfterFormulaPrompt"));
         }
     }
 }
