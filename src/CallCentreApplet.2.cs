@@ -121,7 +121,7 @@ namespace Welririx.CRM.CallCentre
 				}
 				if(desc.Length > 0)
 				{
-					concat = concat + " - " + desc;
+					concat = concat == null ? desc : concat + " - " + desc;
 				}
 				
 				// setting the two columns together in correct column
@@ -245,7 +245,7 @@ namespace Welririx.CRM.CallCentre
         Result ret = Result.Success;
 
         IServiceRequest sreq = (IServiceRequest)CompList.GetByID("ServiceRequest");
-        if(sreq.ServiceRequestNumber > 1)
+        if(sreq != null && sreq.ServiceRequestNumber > 1)
         {
             ret = LoadServiceRequest(sreq.ServiceRequestNumber);
             if(ret.IsSuccess)

@@ -63,7 +63,8 @@ namespace Welririx.CRM.CallCentre
 
                         int cntKey = 1;
                         // get contactKey again since we may be changing it above
-                        res = GetContactKey(out cntKey, true);
+                        if (res.IsSuccess)
+                            res = GetContactKey(out cntKey, true);
                         if(!res.IsSuccess || (cntKey <= 1 && cc.Contact.ContactKey > 1))
                         {
                             return res;
@@ -232,6 +233,7 @@ namespace Welririx.CRM.CallCentre
                         if (cc.Contact.ContactKey > 1)
                         { // since we aren't posting or returning a parcel, only update contact if we found one
                             res = cc.Contact.Update();
+                            CheckResult(res);
                         }
                     }
 

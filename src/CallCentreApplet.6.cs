@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Web;
 using System.Web.UI.WebControls;
@@ -367,15 +368,15 @@ namespace Welririx.CRM.CallCentre
                                 {
                                     case DataLoadingType.WaterOff:
                                             if (((DBUnion) oSources).GetSelects().Count > 0)
-                                                distanceFilter = ", ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString() + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString() + ", 2)),2) AS DISTANCE";
+                                                distanceFilter = ", ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString(CultureInfo.InvariantCulture) + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString(CultureInfo.InvariantCulture) + ", 2)),2) AS DISTANCE";
                                             else
-                                                distanceFilter = " ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString() + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString() + ", 2)),2) AS DISTANCE";
+                                                distanceFilter = " ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString(CultureInfo.InvariantCulture) + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString(CultureInfo.InvariantCulture) + ", 2)),2) AS DISTANCE";
                                             break;
                                     default:
                                             if (((DBOperativeCollection) oSources).Count > 0)
-                                                distanceFilter = ", ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString() + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString() + ", 2)),2) AS DISTANCE";
+                                                distanceFilter = ", ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString(CultureInfo.InvariantCulture) + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString(CultureInfo.InvariantCulture) + ", 2)),2) AS DISTANCE";
                                             else
-                                                distanceFilter = " ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString() + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString() + ", 2)),2) AS DISTANCE";
+                                                distanceFilter = " ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString(CultureInfo.InvariantCulture) + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString(CultureInfo.InvariantCulture) + ", 2)),2) AS DISTANCE";
                                             break;
                                 }
 
@@ -385,7 +386,10 @@ namespace Welririx.CRM.CallCentre
                                 AddIDOperative(ot, oSources, distanceFilter);
 
                                 // Build the Address Key filter for the sources.
-                                ((DBOperativeCollection) oSources).Add(new IDOperativeByCommonID(schemaName, sr_soName + ".Address.AddressKey"));
+                                if (ot == IDOperativeType.Union)
+                                    ((DBUnion) oSources).Add(new IDOperativeByCommonID(schemaName, sr_soName + ".Address.AddressKey"), null);
+                                else
+                                    ((DBOperativeCollection) oSources).Add(new IDOperativeByCommonID(schemaName, sr_soName + ".Address.AddressKey"));
 
                                 // Build the GPSX filter for the event
                                 AddIDOperative(ot, dataLoadingType != DataLoadingType.CaseManagement ? oSources : oEvent, new IDOperativeByCommonID(schemaName, sr_soName + ".Address.GPSXCoordinate", ComparisonOperator.GreaterEqualThan, dbBoxXStart));
@@ -403,9 +407,9 @@ namespace Welririx.CRM.CallCentre
                                     sr_soName = "WorkOrder";
 
                                     if (((DBUnion) oEvent).GetSelects().Count > 0)
-                                        distanceFilter = ", ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString() + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString() + ", 2)),2) AS DISTANCE";
+                                        distanceFilter = ", ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString(CultureInfo.InvariantCulture) + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString(CultureInfo.InvariantCulture) + ", 2)),2) AS DISTANCE";
                                     else
-                                        distanceFilter = " ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString() + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString() + ", 2)),2) AS DISTANCE";
+                                        distanceFilter = " ROUND(SQRT(POWER(ADDRESS.GPSX - " + dbXCoord.ToString(CultureInfo.InvariantCulture) + ", 2) + POWER(ADDRESS.GPSY - " + dbYCoord.ToString(CultureInfo.InvariantCulture) + ", 2)),2) AS DISTANCE";
 
                                     AddIDOperative(ot, oEvent, distanceFilter);
 
@@ -505,7 +509,7 @@ namespace Welririx.CRM.CallCentre
             DateTime dtEnd = DateTime.Now;
             TimeSpan tsDiff = dtEnd.Subtract(dtStart);
 
-            ServerApplication.LogEntry("CallCentre.Performance", ResultSeverity.SEVERITY_INFORMATION, 0, "Load " + dataLoadingType.ToString() + " , start = " + dtStart + " , end = " + dtEnd + " , duration = " + tsDiff.Seconds + " s");
+            ServerApplication.LogEntry("CallCentre.Performance", ResultSeverity.SEVERITY_INFORMATION, 0, "Load " + dataLoadingType.ToString() + " , start = " + dtStart + " , end = " + dtEnd + " , duration = " + (int)tsDiff.TotalSeconds + " s");
 
             
             return recordsCount;
@@ -594,7 +598,7 @@ namespace Welririx.CRM.CallCentre
 
             DateTime dtEnd = DateTime.Now;
             TimeSpan tsDiff = dtEnd.Subtract(dtStart);
-            ServerApplication.LogEntry("CallCentre.Performance", ResultSeverity.SEVERITY_INFORMATION, 0, "Load WaterOff , start = " + dtStart + " , end = " + dtEnd + " , duration = " + tsDiff.Seconds + " s");
+            ServerApplication.LogEntry("CallCentre.Performance", ResultSeverity.SEVERITY_INFORMATION, 0, "Load WaterOff , start = " + dtStart + " , end = " + dtEnd + " , duration = " + (int)tsDiff.TotalSeconds + " s");
 
             Log("In LoadWaterOffData - End");
 

@@ -390,6 +390,7 @@ namespace Welririx.CRM.CallCentre
             {
                 res = ServerApplication.InvokeSpecificEvent(Config.DefaultValueFormulaKey,
                     CurrentUser, out Result, oSR, nodePath);
+                oSR.ReferenceNumber = backupRefNum;
                 CheckResult(res);
             }
 

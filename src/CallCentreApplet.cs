@@ -369,7 +369,7 @@ namespace Welririx.CRM.CallCentre
 				calBound.IsPrimaryCaller = true;
 
                 IServiceRequestTypeGlobalSetting serverTypeGlobalSetting = (IServiceRequestTypeGlobalSetting)NewComponent("Welririx.CRM.ServiceRequestTypeGlobalSetting", CurrentUser);
-                retRes = serverTypeGlobalSetting.LoadGlobalSettingsInstance();
+                retRes += serverTypeGlobalSetting.LoadGlobalSettingsInstance();
                 CompList.Add(serverTypeGlobalSetting, m_RequestTypeGlobal);
 
                 if (CurrentUser.HasLicense(m_licAssetInsp))

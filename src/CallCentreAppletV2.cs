@@ -86,7 +86,7 @@ namespace Welririx.CRM.CallCentre
 							GroupBox gb = (GroupBox)FindControl(CONTROL_GROUPBOX_SCRIPT);
 							Literal l = new Literal();
 							l.Text = string.Format(
-								@"<IFRAME name=""ScriptPage"" src='" + URL + "' width=100% height=" + this.Config.ScriptFrameHeight.ToString() + "px></IFRAME>");
+								@"<IFRAME name=""ScriptPage"" src='{0}' width=100% height=" + this.Config.ScriptFrameHeight.ToString() + "px></IFRAME>", URL);
 							gb.Controls.Add(l);
 						}
 					}
@@ -159,6 +159,7 @@ namespace Welririx.CRM.CallCentre
         {
             if (File.Exists(ServerApplication.Path + @"\CallCentrePerformanceAnalysis.config"))
             {
+                System.Xml.XmlTextReader textReader = null;
                 try
                 {
                     bool startloadWaterOff = false;
@@ -167,7 +168,6 @@ namespace Welririx.CRM.CallCentre
                     bool startjobListSearch = false;
                     bool startloadHistory = false;
 
-                    System.Xml.XmlTextReader textReader;
                     textReader = new XmlTextReader(ServerApplication.Path + @"\CallCentrePerformanceAnalysis.config");
                     textReader.XmlResolver = null;
 
@@ -252,6 +252,7 @@ namespace Welririx.CRM.CallCentre
                 }
                 catch (Exception)
                 {
+                    if (textReader != null) textReader.Close();
                 }
             }
         }
@@ -461,7 +462,7 @@ namespace Welririx.CRM.CallCentre
             DateTime timeEnd = DateTime.Now;
             TimeSpan durLoadMap = timeEnd.Subtract(timeStart);
 
-            ServerApplication.LogEntry("CallCentre.Performance", ResultSeverity.Info, 0, "Load Map , start = " + timeStart + " , end = " + timeEnd + " , duration = " + durLoadMap.Seconds.ToString() + " s");
+            ServerApplication.LogEntry("CallCentre.Performance", ResultSeverity.Info, 0, "Load Map , start = " + timeStart + " , end = " + timeEnd + " , duration = " + ((int)durLoadMap.TotalSeconds).ToString() + " s");
 
             Log("In LoadMap - End");
             return result;
@@ -578,8 +579,14 @@ namespace Welririx.CRM.CallCentre
 
 			XmlSerializer ser = new XmlSerializer(typeof(CallCentreConfiguration));
 			CallCentreConfiguration loPluginConfig = new CallCentreConfiguration();
-			loPluginConfig = (CallCentreConfiguration)ser.Deserialize(fs);
-			fs.Close();
+			try
+			{
+				loPluginConfig = (CallCentreConfiguration)ser.Deserialize(fs);
+			}
+			finally
+			{
+				fs.Close();
+			}
 
 			return loPluginConfig;
 		}
