@@ -17,7 +17,7 @@ namespace Welririx.CRM.CallCentre.Tests
             Assert.Contains("ebTakenByLastName (EditBox) = Operator\n", output);
             Assert.Contains("theProblemTree (Tree) = action node N1\n      N1: Call Centre (expanded)\n        N2: Water\n", output);
             Assert.DoesNotContain("Supervisor escalation", output);
-            Assert.Contains("searchEditBoxGridName (EditBox) = tpJobsList_content_gdSRSearch\n", output);
+            Assert.Equal(1, System.Text.RegularExpressions.Regex.Matches(output, "searchEditBoxGridName \\(EditBox\\) = tpJobsList_content_gdSRSearch\n").Count);
         }
 
         [Fact]
