@@ -76,7 +76,7 @@ namespace Welririx.Core.ConfigurationNew
 
         public IEnumerable<IEditableElement> Children
         {
-            get { return Element.ChildNodes.OfType<XmlElement>().Select(child => (IEditableElement)new EditableElement(child)).ToList(); }
+            get { return Element.ChildNodes.OfType<XmlElement>().Select(child => new EditableElement(child)).ToList(); }
         }
 
         public void RemoveChild(IEditableElement child) { Element.RemoveChild(((EditableElement)child).Element); }
