@@ -3,7 +3,7 @@ using Xunit;
 namespace Welririx.CRM.CallCentre.Tests
 {
     /// <summary>
-    /// The console's save. OnSave stops at its licence check, so each job starts behind it, at the handler the check
+    /// The console's save. OnSave stops at its licence check, so each test starts behind it, at the handler the check
     /// guards: ContinueSaveAfterFormulaPrompt with "Yes".
     /// </summary>
     public class ConsoleSaveTests
