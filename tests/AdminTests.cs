@@ -225,7 +225,7 @@ namespace Welririx.CRM.CallCentre.Tests
         }
 
         [Fact]
-        public void TreeIsFilteredByRequestTypeAndPriority()
+        public void TreeIsFilteredByRequestType()
         {
             var session = new HostSession();
             string output = session.Script(Open + "set theProblemTree N2\ncall OnScriptTreeNeedsChildren @theProblemTree\n" +
