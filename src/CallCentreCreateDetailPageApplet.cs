@@ -95,12 +95,12 @@ namespace Welririx.CRM.CallCentre
                     }
                 }
 
-                //CALLCENTRETWOPST1 The following block is used to save the Detail State Values
+                // The following block is used to save the Detail State Values
                 SaveStateValue( BOUND_VARIABLE_DETAIL_PAGE_KEY , detailKey );
                 SaveStateValue( CONTROL_GRID_PROBLEM_TYPES_VISIBLE , problemTypesGridVisible );
                 SaveStateValue( CONTROL_CHECKBOX_DISPLAY_ONLOAD_VISIBLE , displayOnLoadCheckBoxVisible );
 
-                //CALLCENTRETWOPST1 These lines are used to open the Detail Page Applet.
+                // These lines are used to open the Detail Page Applet.
                 result = OpenModalWindow( PageUrl , 800 , ( problemTypesGridVisible ? 600 : 480 ) , ServerApplication.Strings.LoadLocalString( "PageTitle_DefineDetailPage" , this ) );
                 WelririxErrorHandler.CheckResult( result );
             }
@@ -124,7 +124,7 @@ namespace Welririx.CRM.CallCentre
 		{
             Result result = Result.Success;
 
-            //CALLCENTRETWOPST1 The following block is used to Show or hide the problem type Grid and the show On Load check Box
+            // The following block is used to Show or hide the problem type Grid and the show On Load check Box
             bool problemTypesGridVisible = (bool)GetStateValue( CONTROL_GRID_PROBLEM_TYPES_VISIBLE );
             Grid gridProblemTypes = (Grid)FindControl( GetDecoratedName( CONTROL_GRID_PROBLEM_TYPES ) );
 
@@ -263,7 +263,7 @@ namespace Welririx.CRM.CallCentre
         }
 
         /// <summary>
-        /// CALLCENTRETWOPST1 When the Ok button is clicked on the Create Detail Page Applet, this function will be called to to save the page in the database.
+        /// When the Ok button is clicked on the Create Detail Page Applet, this function will be called to to save the page in the database.
         /// </summary>
         /// <returns>Success Indicator</returns>
 		public Result SaveDetailPage() 

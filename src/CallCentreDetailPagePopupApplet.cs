@@ -167,7 +167,7 @@ namespace Welririx.CRM.CallCentre
                         // "Edit an existing page" radio button.
                         SetControlValueEx( CONTROL_ACTION_TYPE, "2" );
 
-                        // CALLCENTRETWOPST1 The following step is added to clear the bussiness class so no values other than the selected are loaded during Load()
+                        // The following step is added to clear the bussiness class so no values other than the selected are loaded during Load()
                         result = detailPage.Clear();
                         WelririxErrorHandler.CheckResult(result);
 
