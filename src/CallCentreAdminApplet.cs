@@ -4937,7 +4937,7 @@ namespace Welririx.CRM.CallCentre
         /// </summary>
         /// <param name="CurrentUser"></param>
         /// <returns></returns>
-        private Result BuildEntireDll2(IAccessUser CurrentUser)
+        private Result RebuildAllFormulas(IAccessUser CurrentUser)
         {
             // Rebuilds every formula. A non-empty rebuild message turns a success into an error
             // Result with code 21 that carries the message; a failure with a message throws and is
