@@ -3060,7 +3060,7 @@ namespace Welririx.CRM.CallCentre
             Result r = Result.Success;
             // A random suffix names the transaction, for example "OnSave.1234567"; the same name
             // goes to BeginTransaction, Rollback and Commit.
-            string m_Transaction = "OnSave." + new Random().Next(0, int.MaxValue).ToString();
+            string transactionName = "OnSave." + new Random().Next(0, int.MaxValue).ToString();
 
             //This boolean is used to indicate whether or not we can save the access control data to the system.
             bool ableToCommit = false;
@@ -3099,7 +3099,7 @@ namespace Welririx.CRM.CallCentre
                 // A transaction is opened only when removed nodes have queued access IDs.
                 if (accessIDCollection != null && accessIDCollection.Count > 0)
                 {
-                    r = CurrentUser.GetProvider().BeginTransaction(m_Transaction);
+                    r = CurrentUser.GetProvider().BeginTransaction(transactionName);
                     if (r.IsSuccess)
                     {
                         try
@@ -3145,7 +3145,7 @@ namespace Welririx.CRM.CallCentre
                             try
                             {
                                 // Exception caught, something has gone wrong, rollback
-                                CurrentUser.GetProvider().Rollback(m_Transaction);
+                                CurrentUser.GetProvider().Rollback(transactionName);
                             }
                             catch { /* eat rollback errors */ }
                             throw;
@@ -3157,7 +3157,7 @@ namespace Welririx.CRM.CallCentre
                 {
                     // The commit result replaces r. Nothing later reassigns r, so this result
                     // decides whether IsClean is set.
-                    r = CurrentUser.GetProvider().Commit(m_Transaction);
+                    r = CurrentUser.GetProvider().Commit(transactionName);
                 }
                 #endregion
 
@@ -4655,22 +4655,22 @@ namespace Welririx.CRM.CallCentre
         /// <summary>
         /// This method is taken from the EvtHndExEditor user control in AnsApplets.
         /// </summary>
-        /// <param name="m_owner"></param>
-        /// <param name="m_event"></param>
-        /// <param name="m_extraDLLs"></param>
+        /// <param name="owner"></param>
+        /// <param name="eventName"></param>
+        /// <param name="extraDLLs"></param>
         /// <param name="defaultFormulaName"></param>
         /// <param name="defaultFormulaCode"></param>
         /// <param name="handlerKey"></param>
         /// <param name="handlerDisplayName"></param>
         /// <param name="CurrentUser"></param>
         /// <returns></returns>
-        public Result SaveUserMethodAndRebuildDLL(string m_owner, string m_event, string m_extraDLLs, string defaultFormulaName, string defaultFormulaCode, out int handlerKey, out string handlerDisplayName, IAccessUser CurrentUser)
+        public Result SaveUserMethodAndRebuildDLL(string owner, string eventName, string extraDLLs, string defaultFormulaName, string defaultFormulaCode, out int handlerKey, out string handlerDisplayName, IAccessUser CurrentUser)
         {
             // r starts as a success, so the block below always runs.
             Result r = Result.Success;
             // The DLL name is the agency name, an underscore, the family and component names from
             // the moniker joined by a dot, and ".dll".
-            string current_dllName = ServerApplication.AgencyName + "_" + Moniker.GetFamilyName(m_owner) + "." + Moniker.GetCompName(m_owner) + ".dll";
+            string current_dllName = ServerApplication.AgencyName + "_" + Moniker.GetFamilyName(owner) + "." + Moniker.GetCompName(owner) + ".dll";
             string enhancementDir = ServerApplication.GetEnhancementDirectory();
             // The DLL sits in the bin folder of the enhancement directory under the application
             // path.
@@ -4686,9 +4686,9 @@ namespace Welririx.CRM.CallCentre
             {
                 oEventHandler = null;
                 welririxEvent = (IWelririxEvent)ServerApplication.NewComponent("Welririx.Core.WelririxEvent", CurrentUser);
-                welririxEvent.ProductFamilyName = Moniker.GetFamilyName(m_owner);
-                welririxEvent.BusinessObjectName = Moniker.GetCompName(m_owner); // event comp
-                welririxEvent.Name = m_event; // event name
+                welririxEvent.ProductFamilyName = Moniker.GetFamilyName(owner);
+                welririxEvent.BusinessObjectName = Moniker.GetCompName(owner); // event comp
+                welririxEvent.Name = eventName; // event name
                 r += welririxEvent.Load();
                 // check if it already exist before going through
                 if (r.IsSuccess)
@@ -4719,7 +4719,7 @@ namespace Welririx.CRM.CallCentre
                 oEventHandler.DllName = current_dllName; // dll_name
                 oEventHandler.HandlerDisplayName = defaultFormulaName; // formula name
                 oEventHandler.SourceCode = defaultFormulaCode;
-                oEventHandler.ExtraDLLsToInclude = m_extraDLLs; // extra_dll
+                oEventHandler.ExtraDLLsToInclude = extraDLLs; // extra_dll
                 // The transaction name "CodeEventAppletEvtHnd" is reused for the commit and the
                 // rollback below.
                 r += oEventHandler.BeginTransaction("CodeEventAppletEvtHnd");
@@ -4834,7 +4834,7 @@ namespace Welririx.CRM.CallCentre
             }
 
             // Builds the suffixed DLL from the handlers registered under the base DLL name.
-            r += this.BuildDll(current_dllName, newDLLName, m_owner, CurrentUser);
+            r += this.BuildDll(current_dllName, newDLLName, owner, CurrentUser);
 
 
             if (r.IsSuccess)

@@ -166,17 +166,17 @@ namespace Welririx.CRM.CallCentre
             result = Result.Success;
 
 
-            string m_strOwner;
-            string m_strEventName;
-            int m_nID;
+            string strOwner;
+            string strEventName;
+            int nID;
 
             int nAddAccess;
             int nUpdAccess;
             int nDelAccess;
 
-            m_strOwner = (string)GetStateValue("owner");
-            m_strEventName = (string)GetStateValue("event");
-            m_nID = (int)GetStateValue("selIdent");
+            strOwner = (string)GetStateValue("owner");
+            strEventName = (string)GetStateValue("event");
+            nID = (int)GetStateValue("selIdent");
 
             nAddAccess = (int)GetStateValue("AddAccess");
             nUpdAccess = (int)GetStateValue("UpdAccess");
@@ -195,9 +195,9 @@ namespace Welririx.CRM.CallCentre
             // load the appropriate component (WelririxEvent)
 
             comp = (Welririx.Core.IWelririxEvent)ServerApplication.NewComponent("Welririx.Core.WelririxEvent", null, CurrentUser);
-            comp.ProductFamilyName = Moniker.GetFamilyName(m_strOwner);
-            comp.BusinessObjectName = Moniker.GetCompName(m_strOwner);
-            comp.Name = m_strEventName;
+            comp.ProductFamilyName = Moniker.GetFamilyName(strOwner);
+            comp.BusinessObjectName = Moniker.GetCompName(strOwner);
+            comp.Name = strEventName;
             result = comp.Load();
 
             // loop through the list to get the table names and intvals
@@ -237,34 +237,34 @@ namespace Welririx.CRM.CallCentre
 
         public Result OnEditCalculation(string methodName) // returns Result object for ascx event
         {
-            string m_strOwner;
-            string m_strEventName;
+            string strOwner;
+            string strEventName;
 
-            m_strOwner = (string)GetStateValue("owner");
-            m_strEventName = (string)GetStateValue("event");
+            strOwner = (string)GetStateValue("owner");
+            strEventName = (string)GetStateValue("event");
 
             GridState gs = (GridState)GetControlValue("CalcGrid");
 
             // redirect to codeevent applet with no moniker and no key
             // refresh grid on close
 
-            CallChildApplet("Welririx.EventMaintenance.CodeEventApplet", new EventDelegate(RefreshGrid), new object[] { m_strOwner, m_strEventName, "component", "", methodName });
+            CallChildApplet("Welririx.EventMaintenance.CodeEventApplet", new EventDelegate(RefreshGrid), new object[] { strOwner, strEventName, "component", "", methodName });
             return Result.Success;
 
         }
 
         public Result OnNewCalculation() // returns Result object for ascx event
         {
-            string m_strOwner;
-            string m_strEventName;
+            string strOwner;
+            string strEventName;
 
-            m_strOwner = (string)GetStateValue("owner");
-            m_strEventName = (string)GetStateValue("event");
+            strOwner = (string)GetStateValue("owner");
+            strEventName = (string)GetStateValue("event");
 
             // redirect to codeevent applet with no moniker and no key
             // refresh grid on close
 
-            CallChildApplet("Welririx.EventMaintenance.CodeEventApplet", new EventDelegate(RefreshGrid), new object[] { m_strOwner, m_strEventName, "component" });
+            CallChildApplet("Welririx.EventMaintenance.CodeEventApplet", new EventDelegate(RefreshGrid), new object[] { strOwner, strEventName, "component" });
             return Result.Success;
 
         }
