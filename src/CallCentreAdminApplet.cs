@@ -765,8 +765,8 @@ namespace Welririx.CRM.CallCentre
             eb_Radius.Text = callcenterConfig.RadiusFromAddress.ToString();
 
             // Set the search fields from our local config variable.
-            EditBox eb_Jobcode = (EditBox)FindControl(CONTROL_EDITBOX_JOBAGE);
-            eb_Jobcode.Text = callcenterConfig.SRExpireDays.ToString();
+            EditBox eb_JobAge = (EditBox)FindControl(CONTROL_EDITBOX_JOBAGE);
+            eb_JobAge.Text = callcenterConfig.SRExpireDays.ToString();
 
             // Set the search fields from our local config variable.
             EditBox eb_CaseManagementRadius = (EditBox)FindControl(CONTROL_EDITBOX_CASE_MANAGEMENT_RADIUS);
@@ -2896,9 +2896,9 @@ namespace Welririx.CRM.CallCentre
             try
             {
                 // args[0] is the ID of the node whose context menu was used.
-                string controlID = (string)args[0];
+                string nodeId = (string)args[0];
                 ScriptTreeContent scriptTree = (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
-                ScriptTreeNode oNode = scriptTree.GetNode(controlID);
+                ScriptTreeNode oNode = scriptTree.GetNode(nodeId);
                 // The root has no parent and is never removed; the call then does nothing and
                 // returns success.
                 if (oNode.ParentNode != null)
@@ -3318,8 +3318,8 @@ namespace Welririx.CRM.CallCentre
                 // and "phone". The returned name must contain a dot; otherwise Substring gets a
                 // length of -1 and throws.
                 string fileName = urlReturned.Substring(urlReturned.LastIndexOfAny(new[] { '\\', '/' }) + 1);
-                string tmp = fileName.Substring(0, fileName.IndexOf('.'));
-                SetControlValue(CONTROL_EDITBOX_ICON, tmp);
+                string iconName = fileName.Substring(0, fileName.IndexOf('.'));
+                SetControlValue(CONTROL_EDITBOX_ICON, iconName);
 
                 ScriptTreeContent scriptTree = (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
                 if (scriptTree != null)
@@ -3327,7 +3327,7 @@ namespace Welririx.CRM.CallCentre
                     // The tree icon and IconUrl use the "CRM/CallCentre/" prefix with the full
                     // file name, while IconName keeps only the stem.
                     r += Page.AddCommand(new CmdSetTreeNodeIcon(GetDecoratedName(CONTROL_TREE_PROBLEM), scriptTree.CurrentNode.NodeId, "CRM/CallCentre/" + fileName));
-                    scriptTree.CurrentNode.IconName = tmp;
+                    scriptTree.CurrentNode.IconName = iconName;
                     scriptTree.CurrentNode.IconUrl = "CRM/CallCentre/" + fileName;
                     SaveStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT, scriptTree);
                 }
@@ -3737,9 +3737,9 @@ namespace Welririx.CRM.CallCentre
                 if (callcenterConfig == null)
                     return r;
                 //each removed request type should be removed from the config
-                foreach (string iKey in exluded_RequestTypes_GcState.DeletedKeys)
+                foreach (string strRequestTypeKey in exluded_RequestTypes_GcState.DeletedKeys)
                 {
-                    callcenterConfig.JobsListExcludedRequestTypes_Remove(int.Parse(iKey));
+                    callcenterConfig.JobsListExcludedRequestTypes_Remove(int.Parse(strRequestTypeKey));
                 }
                 SaveStateValue(STATE_VARIABLE_CONFIG, callcenterConfig);
             }
@@ -3938,8 +3938,8 @@ namespace Welririx.CRM.CallCentre
             Result r = Result.Success;
             // The uploaded path is cut after its last backslash, so "C:\scripts\page1.htm" gives
             // "page1.htm". A name with no backslash is kept whole, because LastIndexOf returns -1.
-            string strTemp = (string)GetControlValue("FileUpload1");
-            string strFilename = strTemp.Substring(strTemp.LastIndexOf("\\") + 1, strTemp.Length - strTemp.LastIndexOf("\\") - 1);
+            string strFilePath = (string)GetControlValue("FileUpload1");
+            string strFilename = strFilePath.Substring(strFilePath.LastIndexOf("\\") + 1, strFilePath.Length - strFilePath.LastIndexOf("\\") - 1);
             // The upload control's full name is found by its suffix among the posted control
             // values, and the bare file name is written back to it.
             SetControlValue(GetControlName("FileUpload1"), strFilename);

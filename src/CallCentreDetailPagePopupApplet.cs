@@ -296,19 +296,19 @@ namespace Welririx.CRM.CallCentre
 
                     // Delete the selected Detail Page.
                     case 4: 
-                        IDetailPage detailPage1 = (IDetailPage)CompList.GetByID(BOUND_VARIABLE_DETAIL_PAGE);
-                        if (detailPage1 != null && detailPage1.DetailPageKey > 1 && detailPage1.ClassName.Length > 0) 
+                        IDetailPage pageToDelete = (IDetailPage)CompList.GetByID(BOUND_VARIABLE_DETAIL_PAGE);
+                        if (pageToDelete != null && pageToDelete.DetailPageKey > 1 && pageToDelete.ClassName.Length > 0) 
                         {
                             object[] rets = { "", 1, "" };
 
-                            if (!IsPageInUse(detailPage1.DetailPageKey))
+                            if (!IsPageInUse(pageToDelete.DetailPageKey))
                             {
                                 rets[1] = 4;
-                                rets[2] = detailPage1.ClassName;
+                                rets[2] = pageToDelete.ClassName;
                             }
                             else
                             {
-                                rets[0] = detailPage1.ClassName;
+                                rets[0] = pageToDelete.ClassName;
                             }
 
                             CloseModalView(rets);
