@@ -4776,7 +4776,7 @@ namespace Welririx.CRM.CallCentre
                     // Any exception rolls back and is added to r as an error; the method then goes
                     // on to the DLL step.
                     oEventHandler.RollBackTransaction("CodeEventAppletEvtHnd");
-                    r += new Result((object)this, 0, ResultSeverity.Error, ex.Message, ex);
+                    r += new Result(this, 0, ResultSeverity.Error, ex.Message, ex);
                 }
             }
             // find a free numbered dll name, deleting an existing file with that name where possible.
@@ -4927,7 +4927,7 @@ namespace Welririx.CRM.CallCentre
             }
             catch (Exception ex)
             {
-                r += new Result((object)this, 0, ResultSeverity.Error, ex.Message, ex);
+                r += new Result(this, 0, ResultSeverity.Error, ex.Message, ex);
             }
             return r;
         }
@@ -4963,7 +4963,7 @@ namespace Welririx.CRM.CallCentre
             }
             catch (Exception ex)
             {
-                r += new Result((object)this, 0, ResultSeverity.Error, ex.Message, ex);
+                r += new Result(this, 0, ResultSeverity.Error, ex.Message, ex);
             }
             return r;
         }

@@ -81,7 +81,7 @@ namespace Welririx.CRM.CallCentre
             for (int j = 0; j < files.Length; j++)
             {
 
-                string file = (string)(files[j]);
+                string file = files[j];
                 if (!file.EndsWith("_private") && !file.EndsWith("_vti_cnf") && !file.EndsWith("_vti_log")
                     && !file.EndsWith("_vti_pvt") && !file.EndsWith("_vti_script") && !file.EndsWith("_vti_txt")
                     && !file.EndsWith("aspnet_client") && !file.EndsWith("config") && !file.EndsWith("Dashboard")
@@ -142,7 +142,7 @@ namespace Welririx.CRM.CallCentre
                 for (int j = 0; j < dirs.Length; j++)
                 {
 
-                    string dir = (string)(dirs[j]);
+                    string dir = dirs[j];
                     TreeNodeWeb newDir = new TreeNodeWeb(dir + "\\", dir);
                     Page.AddCommand(new CmdAddTreeNode("tree", nodeid, newDir, true));
                 }
@@ -152,7 +152,7 @@ namespace Welririx.CRM.CallCentre
                 for (int j = 0; j < files.Length; j++)
                 {
 
-                    string file = (string)(files[j]);
+                    string file = files[j];
                     TreeNodeWeb newFile = new TreeNodeWeb(file, file);
                     newFile.IconUrl = "none";
                     newFile.MightHaveChildren = false;
