@@ -258,8 +258,7 @@ namespace Welririx.CRM.CallCentre
         // Get the Problem Type Event Name - COMPDetail page
         private string GetEventName()
         {
-            string sEventName = "COMPDetailPage";
-            return sEventName;
+            return "COMPDetailPage";
         }
 
         /// <summary>

@@ -178,8 +178,7 @@ namespace Welririx.CRM.CallCentre
 
         private string GetWWWRootPath()
         {
-            string wwwroot = ServerApplication.Path + "CRM\\CallCentreApplet\\Scripts";
-            return wwwroot;
+            return ServerApplication.Path + "CRM\\CallCentreApplet\\Scripts";
         }
 
         protected override void CleanUpStateSettings()
