@@ -765,8 +765,8 @@ namespace Welririx.CRM.CallCentre
             eb_Radius.Text = callcenterConfig.RadiusFromAddress.ToString();
 
             // Set the search fields from our local config variable.
-            EditBox eb_Jobcode = (EditBox)FindControl(CONTROL_EDITBOX_JOBAGE);
-            eb_Jobcode.Text = callcenterConfig.SRExpireDays.ToString();
+            EditBox eb_JobAge = (EditBox)FindControl(CONTROL_EDITBOX_JOBAGE);
+            eb_JobAge.Text = callcenterConfig.SRExpireDays.ToString();
 
             // Set the search fields from our local config variable.
             EditBox eb_CaseManagementRadius = (EditBox)FindControl(CONTROL_EDITBOX_CASE_MANAGEMENT_RADIUS);
@@ -2896,9 +2896,9 @@ namespace Welririx.CRM.CallCentre
             try
             {
                 // args[0] is the ID of the node whose context menu was used.
-                string controlID = (string)args[0];
+                string nodeId = (string)args[0];
                 ScriptTreeContent scriptTree = (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
-                ScriptTreeNode oNode = scriptTree.GetNode(controlID);
+                ScriptTreeNode oNode = scriptTree.GetNode(nodeId);
                 // The root has no parent and is never removed; the call then does nothing and
                 // returns success.
                 if (oNode.ParentNode != null)
@@ -3060,7 +3060,7 @@ namespace Welririx.CRM.CallCentre
             Result r = Result.Success;
             // A random suffix names the transaction, for example "OnSave.1234567"; the same name
             // goes to BeginTransaction, Rollback and Commit.
-            string m_Transaction = "OnSave." + new Random().Next(0, int.MaxValue).ToString();
+            string transactionName = "OnSave." + new Random().Next(0, int.MaxValue).ToString();
 
             //This boolean is used to indicate whether or not we can save the access control data to the system.
             bool ableToCommit = false;
@@ -3099,7 +3099,7 @@ namespace Welririx.CRM.CallCentre
                 // A transaction is opened only when removed nodes have queued access IDs.
                 if (accessIDCollection != null && accessIDCollection.Count > 0)
                 {
-                    r = CurrentUser.GetProvider().BeginTransaction(m_Transaction);
+                    r = CurrentUser.GetProvider().BeginTransaction(transactionName);
                     if (r.IsSuccess)
                     {
                         try
@@ -3145,7 +3145,7 @@ namespace Welririx.CRM.CallCentre
                             try
                             {
                                 // Exception caught, something has gone wrong, rollback
-                                CurrentUser.GetProvider().Rollback(m_Transaction);
+                                CurrentUser.GetProvider().Rollback(transactionName);
                             }
                             catch { /* eat rollback errors */ }
                             throw;
@@ -3157,7 +3157,7 @@ namespace Welririx.CRM.CallCentre
                 {
                     // The commit result replaces r. Nothing later reassigns r, so this result
                     // decides whether IsClean is set.
-                    r = CurrentUser.GetProvider().Commit(m_Transaction);
+                    r = CurrentUser.GetProvider().Commit(transactionName);
                 }
                 #endregion
 
@@ -3318,8 +3318,8 @@ namespace Welririx.CRM.CallCentre
                 // and "phone". The returned name must contain a dot; otherwise Substring gets a
                 // length of -1 and throws.
                 string fileName = urlReturned.Substring(urlReturned.LastIndexOfAny(new[] { '\\', '/' }) + 1);
-                string tmp = fileName.Substring(0, fileName.IndexOf('.'));
-                SetControlValue(CONTROL_EDITBOX_ICON, tmp);
+                string iconName = fileName.Substring(0, fileName.IndexOf('.'));
+                SetControlValue(CONTROL_EDITBOX_ICON, iconName);
 
                 ScriptTreeContent scriptTree = (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
                 if (scriptTree != null)
@@ -3327,7 +3327,7 @@ namespace Welririx.CRM.CallCentre
                     // The tree icon and IconUrl use the "CRM/CallCentre/" prefix with the full
                     // file name, while IconName keeps only the stem.
                     r += Page.AddCommand(new CmdSetTreeNodeIcon(GetDecoratedName(CONTROL_TREE_PROBLEM), scriptTree.CurrentNode.NodeId, "CRM/CallCentre/" + fileName));
-                    scriptTree.CurrentNode.IconName = tmp;
+                    scriptTree.CurrentNode.IconName = iconName;
                     scriptTree.CurrentNode.IconUrl = "CRM/CallCentre/" + fileName;
                     SaveStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT, scriptTree);
                 }
@@ -3737,9 +3737,9 @@ namespace Welririx.CRM.CallCentre
                 if (callcenterConfig == null)
                     return r;
                 //each removed request type should be removed from the config
-                foreach (string iKey in exluded_RequestTypes_GcState.DeletedKeys)
+                foreach (string strRequestTypeKey in exluded_RequestTypes_GcState.DeletedKeys)
                 {
-                    callcenterConfig.JobsListExcludedRequestTypes_Remove(int.Parse(iKey));
+                    callcenterConfig.JobsListExcludedRequestTypes_Remove(int.Parse(strRequestTypeKey));
                 }
                 SaveStateValue(STATE_VARIABLE_CONFIG, callcenterConfig);
             }
@@ -3938,8 +3938,8 @@ namespace Welririx.CRM.CallCentre
             Result r = Result.Success;
             // The uploaded path is cut after its last backslash, so "C:\scripts\page1.htm" gives
             // "page1.htm". A name with no backslash is kept whole, because LastIndexOf returns -1.
-            string strTemp = (string)GetControlValue("FileUpload1");
-            string strFilename = strTemp.Substring(strTemp.LastIndexOf("\\") + 1, strTemp.Length - strTemp.LastIndexOf("\\") - 1);
+            string strFilePath = (string)GetControlValue("FileUpload1");
+            string strFilename = strFilePath.Substring(strFilePath.LastIndexOf("\\") + 1, strFilePath.Length - strFilePath.LastIndexOf("\\") - 1);
             // The upload control's full name is found by its suffix among the posted control
             // values, and the bare file name is written back to it.
             SetControlValue(GetControlName("FileUpload1"), strFilename);
@@ -4655,22 +4655,22 @@ namespace Welririx.CRM.CallCentre
         /// <summary>
         /// This method is taken from the EvtHndExEditor user control in AnsApplets.
         /// </summary>
-        /// <param name="m_owner"></param>
-        /// <param name="m_event"></param>
-        /// <param name="m_extraDLLs"></param>
+        /// <param name="owner"></param>
+        /// <param name="eventName"></param>
+        /// <param name="extraDLLs"></param>
         /// <param name="defaultFormulaName"></param>
         /// <param name="defaultFormulaCode"></param>
         /// <param name="handlerKey"></param>
         /// <param name="handlerDisplayName"></param>
         /// <param name="CurrentUser"></param>
         /// <returns></returns>
-        public Result SaveUserMethodAndRebuildDLL(string m_owner, string m_event, string m_extraDLLs, string defaultFormulaName, string defaultFormulaCode, out int handlerKey, out string handlerDisplayName, IAccessUser CurrentUser)
+        public Result SaveUserMethodAndRebuildDLL(string owner, string eventName, string extraDLLs, string defaultFormulaName, string defaultFormulaCode, out int handlerKey, out string handlerDisplayName, IAccessUser CurrentUser)
         {
             // r starts as a success, so the block below always runs.
             Result r = Result.Success;
             // The DLL name is the agency name, an underscore, the family and component names from
             // the moniker joined by a dot, and ".dll".
-            string current_dllName = ServerApplication.AgencyName + "_" + Moniker.GetFamilyName(m_owner) + "." + Moniker.GetCompName(m_owner) + ".dll";
+            string current_dllName = ServerApplication.AgencyName + "_" + Moniker.GetFamilyName(owner) + "." + Moniker.GetCompName(owner) + ".dll";
             string enhancementDir = ServerApplication.GetEnhancementDirectory();
             // The DLL sits in the bin folder of the enhancement directory under the application
             // path.
@@ -4686,9 +4686,9 @@ namespace Welririx.CRM.CallCentre
             {
                 oEventHandler = null;
                 welririxEvent = (IWelririxEvent)ServerApplication.NewComponent("Welririx.Core.WelririxEvent", CurrentUser);
-                welririxEvent.ProductFamilyName = Moniker.GetFamilyName(m_owner);
-                welririxEvent.BusinessObjectName = Moniker.GetCompName(m_owner); // event comp
-                welririxEvent.Name = m_event; // event name
+                welririxEvent.ProductFamilyName = Moniker.GetFamilyName(owner);
+                welririxEvent.BusinessObjectName = Moniker.GetCompName(owner); // event comp
+                welririxEvent.Name = eventName; // event name
                 r += welririxEvent.Load();
                 // check if it already exist before going through
                 if (r.IsSuccess)
@@ -4719,7 +4719,7 @@ namespace Welririx.CRM.CallCentre
                 oEventHandler.DllName = current_dllName; // dll_name
                 oEventHandler.HandlerDisplayName = defaultFormulaName; // formula name
                 oEventHandler.SourceCode = defaultFormulaCode;
-                oEventHandler.ExtraDLLsToInclude = m_extraDLLs; // extra_dll
+                oEventHandler.ExtraDLLsToInclude = extraDLLs; // extra_dll
                 // The transaction name "CodeEventAppletEvtHnd" is reused for the commit and the
                 // rollback below.
                 r += oEventHandler.BeginTransaction("CodeEventAppletEvtHnd");
@@ -4776,7 +4776,7 @@ namespace Welririx.CRM.CallCentre
                     // Any exception rolls back and is added to r as an error; the method then goes
                     // on to the DLL step.
                     oEventHandler.RollBackTransaction("CodeEventAppletEvtHnd");
-                    r += new Result((object)this, 0, ResultSeverity.Error, ex.Message, ex);
+                    r += new Result(this, 0, ResultSeverity.Error, ex.Message, ex);
                 }
             }
             // find a free numbered dll name, deleting an existing file with that name where possible.
@@ -4834,7 +4834,7 @@ namespace Welririx.CRM.CallCentre
             }
 
             // Builds the suffixed DLL from the handlers registered under the base DLL name.
-            r += this.BuildDll(current_dllName, newDLLName, m_owner, CurrentUser);
+            r += this.BuildDll(current_dllName, newDLLName, owner, CurrentUser);
 
 
             if (r.IsSuccess)
@@ -4927,7 +4927,7 @@ namespace Welririx.CRM.CallCentre
             }
             catch (Exception ex)
             {
-                r += new Result((object)this, 0, ResultSeverity.Error, ex.Message, ex);
+                r += new Result(this, 0, ResultSeverity.Error, ex.Message, ex);
             }
             return r;
         }
@@ -4937,7 +4937,7 @@ namespace Welririx.CRM.CallCentre
         /// </summary>
         /// <param name="CurrentUser"></param>
         /// <returns></returns>
-        private Result BuildEntireDll2(IAccessUser CurrentUser)
+        private Result RebuildAllFormulas(IAccessUser CurrentUser)
         {
             // Rebuilds every formula. A non-empty rebuild message turns a success into an error
             // Result with code 21 that carries the message; a failure with a message throws and is
@@ -4963,7 +4963,7 @@ namespace Welririx.CRM.CallCentre
             }
             catch (Exception ex)
             {
-                r += new Result((object)this, 0, ResultSeverity.Error, ex.Message, ex);
+                r += new Result(this, 0, ResultSeverity.Error, ex.Message, ex);
             }
             return r;
         }
