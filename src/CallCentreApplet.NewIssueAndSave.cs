@@ -138,7 +138,7 @@ namespace Welririx.CRM.CallCentre
                 this.SetControlValueEx(CONTROL_DROPDOWNBOX_PROBLEM + SelectedDropDown.ToString(), ddlSelectedValues[SelectedDropDown]);
             }
         }
-        // DAR 3808  create new SR
+        // create new SR
         public Result OnNewIssue()
         {
             Result res = Result.Success;
@@ -642,7 +642,6 @@ namespace Welririx.CRM.CallCentre
             if (addrKey > 1)
             {
                 SetWaterSewerFlags(addrKey);
-                // Added Check for DAR 3942.
                 bool blnCurrentSRSaved = (bool)GetStateValue(STATE_VARIABLE_CURRENT_SR_SAVED);
                 if (blnCurrentSRSaved == true)
                 {

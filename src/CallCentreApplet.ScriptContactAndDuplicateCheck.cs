@@ -660,7 +660,7 @@ namespace Welririx.CRM.CallCentre
         }
         #endregion
 
-        #region Software Fix 5.10.2/5.3
+        #region Contact and Duplicate Requests
         /// <summary>
         /// Create a contact based on the form
         /// </summary>
