@@ -50,7 +50,7 @@ namespace Welririx.CRM.CallCentre
 					if ( srReq_ != null && oCustCall != null )
 					{
 						srReq_.ProcessCollectionsRecursively = true;
-						srReq_.NumberOfCallsReceived = (short) ( srReq_.NumberOfCallsReceived + (short)1);
+						srReq_.NumberOfCallsReceived = (short) ( srReq_.NumberOfCallsReceived + 1);
 						oCustCall.IsInitialCaller = false;
 						oCustCall.IsPrimaryCaller = false;
 
@@ -324,7 +324,7 @@ namespace Welririx.CRM.CallCentre
 				}
 				if ( oSr.IsLoaded )
 				{
-					oResult = OpenInfoViewer( oSr as Welririx.Core.Business.IComponent, "" );
+					oResult = OpenInfoViewer( oSr, "" );
 				}
 			}
 			else
@@ -574,7 +574,7 @@ namespace Welririx.CRM.CallCentre
 				{
 					if(oCustCall.TakenBy!=null && oCustCall.TakenBy.EmployeeID != "1" && oCustCall.TakenBy.EmployeeID != "")
 					{
-						((System.Web.UI.WebControls.TextBox)ebCallTakenByName).Text = oCustCall.TakenBy.Contact.Identity.FirstName + " " + oCustCall.TakenBy.Contact.Identity.LastName;
+						ebCallTakenByName.Text = oCustCall.TakenBy.Contact.Identity.FirstName + " " + oCustCall.TakenBy.Contact.Identity.LastName;
 					}
 				}
 
@@ -582,7 +582,7 @@ namespace Welririx.CRM.CallCentre
 				if ( ebCallDuration != null )
 				{
 					TimeSpan time = new TimeSpan(0,0,0,oCustCall.CallDuration);
-					((System.Web.UI.WebControls.TextBox)ebCallDuration).Text = time.ToString();
+					ebCallDuration.Text = time.ToString();
 				}
 
 				int nServiceRequestNumber = Converter.CastToInt(GetStateValue("ServiceRequestNumber"));

@@ -201,7 +201,7 @@ namespace Welririx.CRM.CallCentre
 
             if (Config.JobsListExcludedRequestTypes != "")
             {
-                string[] allExclusions = (string[])Config.JobsListExcludedRequestTypes.Split(',');
+                string[] allExclusions = Config.JobsListExcludedRequestTypes.Split(',');
 
 
                 ArrayList excList = new ArrayList(allExclusions);
@@ -295,7 +295,7 @@ namespace Welririx.CRM.CallCentre
 
                     if (hr.IsSuccess)
                     {
-                        dtp = dsp.Tables[0] as DataTablePager;
+                        dtp = dsp.Tables[0];
                     }
                 }
             }

@@ -626,7 +626,7 @@ namespace Welririx.CRM.CallCentre
                 {
                     int addrKey = 1;
                     int callerKey = 1;
-                    double radius = (double) Config.RadiusFromAddress;
+                    double radius = Config.RadiusFromAddress;
                     
                     if (radius == 0)
                     {
@@ -876,7 +876,7 @@ namespace Welririx.CRM.CallCentre
 
                 try
                 {
-                    double radius = (double) Config.RadiusFromAddress;
+                    double radius = Config.RadiusFromAddress;
                     double dDaysExpiredDefined = Config.SRExpireDays;
                     DateTime lastUpdateDate = DateTime.MinValue;
                     int addrKey = 1;
@@ -1048,14 +1048,14 @@ namespace Welririx.CRM.CallCentre
 
                     if (res.IsSuccess)
                     {
-                        res += ((CmdSwapContentBase)cmdClickTab).PreloadChildControls();
+                        res += cmdClickTab.PreloadChildControls();
                     }
 
                 }
 
                 if (res.IsSuccess)
                 {
-                    UserControlContainer AppletAgencyExtensionPages = (UserControlContainer)((CmdSwapContentBase)cmdClickTab).Content.FindControl(CONTROL_UCC_DETAILPAGE);
+                    UserControlContainer AppletAgencyExtensionPages = (UserControlContainer)cmdClickTab.Content.FindControl(CONTROL_UCC_DETAILPAGE);
 
                     //for each extension page, create an agency extension container, add it to the array, and add it to ucc_DetailPage
                     AgencyExtensionContainer pageExtControl;

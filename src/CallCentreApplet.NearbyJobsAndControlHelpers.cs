@@ -676,7 +676,7 @@ namespace Welririx.CRM.CallCentre
             oDDBox.UseExtendedValues = false;
 
             // Create the blank "no selection" item and add it to the dropdown box.
-            DropDownItem oNoneValue = new DropDownItem(ddbp.BlankSelectionText, CONTROL_VALUE_DROPDOWN_NO_SELECTION.ToString(), "");
+            DropDownItem oNoneValue = new DropDownItem(ddbp.BlankSelectionText, CONTROL_VALUE_DROPDOWN_NO_SELECTION, "");
             oDDBox.Items.Add(oNoneValue);
             oDDBox.NoneValue = oNoneValue;
             return oDDBox;

@@ -748,11 +748,11 @@ namespace Welririx.CRM.CallCentre
                         ScriptTreeNode treeNode = currentScriptTreeContent.GetNode(nodeId);
                         if (treeNode.IsInitiallyExpanded)
                         {
-                            res += Page.AddCommand(new Welririx.UI.Web.Controls.CmdTreeExpandNode(GetDecoratedName(CONTROL_TREE_PROBLEM), Converter.CastToString(nodeId)));
+                            res += Page.AddCommand(new Welririx.UI.Web.Controls.CmdTreeExpandNode(GetDecoratedName(CONTROL_TREE_PROBLEM), nodeId));
                         }
                         else
                         {
-                            res += Page.AddCommand(new Welririx.UI.Web.Controls.CmdTreeCollapseNode(GetDecoratedName(CONTROL_TREE_PROBLEM), Converter.CastToString(nodeId)));
+                            res += Page.AddCommand(new Welririx.UI.Web.Controls.CmdTreeCollapseNode(GetDecoratedName(CONTROL_TREE_PROBLEM), nodeId));
                         }
                     }
                 }

@@ -495,8 +495,8 @@ namespace Welririx.CRM.CallCentre
 
         public struct ResultCodesApplet
         {
-            public static long ComponentIsNull = (long)0;
-            public static long NODATAFound = (long)7;
+            public static long ComponentIsNull = 0;
+            public static long NODATAFound = 7;
         }
 
         enum DataLoadingType

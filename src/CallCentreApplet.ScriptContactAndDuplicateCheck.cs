@@ -481,7 +481,7 @@ namespace Welririx.CRM.CallCentre
                                     k++;
                                 }
                             }
-                            theCmd.AddSelection(Config.DDBoxBlankSelectionText, CONTROL_VALUE_DROPDOWN_NO_SELECTION.ToString());
+                            theCmd.AddSelection(Config.DDBoxBlankSelectionText, CONTROL_VALUE_DROPDOWN_NO_SELECTION);
                             this.Page.AddCommand(theCmd);
 
                             SetControlValueEx(ControlValue, CONTROL_VALUE_DROPDOWN_NO_SELECTION);
@@ -586,7 +586,7 @@ namespace Welririx.CRM.CallCentre
                 }
                 if (SelectedComp is IBaseAsset)
                 {
-                    ((IAssetBase)oSR.Asset).AssetKey = (int)SelectedComp.PrimaryKey;
+                    oSR.Asset.AssetKey = (int)SelectedComp.PrimaryKey;
                 }
 
                 if (SelectedComp is Welririx.Property.IPropertyInformation)
@@ -950,7 +950,7 @@ namespace Welririx.CRM.CallCentre
             IServiceRequestCollection srCollection = (IServiceRequestCollection)
                                                         NewComponent("Welririx.CRM.ServiceRequestCollection", CurrentUser);
 
-            srCollection.GetPossibleDuplicateServiceRequests(ref theRequestResult, (IGISMapApplication)theMap, activeSR);
+            srCollection.GetPossibleDuplicateServiceRequests(ref theRequestResult, theMap, activeSR);
 
             if (result.IsSuccess && srCollection.Count > 0)
             {

@@ -351,7 +351,7 @@ namespace Welririx.CRM.CallCentre
 				
 				srBound.ServiceRequestNumber = 0;
 				srBound.RequestType.AutoLoad = false;
-				srBound.NumberOfCallsReceived = (short)1;
+				srBound.NumberOfCallsReceived = 1;
 				srBound.HasCase = false;
 				srBound.WasInspected = false;
 				srBound.HasIncompleteWork = false;

@@ -139,7 +139,7 @@ namespace Welririx.CRM.CallCentre
 		public void AddToTreeNodeWebCollection(TreeNodeWebCollection parent, object key, object value)
 		{
 			m_IndexTable.Add(key,value);
-			parent.Add((TreeNodeWeb)(ScriptTreeNode)value);
+			parent.Add((ScriptTreeNode)value);
 		}
 		
 		/// <summary>
