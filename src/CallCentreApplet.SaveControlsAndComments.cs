@@ -247,7 +247,7 @@ namespace Welririx.CRM.CallCentre
                     DateTime inspCompDateDue = new DateTime(1, 1, 1);
                     DateTime resolveDateDue = new DateTime(1, 1, 1);
                     DateTime start = (DateTime)GetStateValue(m_CallStartTime);
-                    long ticks = (DateTime.Now.Ticks - start.Ticks) / 10000000;
+                    long ticks = (DateTime.Now.Ticks - start.Ticks) / TimeSpan.TicksPerSecond;
                     cc.CallDuration = (int)ticks;
                     rt.CalculateScheduleDueDate(start, ref startDateDue);
                     rt.CalculateInspStartDueDate(start, ref inspStartDateDue);
