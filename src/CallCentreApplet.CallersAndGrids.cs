@@ -162,9 +162,8 @@ namespace Welririx.CRM.CallCentre
 				row["RequestDate"] = srReq.InitiatedDateTime;
 				row["Priority"] = srReq.Priority.Code;
 				row["Resp"] = srReq.Responsibility.Code;
-				IAddress IAddr = srReq.Address;
 				string addreString = "";
-				IAddr.AsString( out addreString );
+				srReq.Address.AsString( out addreString );
 				row["Address"] = addreString ;
 				dtData.Rows.Add( row );
 	

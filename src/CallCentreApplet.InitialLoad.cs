@@ -423,7 +423,6 @@ namespace Welririx.CRM.CallCentre
 			Result ret = Result.Success;
 
 			ICustomerCall cc = (ICustomerCall)CompList.GetByID("CustomerCall");
-			object cc2 = cc;
 
 			IServiceRequest sreq = (IServiceRequest)CompList.GetByID("ServiceRequest");
 
@@ -438,7 +437,7 @@ namespace Welririx.CRM.CallCentre
 						Config.AddCallEventKey
 						,CurrentUser
 						,out sreq2
-						,cc2);
+						,cc);
 					CheckResult(ret);
 				}
 

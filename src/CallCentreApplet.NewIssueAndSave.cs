@@ -815,8 +815,7 @@ namespace Welririx.CRM.CallCentre
 
                             //new code to set notify flag
                             bool cbImportant = (bool)GetControlValue("cbNotifyCustomer");
-                            bool blnEmail = oSr3.EmailNotice;
-                            if (blnEmail == false)
+                            if (oSr3.EmailNotice == false)
                             {
                                 if (cbImportant == true)
                                 {

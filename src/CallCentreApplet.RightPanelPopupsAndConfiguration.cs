@@ -377,11 +377,10 @@ namespace Welririx.CRM.CallCentre
                 // Call to get the marker setup
                 List<IComponent> compsForMapMarkers = new List<IComponent>();
                 IAddress addr = (IAddress)NewComponent("Welririx.Property.Address", CurrentUser);
-                string addrMoniker = "Welririx.Property.Address";
 
                 if (addrKey != 1)
                 {
-                    result += AddCompToList(addrMoniker, addrKey, ref compsForMapMarkers);
+                    result += AddCompToList("Welririx.Property.Address", addrKey, ref compsForMapMarkers);
                     addr.AddressKey = addrKey;
                     addr.LoadByKey();
                 }
@@ -399,13 +398,11 @@ namespace Welririx.CRM.CallCentre
                             string workOrderKey = "HISTKEY";
                             if (row[serviceRequestKey].ToString() != "")
                             {
-                                string moniker = "Welririx.CRM.ServiceRequest";
-                                result += AddCompToList(moniker, row[serviceRequestKey], ref compsForMapMarkers);
+                                result += AddCompToList("Welririx.CRM.ServiceRequest", row[serviceRequestKey], ref compsForMapMarkers);
                             }
                             else if (row[workOrderKey].ToString() != "")
                             {
-                                string moniker = "Welririx.WorkManagement.WorkOrder";
-                                result += AddCompToList(moniker, row[workOrderKey], ref compsForMapMarkers);
+                                result += AddCompToList("Welririx.WorkManagement.WorkOrder", row[workOrderKey], ref compsForMapMarkers);
                             }
                         }
                     }

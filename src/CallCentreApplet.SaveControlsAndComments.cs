@@ -182,9 +182,7 @@ namespace Welririx.CRM.CallCentre
                     string problemCode = ScriptTreeContent.GetFullNodePath(treeContent.CurrentNode, "--");
 
                     // Customer Impact
-                    string custImpactFormat = sr.Impact.Code;
-                    string sevCode = sr.Severity.Code;
-                    problemCode = problemCode + "--" + custImpactFormat + "--" + sevCode;
+                    problemCode = problemCode + "--" + sr.Impact.Code + "--" + sr.Severity.Code;
 
                     // Get Contact critieria key
                     int cntKey = 1;
@@ -194,9 +192,8 @@ namespace Welririx.CRM.CallCentre
                         cc.Contact.ContactKey = cntKey;
 
                     // Need to reload the contact because it may have been saved previously in the session.
-                    int beforeSaveID = Config.BeforeSaveEventKey;
                     // For CRM360 so that a Check In does not reload the contact since no look up applet is used to get value from DM_ContactLookup
-                    if (res.IsSuccess && (beforeSaveID != 0))
+                    if (res.IsSuccess && (Config.BeforeSaveEventKey != 0))
                         if (cc.Contact.ContactKey > 1)
                         {
                             res = cc.Contact.LoadByKey();

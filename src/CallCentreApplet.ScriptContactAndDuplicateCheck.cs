@@ -379,8 +379,7 @@ namespace Welririx.CRM.CallCentre
             {
                 string impact = (string)GetControlValue(CONTROL_DROPDOWNBOX_IMPACT);
                 string severity = (string)GetControlValue(CONTROL_DROPDOWNBOX_SEVERITY);
-                string impactAndSeverity = impact + ","+severity;
-                oSR.ReferenceNumber = impactAndSeverity;
+                oSR.ReferenceNumber = impact + ","+severity;
             }
             catch (Exception)
             { 

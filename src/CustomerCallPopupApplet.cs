@@ -205,8 +205,7 @@ namespace Welririx.CRM.CallCentre
                 // Not Found            
                 if (result.IsNoDataFound && nContactKey != -99)
                 {
-                  string sMsg = LoadLocalString("ContactNotFound");
-                  result = OpenMessageBox(sMsg, CmdShowMessageBox.MessageBoxType.OK);
+                  result = OpenMessageBox(LoadLocalString("ContactNotFound"), CmdShowMessageBox.MessageBoxType.OK);
                 }
                 else //Contact Found
                 {
