@@ -41,7 +41,7 @@ namespace Welririx.CRM.CallCentre
             double maxGPSY = 0;
             double gpsx = 0;
             double gpsy = 0;
-            bool bNoAddrSearch = false;
+            bool bRadiusSearch = false;
             int requestNumber = 1;
             DBOperativeCollection orderBy = null;
             DBOperativeCollection oSelectsWO = null;
@@ -64,7 +64,7 @@ namespace Welririx.CRM.CallCentre
                         maxGPSY = gpsy + radius;
 
 
-                        bNoAddrSearch = true;
+                        bRadiusSearch = true;
                     }
                 }
             }
@@ -99,7 +99,7 @@ namespace Welririx.CRM.CallCentre
 
                 oSelects.Add(new IDOpFreeForm(strQuery));
 
-                if (bNoAddrSearch)
+                if (bRadiusSearch)
                 {
                     strQuery = ", ROUND(SQRT(POWER(ADDRESS.GPSX - " + gpsx.ToString(CultureInfo.InvariantCulture) + ", 2) + POWER(ADDRESS.GPSY - " + gpsy.ToString(CultureInfo.InvariantCulture) + ", 2)),2) AS DISTANCE";
                     oSelects.Add(new IDOpFreeForm(strQuery));
@@ -126,7 +126,7 @@ namespace Welririx.CRM.CallCentre
 
                 oSelectsWO.Add(new IDOpFreeForm(strQuery));
 
-                if (bNoAddrSearch)
+                if (bRadiusSearch)
                 {
                     strQuery = ", ROUND(SQRT(POWER(ADDRESS.GPSX - " + gpsx.ToString(CultureInfo.InvariantCulture) + ", 2) + POWER(ADDRESS.GPSY - " + gpsy.ToString(CultureInfo.InvariantCulture) + ", 2)),2) AS DISTANCE";
                     oSelectsWO.Add(new IDOpFreeForm(strQuery));
@@ -463,12 +463,12 @@ namespace Welririx.CRM.CallCentre
             }
 
             // Get initial call start time
-            DateTime dtInitialCallTime;
-            dtInitialCallTime = DateTime.MinValue;
+            DateTime dtDueDate;
+            dtDueDate = DateTime.MinValue;
             DateTime dtCallTime = (DateTime)GetStateValue(m_CallStartTime);
-            serv.RequestType.CalculateResolveDueDate(dtCallTime, ref dtInitialCallTime);
+            serv.RequestType.CalculateResolveDueDate(dtCallTime, ref dtDueDate);
 
-            hr += base.SetControlValue(base.GetDecoratedName(CONTROL_EDITBOX_DUE_DATE), dtInitialCallTime);
+            hr += base.SetControlValue(base.GetDecoratedName(CONTROL_EDITBOX_DUE_DATE), dtDueDate);
 
             return hr;
         }
@@ -581,10 +581,10 @@ namespace Welririx.CRM.CallCentre
                 IServiceRequest serv = (IServiceRequest)base.CompList.GetByID("ServiceRequest");
                 if (serv != null)
                 {
-                    bool controlClicked = false;
+                    bool requestTypeChanged = false;
                     if (base.GetStateValue<string>("LastRequestType") == null || (!base.GetStateValue<string>("LastRequestType").Equals(typeCode, StringComparison.CurrentCultureIgnoreCase)))
                     {
-                        controlClicked = true;
+                        requestTypeChanged = true;
                     }
                     if (!string.IsNullOrEmpty(typeCode))
                     {
@@ -593,7 +593,7 @@ namespace Welririx.CRM.CallCentre
                         retVal = serv.RequestType.Load();
                         CheckResult(retVal, "Loading request type");
                     }
-                    if (serv.RequestType.IsLoaded  && serv.RequestType.IsEffective && controlClicked != false)
+                    if (serv.RequestType.IsLoaded  && serv.RequestType.IsEffective && requestTypeChanged != false)
                     {
                         RefreshOnRequestTypeChange(serv);
                     }

@@ -315,18 +315,18 @@ namespace Welririx.CRM.CallCentre
         private void SwitchToDetailPage(IServiceRequest oSR)
         {
             // Configurable Formula check
-            object Result = null;
+            object formulaResult = null;
             Result res;
             if (Config.SwitchToDetailFormulaKey != 0)
             {
                 res = ServerApplication.InvokeSpecificEvent(Config.SwitchToDetailFormulaKey,
-                    CurrentUser, out Result, oSR);
+                    CurrentUser, out formulaResult, oSR);
                 CheckResult(res);
             }
 
-            if (null != Result && Result.ToString() != "")
+            if (null != formulaResult && formulaResult.ToString() != "")
             {
-                res = this.Page.AddCommand(new CmdSetCurrentTab(CONTROL_TABPANE_CALLCENTRE, Result.ToString()));
+                res = this.Page.AddCommand(new CmdSetCurrentTab(CONTROL_TABPANE_CALLCENTRE, formulaResult.ToString()));
                 CheckResult(res);
             }
         }
@@ -367,7 +367,7 @@ namespace Welririx.CRM.CallCentre
         private void InvokeDefaultFormula(IServiceRequest oSR)
         {
             // Configurable Formula check
-            object Result = null;
+            object formulaResult = null;
             Result res;
             ScriptTreeContent theContent =
                 (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
@@ -388,7 +388,7 @@ namespace Welririx.CRM.CallCentre
             if (Config.DefaultValueFormulaKey != 0)
             {
                 res = ServerApplication.InvokeSpecificEvent(Config.DefaultValueFormulaKey,
-                    CurrentUser, out Result, oSR, nodePath);
+                    CurrentUser, out formulaResult, oSR, nodePath);
                 oSR.ReferenceNumber = backupRefNum;
                 CheckResult(res);
             }
@@ -458,8 +458,8 @@ namespace Welririx.CRM.CallCentre
             {
                 if (i <= theContent.CurrentNode.NodeDepth)
                 {
-                    string ControlValue = CONTROL_DROPDOWNBOX_PROBLEM + i.ToString();
-                    SetControlAttribute(ControlValue, "Visible", "true", true);
+                    string ControlName = CONTROL_DROPDOWNBOX_PROBLEM + i.ToString();
+                    SetControlAttribute(ControlName, "Visible", "true", true);
                     if (i == theContent.CurrentNode.NodeDepth)
                     {
                         // Populate it with the Select Options from the ScriptTreeContent
@@ -469,7 +469,7 @@ namespace Welririx.CRM.CallCentre
                         if (theContent.LinkNodeTextValues.Length > 0)
                         {
                             // CmdSetDropDownBoxSelections
-                            CmdSetDropDownBoxSelections theCmd = new CmdSetDropDownBoxSelections(GetDecoratedName(ControlValue));
+                            CmdSetDropDownBoxSelections theCmd = new CmdSetDropDownBoxSelections(GetDecoratedName(ControlName));
 
                             int k = 0;
                             foreach (string theString in theContent.LinkNodeTextValues)
@@ -483,7 +483,7 @@ namespace Welririx.CRM.CallCentre
                             theCmd.AddSelection(Config.DDBoxBlankSelectionText, CONTROL_VALUE_DROPDOWN_NO_SELECTION);
                             this.Page.AddCommand(theCmd);
 
-                            SetControlValueEx(ControlValue, CONTROL_VALUE_DROPDOWN_NO_SELECTION);
+                            SetControlValueEx(ControlName, CONTROL_VALUE_DROPDOWN_NO_SELECTION);
                         }
                         else
                         {
@@ -493,7 +493,7 @@ namespace Welririx.CRM.CallCentre
                     }
                     else if (i == (theContent.CurrentNode.NodeDepth - 1))
                     {
-                        SetControlValueEx(ControlValue, SelectedNodeID);
+                        SetControlValueEx(ControlName, SelectedNodeID);
                     }
                 }
                 else
@@ -552,10 +552,10 @@ namespace Welririx.CRM.CallCentre
 
                     //Only requery Case Management and Water Off Jobs if id is different from
                     // last address loaded.  Otherwise, don't do it
-                    bool isSameAddress = HasSelectedAddressChanged(nAddressKey);
+                    bool hasAddressChanged = HasSelectedAddressChanged(nAddressKey);
                     int nJobs = 0;
                     int nWaterOffJobs = 0;
-                    if (isSameAddress)
+                    if (hasAddressChanged)
                     {
                         nJobs = LoadCaseManagementData();
                         nWaterOffJobs = LoadWaterOffData();
