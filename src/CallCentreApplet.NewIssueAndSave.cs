@@ -194,20 +194,20 @@ namespace Welririx.CRM.CallCentre
             Result res = Result.Success;
             ClearStateValue("ServiceRequestNumber");
 
-            IServiceRequest oSr2 = (IServiceRequest)CompList.GetByID("ServiceRequest");
-            oSr2.Impact.Clear();
-            oSr2.Severity.Clear();
-            oSr2.Clear();
+            IServiceRequest oSr = (IServiceRequest)CompList.GetByID("ServiceRequest");
+            oSr.Impact.Clear();
+            oSr.Severity.Clear();
+            oSr.Clear();
 
             RemoveAssociationsTab();
             UpdateGridStates();
 
-            ICustomerCall ocustCall2 = (ICustomerCall)CompList.GetByID("CustomerCall");
-            ocustCall2.Clear();
-            ocustCall2.ClearAgencyChildren();
+            ICustomerCall oCustCall = (ICustomerCall)CompList.GetByID("CustomerCall");
+            oCustCall.Clear();
+            oCustCall.ClearAgencyChildren();
             res = ReloadPrimaryCallTabDetail();
 
-            oSr2.ClearAgencyChildren();
+            oSr.ClearAgencyChildren();
 
             // Set the records default values.
             res = SetDefaultValues();
@@ -297,36 +297,36 @@ namespace Welririx.CRM.CallCentre
         {
             Result res = Result.Success;
 
-            IServiceRequest oSr3 = (IServiceRequest)CompList.GetByID("ServiceRequest");
+            IServiceRequest oSr = (IServiceRequest)CompList.GetByID("ServiceRequest");
 
-            IAddress savedAddress = oSr3.Address;
-            string savedLocation = oSr3.Location;
+            IAddress savedAddress = oSr.Address;
+            string savedLocation = oSr.Location;
 
             // complete clear
-            oSr3.Impact.Clear();
-            oSr3.Severity.Clear();
-            oSr3.Clear();
+            oSr.Impact.Clear();
+            oSr.Severity.Clear();
+            oSr.Clear();
 
             if (blankIssueType == NewIssueApplet.BlankIssueType.CallerAndLocation)
             {
                 // restore address/location
-                oSr3.Address = savedAddress;
-                oSr3.Location = savedLocation;
+                oSr.Address = savedAddress;
+                oSr.Location = savedLocation;
             }
 
             RemoveAssociationsTab();
             UpdateGridStates();
 
-            ICustomerCall oCustCall3 = (ICustomerCall)CompList.GetByID("CustomerCall");
+            ICustomerCall oCustCall = (ICustomerCall)CompList.GetByID("CustomerCall");
             ICustomerCall temp = (ICustomerCall)ServerApplication.NewComponent("Welririx.CRM.CustomerCall", this.CurrentUser);
-            res = temp.CopyFrom(oCustCall3, false);
-            res += temp.Contact.CopyFrom(oCustCall3.Contact);
+            res = temp.CopyFrom(oCustCall, false);
+            res += temp.Contact.CopyFrom(oCustCall.Contact);
             CheckResult(res);
 
             CompList.Add(temp, "CustomerCall");
 
             // reset the associations
-            oSr3.ClearAgencyChildren();
+            oSr.ClearAgencyChildren();
 
             // Set the records default values.
             res = SetDefaultValues();
@@ -399,18 +399,18 @@ namespace Welririx.CRM.CallCentre
         {
             Result res = Result.Success;
 
-            IServiceRequest oSr3 = (IServiceRequest)CompList.GetByID("ServiceRequest");
+            IServiceRequest oSr = (IServiceRequest)CompList.GetByID("ServiceRequest");
 
             IServiceRequest newSR = NewComponent<IServiceRequest>();
             newSR.AutoLoad = true;
 
             // create a deep copy of the existing service request
-            res += newSR.DuplicateFrom(oSr3);
+            res += newSR.DuplicateFrom(oSr);
 
             if (res.IsSuccess)
             {
                 // remove the old service request from the comp list
-                res += CompList.Remove(oSr3, "ServiceRequest");
+                res += CompList.Remove(oSr, "ServiceRequest");
 
                 // tag the new guy on
                 if (res.IsSuccess)
@@ -435,10 +435,10 @@ namespace Welririx.CRM.CallCentre
                     }
                     UpdateGridStates();
 
-                    ICustomerCall oCustCall3 = (ICustomerCall)CompList.GetByID("CustomerCall");
+                    ICustomerCall oCustCall = (ICustomerCall)CompList.GetByID("CustomerCall");
                     ICustomerCall temp = (ICustomerCall)ServerApplication.NewComponent("Welririx.CRM.CustomerCall", this.CurrentUser);
-                    res = temp.CopyFrom(oCustCall3, false);
-                    res += temp.Contact.CopyFrom(oCustCall3.Contact);
+                    res = temp.CopyFrom(oCustCall, false);
+                    res += temp.Contact.CopyFrom(oCustCall.Contact);
                     CheckResult(res);
 
                     CompList.Add(temp, "CustomerCall");
@@ -514,21 +514,21 @@ namespace Welririx.CRM.CallCentre
                 // This is only called from this applet. If the back button is pressed on webbrowser, this is not hit.
                 this.ClearStateValue("ServiceRequestNumber");
 
-                IServiceRequest oSr2 = (IServiceRequest)CompList.GetByID("ServiceRequest");
+                IServiceRequest oSr = (IServiceRequest)CompList.GetByID("ServiceRequest");
 
-                oSr2.Impact.Clear();
-                oSr2.Severity.Clear();
-                oSr2.Clear();
+                oSr.Impact.Clear();
+                oSr.Severity.Clear();
+                oSr.Clear();
 
                 RemoveAssociationsTab();
                 UpdateGridStates();
 
-                ICustomerCall ocustCall2 = (ICustomerCall)CompList.GetByID("CustomerCall");
-                ocustCall2.Clear();
-                ocustCall2.ClearAgencyChildren();
+                ICustomerCall oCustCall = (ICustomerCall)CompList.GetByID("CustomerCall");
+                oCustCall.Clear();
+                oCustCall.ClearAgencyChildren();
                 res = ReloadPrimaryCallTabDetail();
 
-                oSr2.ClearAgencyChildren();
+                oSr.ClearAgencyChildren();
 
                 // Set the records default values.
                 res = SetDefaultValues();
@@ -589,7 +589,7 @@ namespace Welririx.CRM.CallCentre
 
                 ToggleNonEditableControls();
 
-                SetControlValueContaining(CONTROL_EDITBOX_TAKEN_BY_FIRSTNAME, oSr2.TakenBy.EmployeeID);
+                SetControlValueContaining(CONTROL_EDITBOX_TAKEN_BY_FIRSTNAME, oSr.TakenBy.EmployeeID);
 
             }
             catch (WelririxException hex)
@@ -781,12 +781,12 @@ namespace Welririx.CRM.CallCentre
                     try
                     {
                         Log("After ValidatePageControls()");
-                        IServiceRequest oSr3 = (IServiceRequest)CompList.GetByID("ServiceRequest");
+                        IServiceRequest oSr = (IServiceRequest)CompList.GetByID("ServiceRequest");
 
                         if (!IsRequestTypeSelected())
                         {
                             string controlTextBoxProblemCode = (string)this.GetControlValue(CONTROL_EDITBOX_PROBLEM_CODE_IN_PROBLEM_DETAILS_PANEL);
-                            if (string.IsNullOrEmpty(controlTextBoxProblemCode) || (oSr3.RequestType.RequestTypeKey <= 1))
+                            if (string.IsNullOrEmpty(controlTextBoxProblemCode) || (oSr.RequestType.RequestTypeKey <= 1))
                             {
                                 string confirmationMessage = "Select a request type before saving.";
                                 confirmationMessage = this.LoadLocalString("RequestTypeNotSelected");
@@ -804,7 +804,7 @@ namespace Welririx.CRM.CallCentre
                             if (Config.OnSavePromptEventKey != 0)
                             {
                                 Log("before OnSave Formula Check");
-                                res = Welririx.Core.ServerApplication.InvokeSpecificEvent(Config.OnSavePromptEventKey, CurrentUser, out eventReturnValue, new object[] { oSr3, GetAddress() });
+                                res = Welririx.Core.ServerApplication.InvokeSpecificEvent(Config.OnSavePromptEventKey, CurrentUser, out eventReturnValue, new object[] { oSr, GetAddress() });
                                 CheckResult(res);
                                 Log("After OnSave Formula Check");
                                 message = (string)eventReturnValue;
@@ -814,12 +814,12 @@ namespace Welririx.CRM.CallCentre
                             SetCallerComments();
 
                             //new code to set notify flag
-                            bool cbImportant = (bool)GetControlValue("cbNotifyCustomer");
-                            if (oSr3.EmailNotice == false)
+                            bool notifyCustomer = (bool)GetControlValue("cbNotifyCustomer");
+                            if (oSr.EmailNotice == false)
                             {
-                                if (cbImportant == true)
+                                if (notifyCustomer == true)
                                 {
-                                    oSr3.EmailNotice = true;
+                                    oSr.EmailNotice = true;
                                 }
                             }
 

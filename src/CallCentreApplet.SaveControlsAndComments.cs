@@ -244,8 +244,8 @@ namespace Welririx.CRM.CallCentre
                     DateTime inspCompDateDue = new DateTime(1, 1, 1);
                     DateTime resolveDateDue = new DateTime(1, 1, 1);
                     DateTime start = (DateTime)GetStateValue(m_CallStartTime);
-                    long ticks = (DateTime.Now.Ticks - start.Ticks) / TimeSpan.TicksPerSecond;
-                    cc.CallDuration = (int)ticks;
+                    long seconds = (DateTime.Now.Ticks - start.Ticks) / TimeSpan.TicksPerSecond;
+                    cc.CallDuration = (int)seconds;
                     rt.CalculateScheduleDueDate(start, ref startDateDue);
                     rt.CalculateInspStartDueDate(start, ref inspStartDateDue);
                     rt.CalculateInspCompDueDate(start, ref inspCompDateDue);
@@ -335,9 +335,9 @@ namespace Welririx.CRM.CallCentre
         private void UpdateDetailPageObjects()
         {
             Result res = Result.Success;
-            foreach (VisualDelegate allApplets in (List<VisualDelegate>)ChildDelegates)
+            foreach (VisualDelegate childApplet in (List<VisualDelegate>)ChildDelegates)
             {
-                res = base.CallChildApplet(allApplets, "DefaultUpdateRule");
+                res = base.CallChildApplet(childApplet, "DefaultUpdateRule");
                 CheckResult(res, "Error updating detail page objects");
             }
         }
@@ -435,11 +435,11 @@ namespace Welririx.CRM.CallCentre
             if (!isDisabled)
             {
                 string ebEnteredBy = base.GetDecoratedName(CONTROL_EDITBOX_TAKEN_BY_LASTNAME);
-                string ebRejectedBy = base.GetDecoratedName(CONTROL_EDITBOX_INSPECTED_BY_LASTNAME);
+                string ebInspectedBy = base.GetDecoratedName(CONTROL_EDITBOX_INSPECTED_BY_LASTNAME);
                 string ebProblemCode = base.GetDecoratedName(CONTROL_EDITBOX_PROBLEM_CODE_IN_PROBLEM_DETAILS_PANEL);
                 string ebProblemDescription = base.GetDecoratedName(CONTROL_EDITBOX_PROBLEM_DESCRIPTION);
 
-                if (controlID == ebEnteredBy || controlID == ebRejectedBy || controlID == ebProblemDescription)
+                if (controlID == ebEnteredBy || controlID == ebInspectedBy || controlID == ebProblemDescription)
                 {
                     isDisabled = true;
                 }
