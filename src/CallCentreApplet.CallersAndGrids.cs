@@ -37,34 +37,34 @@ namespace Welririx.CRM.CallCentre
 				int nSRNumber = Converter.CastToInt( args[0] );
 				if ( nSRNumber > 0 )
 				{
-					IServiceRequest srReq_ = null;
+					IServiceRequest srReq = null;
 					oResult = LoadServiceRequest( nSRNumber );
 					if ( oResult.IsSuccess )
 					{
-						srReq_ = (IServiceRequest) CompList.GetByID( "ServiceRequest" );
+						srReq = (IServiceRequest) CompList.GetByID( "ServiceRequest" );
 					}
 					
 					ICustomerCall oCustCall = (ICustomerCall)CompList.GetByID( "CustomerCall" );
 					SetCallerComments();
 
-					if ( srReq_ != null && oCustCall != null )
+					if ( srReq != null && oCustCall != null )
 					{
-						srReq_.ProcessCollectionsRecursively = true;
-						srReq_.NumberOfCallsReceived = (short) ( srReq_.NumberOfCallsReceived + 1);
+						srReq.ProcessCollectionsRecursively = true;
+						srReq.NumberOfCallsReceived = (short) ( srReq.NumberOfCallsReceived + 1);
 						oCustCall.IsInitialCaller = false;
 						oCustCall.IsPrimaryCaller = false;
 
-						oResult = srReq_.RequestType.LoadByKey();
+						oResult = srReq.RequestType.LoadByKey();
 						if ( oResult.IsSuccess && !oResult.IsNoDataFound )
 						{
-							if (srReq_.TakenBy.EmployeeID == null || srReq_.TakenBy.EmployeeID.Trim() == "")
+							if (srReq.TakenBy.EmployeeID == null || srReq.TakenBy.EmployeeID.Trim() == "")
 							{
-								srReq_.TakenBy = CurrentUser.Employee;
+								srReq.TakenBy = CurrentUser.Employee;
 								oCustCall.TakenBy.EmployeeID = CurrentUser.Employee.EmployeeID;
 							}
 							else
 							{
-								oCustCall.TakenBy.EmployeeID = srReq_.TakenBy.EmployeeID;
+								oCustCall.TakenBy.EmployeeID = srReq.TakenBy.EmployeeID;
 							}
 
 							int nContactKey = oCustCall.Contact.ContactKey = 1;
@@ -79,12 +79,12 @@ namespace Welririx.CRM.CallCentre
 							DateTime StartTime = (DateTime) GetStateValue(m_CallStartTime);
 							long sCount = ((System.DateTime.Now.Ticks - StartTime.Ticks) / TimeSpan.TicksPerSecond);
 							oCustCall.CallDuration = Converter.CastToInt( sCount );
-							oResult = srReq_.SaveSubmittedRequestAndCustCall( oCustCall );
+							oResult = srReq.SaveSubmittedRequestAndCustCall( oCustCall );
 						}
 						if ( oResult.IsSuccess )
 							oResult = LoadCustomerCall();
 						if ( oResult.IsSuccess )
-							oResult = LoadExistingRequestForAddingCallerFromDuplicateRequestCheck( srReq_.ServiceRequestNumber );
+							oResult = LoadExistingRequestForAddingCallerFromDuplicateRequestCheck( srReq.ServiceRequestNumber );
 						if ( oResult.IsSuccess )
 							oResult = ReloadPrimaryCallTabDetail();		
 				
@@ -181,9 +181,9 @@ namespace Welririx.CRM.CallCentre
 
 		private Result ValidateContact()
 		{
-			string sContactChildMonitor = "Welririx.Resources.ContactControlApplet"; 
+			string sContactChildMoniker = "Welririx.Resources.ContactControlApplet"; 
 			Result oRes= Result.Success;
-			VisualDelegate oAppletCtrl = FindChild( sContactChildMonitor );
+			VisualDelegate oAppletCtrl = FindChild( sContactChildMoniker );
 			
 			if ( oAppletCtrl != null )
 			{
@@ -192,10 +192,10 @@ namespace Welririx.CRM.CallCentre
 			return oRes;
 		}
 
-		private Result ValidateChildControl( string sChildMonitor )
+		private Result ValidateChildControl( string sChildMoniker )
 		{
 			Result oRes= Result.Success;
-			VisualDelegate oAppletCtrl = FindChild( sChildMonitor );
+			VisualDelegate oAppletCtrl = FindChild( sChildMoniker );
 			
 			if ( oAppletCtrl != null )
 			{
@@ -669,35 +669,35 @@ namespace Welririx.CRM.CallCentre
 			Result oResult = Result.Success;
 			dsp = null;
 			string CHANEL_NAME = "CRM";
-			string SERVICE_REQUEST_SCHEMA_NAME = "CustomerCall";
+			string CUSTOMER_CALL_SCHEMA_NAME = "CustomerCall";
 			DBOperativeCollection dboSelects = new DBOperativeCollection();
-			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".CustomerCallKey"));
-			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".TakenBy.EmployeeID"));
-			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".CallDateTime"));
-			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".Contact.Identity.FirstName"));
-			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".Contact.Identity.LastName"));
-			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".Contact.AddressLine1"));
-			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".Contact.AddressLine2"));
-			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".Contact.City"));
-			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".Contact.State"));
-			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".Contact.PostalCode"));
+			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".CustomerCallKey"));
+			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,	CUSTOMER_CALL_SCHEMA_NAME+".TakenBy.EmployeeID"));
+			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".CallDateTime"));
+			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".Contact.Identity.FirstName"));
+			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".Contact.Identity.LastName"));
+			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".Contact.AddressLine1"));
+			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".Contact.AddressLine2"));
+			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".Contact.City"));
+			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".Contact.State"));
+			dboSelects.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".Contact.PostalCode"));
 
 			DBOperativeCollection dboCriteria = new DBOperativeCollection();
-			dboCriteria.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".ServiceRequest.ServiceRequestNumber",ComparisonOperator.EqualsTo,nServiceRequestNumber ));
-			dboCriteria.Add(new IDOperativeByCommonID(CHANEL_NAME,SERVICE_REQUEST_SCHEMA_NAME+".IsPrimaryCaller",ComparisonOperator.EqualsTo,BusinessObjectUtils.FormatBooleanToString(false) ));
+			dboCriteria.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".ServiceRequest.ServiceRequestNumber",ComparisonOperator.EqualsTo,nServiceRequestNumber ));
+			dboCriteria.Add(new IDOperativeByCommonID(CHANEL_NAME,CUSTOMER_CALL_SCHEMA_NAME+".IsPrimaryCaller",ComparisonOperator.EqualsTo,BusinessObjectUtils.FormatBooleanToString(false) ));
 
 			DataSource oDataSource = new DataSource();
 			if ( oDataSource != null )
 			{
 				SchemaLoader oSchemaLoader = ServerApplication.GetSchemaLoader( CurrentUser.GetProvider() );
 				CDBSchema oSchema = null;
-				oResult = oSchemaLoader.GenerateSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".Contact", out oSchema );
+				oResult = oSchemaLoader.GenerateSchemaByCommonID( CHANEL_NAME,	CUSTOMER_CALL_SCHEMA_NAME+".Contact", out oSchema );
 				if ( oResult.IsSuccess )
-					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".TakenBy", ref oSchema );
+					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	CUSTOMER_CALL_SCHEMA_NAME+".TakenBy", ref oSchema );
 				if ( oResult.IsSuccess )
-					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".Contact.Identity", ref oSchema );
+					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	CUSTOMER_CALL_SCHEMA_NAME+".Contact.Identity", ref oSchema );
 				if ( oResult.IsSuccess )
-					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	SERVICE_REQUEST_SCHEMA_NAME+".ServiceRequest", ref oSchema );
+					oResult = oSchemaLoader.AddToSchemaByCommonID( CHANEL_NAME,	CUSTOMER_CALL_SCHEMA_NAME+".ServiceRequest", ref oSchema );
 				if ( oResult.IsSuccess )
 					oResult = oDataSource.Init( oSchema, CurrentUser.GetProvider() );
 				if ( oResult.IsSuccess )

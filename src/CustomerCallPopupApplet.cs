@@ -101,19 +101,19 @@ namespace Welririx.CRM.CallCentre
     {
       Result result = Result.Success;
       int nCustomerCallKey = Converter.CastToInt(this.GetStateValue("CustomerCallKey"));
-      EditBox oEb = (EditBox)this.FindControl("ebCallTakenBy");
+      EditBox ebCallTakenBy = (EditBox)this.FindControl("ebCallTakenBy");
       EditBox ebCallDuration = (EditBox)this.FindControl("ebCallDuration");
       
       if (nCustomerCallKey == 0)
       {
-        oEb.Enabled = true;
+        ebCallTakenBy.Enabled = true;
         ebCallDuration.Visible = false;      
       }
       else
       {
         // Existing Call
 
-        oEb.Enabled = false;
+        ebCallTakenBy.Enabled = false;
         ebCallDuration.Enabled = false;
         ICustomerCall oCall = (ICustomerCall)this.CompList.GetByID(m_CUSTCALL);
         if (oCall != null)
@@ -133,7 +133,7 @@ namespace Welririx.CRM.CallCentre
 
       if (this.ValidatePageControls())
       {
-        bool bValidateFailed = true;
+        bool bValidatePassed = true;
 
         // Revalidate Contact Control
         SaveStateValue("ProcessFlag", false);
@@ -151,10 +151,10 @@ namespace Welririx.CRM.CallCentre
         if (result.Severity != ResultSeverity.Success)
         {
           SaveStateValue("ProcessFlag", true);
-          bValidateFailed = false;
+          bValidatePassed = false;
         }        
 
-          if (bValidateFailed)
+          if (bValidatePassed)
           {
             bool bNew = false;
 
@@ -429,11 +429,11 @@ namespace Welririx.CRM.CallCentre
     // <summary>
     // Check Child Controls are valid
     // </summary>
-    private Result ValidateChildControl(string sChildMonitor)
+    private Result ValidateChildControl(string sChildMoniker)
     {
       Result result = Result.Success;
 
-      VisualDelegate oChildDelegate = this.FindChild(sChildMonitor);
+      VisualDelegate oChildDelegate = this.FindChild(sChildMoniker);
 
       if (oChildDelegate != null)
       {
