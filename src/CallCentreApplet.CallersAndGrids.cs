@@ -532,14 +532,14 @@ namespace Welririx.CRM.CallCentre
 		private string GetControlName(string sName)
 		{
 			string sControl = "";
-			System.Collections.IDictionaryEnumerator Enum = this.VContext.ControlValues.GetEnumerator();
-			if (Enum != null)
+			System.Collections.IDictionaryEnumerator en = this.VContext.ControlValues.GetEnumerator();
+			if (en != null)
 			{
-				while(Enum.MoveNext())
+				while(en.MoveNext())
 				{
-					if(Enum.Key.ToString().EndsWith(sName))
+					if(en.Key.ToString().EndsWith(sName))
 					{
-						sControl = Enum.Key.ToString();
+						sControl = en.Key.ToString();
 						break;
 					}
 				}

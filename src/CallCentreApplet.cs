@@ -368,9 +368,9 @@ namespace Welririx.CRM.CallCentre
 				calBound.IsInitialCaller = true;
 				calBound.IsPrimaryCaller = true;
 
-                IServiceRequestTypeGlobalSetting serverTypeGlobalSetting = (IServiceRequestTypeGlobalSetting)NewComponent("Welririx.CRM.ServiceRequestTypeGlobalSetting", CurrentUser);
-                retRes += serverTypeGlobalSetting.LoadGlobalSettingsInstance();
-                CompList.Add(serverTypeGlobalSetting, m_RequestTypeGlobal);
+                IServiceRequestTypeGlobalSetting requestTypeGlobalSetting = (IServiceRequestTypeGlobalSetting)NewComponent("Welririx.CRM.ServiceRequestTypeGlobalSetting", CurrentUser);
+                retRes += requestTypeGlobalSetting.LoadGlobalSettingsInstance();
+                CompList.Add(requestTypeGlobalSetting, m_RequestTypeGlobal);
 
                 if (CurrentUser.HasLicense(m_licAssetInsp))
                 {
