@@ -351,7 +351,7 @@ namespace Welririx.CRM.CallCentre
 				
 				srBound.ServiceRequestNumber = 0;
 				srBound.RequestType.AutoLoad = false;
-				srBound.NumberOfCallsReceived = (short)1;
+				srBound.NumberOfCallsReceived = 1;
 				srBound.HasCase = false;
 				srBound.WasInspected = false;
 				srBound.HasIncompleteWork = false;
@@ -368,9 +368,9 @@ namespace Welririx.CRM.CallCentre
 				calBound.IsInitialCaller = true;
 				calBound.IsPrimaryCaller = true;
 
-                IServiceRequestTypeGlobalSetting serverTypeGlobalSetting = (IServiceRequestTypeGlobalSetting)NewComponent("Welririx.CRM.ServiceRequestTypeGlobalSetting", CurrentUser);
-                retRes += serverTypeGlobalSetting.LoadGlobalSettingsInstance();
-                CompList.Add(serverTypeGlobalSetting, m_RequestTypeGlobal);
+                IServiceRequestTypeGlobalSetting requestTypeGlobalSetting = (IServiceRequestTypeGlobalSetting)NewComponent("Welririx.CRM.ServiceRequestTypeGlobalSetting", CurrentUser);
+                retRes += requestTypeGlobalSetting.LoadGlobalSettingsInstance();
+                CompList.Add(requestTypeGlobalSetting, m_RequestTypeGlobal);
 
                 if (CurrentUser.HasLicense(m_licAssetInsp))
                 {

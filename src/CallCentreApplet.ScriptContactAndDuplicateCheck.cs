@@ -315,18 +315,18 @@ namespace Welririx.CRM.CallCentre
         private void SwitchToDetailPage(IServiceRequest oSR)
         {
             // Configurable Formula check
-            object Result = null;
+            object formulaResult = null;
             Result res;
             if (Config.SwitchToDetailFormulaKey != 0)
             {
                 res = ServerApplication.InvokeSpecificEvent(Config.SwitchToDetailFormulaKey,
-                    CurrentUser, out Result, oSR);
+                    CurrentUser, out formulaResult, oSR);
                 CheckResult(res);
             }
 
-            if (null != Result && Result.ToString() != "")
+            if (null != formulaResult && formulaResult.ToString() != "")
             {
-                res = this.Page.AddCommand(new CmdSetCurrentTab(CONTROL_TABPANE_CALLCENTRE, Result.ToString()));
+                res = this.Page.AddCommand(new CmdSetCurrentTab(CONTROL_TABPANE_CALLCENTRE, formulaResult.ToString()));
                 CheckResult(res);
             }
         }
@@ -367,7 +367,7 @@ namespace Welririx.CRM.CallCentre
         private void InvokeDefaultFormula(IServiceRequest oSR)
         {
             // Configurable Formula check
-            object Result = null;
+            object formulaResult = null;
             Result res;
             ScriptTreeContent theContent =
                 (ScriptTreeContent)GetStateValue(STATE_VARIABLE_SCRIPT_TREE_CONTENT);
@@ -379,8 +379,7 @@ namespace Welririx.CRM.CallCentre
             {
                 string impact = (string)GetControlValue(CONTROL_DROPDOWNBOX_IMPACT);
                 string severity = (string)GetControlValue(CONTROL_DROPDOWNBOX_SEVERITY);
-                string impactAndSeverity = impact + ","+severity;
-                oSR.ReferenceNumber = impactAndSeverity;
+                oSR.ReferenceNumber = impact + ","+severity;
             }
             catch (Exception)
             { 
@@ -389,7 +388,7 @@ namespace Welririx.CRM.CallCentre
             if (Config.DefaultValueFormulaKey != 0)
             {
                 res = ServerApplication.InvokeSpecificEvent(Config.DefaultValueFormulaKey,
-                    CurrentUser, out Result, oSR, nodePath);
+                    CurrentUser, out formulaResult, oSR, nodePath);
                 oSR.ReferenceNumber = backupRefNum;
                 CheckResult(res);
             }
@@ -459,8 +458,8 @@ namespace Welririx.CRM.CallCentre
             {
                 if (i <= theContent.CurrentNode.NodeDepth)
                 {
-                    string ControlValue = CONTROL_DROPDOWNBOX_PROBLEM + i.ToString();
-                    SetControlAttribute(ControlValue, "Visible", "true", true);
+                    string ControlName = CONTROL_DROPDOWNBOX_PROBLEM + i.ToString();
+                    SetControlAttribute(ControlName, "Visible", "true", true);
                     if (i == theContent.CurrentNode.NodeDepth)
                     {
                         // Populate it with the Select Options from the ScriptTreeContent
@@ -470,7 +469,7 @@ namespace Welririx.CRM.CallCentre
                         if (theContent.LinkNodeTextValues.Length > 0)
                         {
                             // CmdSetDropDownBoxSelections
-                            CmdSetDropDownBoxSelections theCmd = new CmdSetDropDownBoxSelections(GetDecoratedName(ControlValue));
+                            CmdSetDropDownBoxSelections theCmd = new CmdSetDropDownBoxSelections(GetDecoratedName(ControlName));
 
                             int k = 0;
                             foreach (string theString in theContent.LinkNodeTextValues)
@@ -481,10 +480,10 @@ namespace Welririx.CRM.CallCentre
                                     k++;
                                 }
                             }
-                            theCmd.AddSelection(Config.DDBoxBlankSelectionText, CONTROL_VALUE_DROPDOWN_NO_SELECTION.ToString());
+                            theCmd.AddSelection(Config.DDBoxBlankSelectionText, CONTROL_VALUE_DROPDOWN_NO_SELECTION);
                             this.Page.AddCommand(theCmd);
 
-                            SetControlValueEx(ControlValue, CONTROL_VALUE_DROPDOWN_NO_SELECTION);
+                            SetControlValueEx(ControlName, CONTROL_VALUE_DROPDOWN_NO_SELECTION);
                         }
                         else
                         {
@@ -494,7 +493,7 @@ namespace Welririx.CRM.CallCentre
                     }
                     else if (i == (theContent.CurrentNode.NodeDepth - 1))
                     {
-                        SetControlValueEx(ControlValue, SelectedNodeID);
+                        SetControlValueEx(ControlName, SelectedNodeID);
                     }
                 }
                 else
@@ -553,10 +552,10 @@ namespace Welririx.CRM.CallCentre
 
                     //Only requery Case Management and Water Off Jobs if id is different from
                     // last address loaded.  Otherwise, don't do it
-                    bool isSameAddress = HasSelectedAddressChanged(nAddressKey);
+                    bool hasAddressChanged = HasSelectedAddressChanged(nAddressKey);
                     int nJobs = 0;
                     int nWaterOffJobs = 0;
-                    if (isSameAddress)
+                    if (hasAddressChanged)
                     {
                         nJobs = LoadCaseManagementData();
                         nWaterOffJobs = LoadWaterOffData();
@@ -586,7 +585,7 @@ namespace Welririx.CRM.CallCentre
                 }
                 if (SelectedComp is IBaseAsset)
                 {
-                    ((IAssetBase)oSR.Asset).AssetKey = (int)SelectedComp.PrimaryKey;
+                    oSR.Asset.AssetKey = (int)SelectedComp.PrimaryKey;
                 }
 
                 if (SelectedComp is Welririx.Property.IPropertyInformation)
@@ -660,7 +659,7 @@ namespace Welririx.CRM.CallCentre
         }
         #endregion
 
-        #region Software Fix 5.10.2/5.3
+        #region Contact and Duplicate Requests
         /// <summary>
         /// Create a contact based on the form
         /// </summary>
@@ -950,7 +949,7 @@ namespace Welririx.CRM.CallCentre
             IServiceRequestCollection srCollection = (IServiceRequestCollection)
                                                         NewComponent("Welririx.CRM.ServiceRequestCollection", CurrentUser);
 
-            srCollection.GetPossibleDuplicateServiceRequests(ref theRequestResult, (IGISMapApplication)theMap, activeSR);
+            srCollection.GetPossibleDuplicateServiceRequests(ref theRequestResult, theMap, activeSR);
 
             if (result.IsSuccess && srCollection.Count > 0)
             {
