@@ -295,7 +295,7 @@ namespace Welririx.CRM.CallCentre
 
                     if (hr.IsSuccess)
                     {
-                        dtp = dsp.Tables[0];
+                        dtp = dsp.Tables[0] as DataTablePager;
                     }
                 }
             }

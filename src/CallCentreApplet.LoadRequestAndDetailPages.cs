@@ -626,7 +626,7 @@ namespace Welririx.CRM.CallCentre
                 {
                     int addrKey = 1;
                     int callerKey = 1;
-                    double radius = Config.RadiusFromAddress;
+                    double radius = (double) Config.RadiusFromAddress;
                     
                     if (radius == 0)
                     {
@@ -876,7 +876,7 @@ namespace Welririx.CRM.CallCentre
 
                 try
                 {
-                    double radius = Config.RadiusFromAddress;
+                    double radius = (double) Config.RadiusFromAddress;
                     double dDaysExpiredDefined = Config.SRExpireDays;
                     DateTime lastUpdateDate = DateTime.MinValue;
                     int addrKey = 1;

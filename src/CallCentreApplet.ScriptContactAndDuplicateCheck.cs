@@ -585,7 +585,7 @@ namespace Welririx.CRM.CallCentre
                 }
                 if (SelectedComp is IBaseAsset)
                 {
-                    oSR.Asset.AssetKey = (int)SelectedComp.PrimaryKey;
+                    ((IAssetBase)oSR.Asset).AssetKey = (int)SelectedComp.PrimaryKey;
                 }
 
                 if (SelectedComp is Welririx.Property.IPropertyInformation)
