@@ -532,14 +532,14 @@ namespace Welririx.CRM.CallCentre
 		private string GetControlName(string sName)
 		{
 			string sControl = "";
-			System.Collections.IDictionaryEnumerator en = this.VContext.ControlValues.GetEnumerator();
-			if (en != null)
+			System.Collections.IDictionaryEnumerator controlValueEnumerator = this.VContext.ControlValues.GetEnumerator();
+			if (controlValueEnumerator != null)
 			{
-				while(en.MoveNext())
+				while(controlValueEnumerator.MoveNext())
 				{
-					if(en.Key.ToString().EndsWith(sName))
+					if(controlValueEnumerator.Key.ToString().EndsWith(sName))
 					{
-						sControl = en.Key.ToString();
+						sControl = controlValueEnumerator.Key.ToString();
 						break;
 					}
 				}
